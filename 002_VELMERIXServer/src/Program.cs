@@ -2,7 +2,7 @@ using System;
 using PelvaVia.Classi.Oggetti;
 using System.Windows.Forms;
 using System.IO;
-using PelvaVia.Classi.Funzioni;
+using static PelvaVia.Classi.Funzioni;
 
 namespace VELMERIX_Server
 {

@@ -1187,7 +1187,12 @@ namespace PelvaVia.Classi
             TOSPAM,
             CSMREPLY,
             CSMBLOCK,
-            CSMNORMAL
+            CSMNORMAL,
+            // The server's names for the same mails: the copy to the spam box, the reply that
+            // sends the sender to the web request, the notice that the sender is blocked.
+            SPAM = TOSPAM,
+            RISERVATO = CSMREPLY,
+            BLOCCATO = CSMBLOCK
         }
         /// <summary>
         /// Restituisce il tipo di programma:
@@ -1199,7 +1204,10 @@ namespace PelvaVia.Classi
         {
             STANDARD,
             PROFESSIONAL,
-            NOPROFIT
+            NOPROFIT,
+            // What the client and the server pass as their own version; neither is an edition.
+            Version2,
+            VELMERIX_ServerVersion
         }
 
         public static void SalvaMails()

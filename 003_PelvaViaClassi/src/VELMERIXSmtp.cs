@@ -76,6 +76,18 @@ namespace PelvaVia.Classi
             isBlock = 94378780,
             isAuthorization = 48154302,
             isNothing = -1,
+            // The names the server's analysis switches on. RECEIPT is the mail that brings a
+            // certificate (SendMailToCertificate sends it as isCertify), REQUEST comes from the
+            // site, WEBREQUEST is the reply pointing to the web request (CSMREPLY).
+            RECEIPT = isCertify,
+            AUTHORIZATION = isAuthorization,
+            BLOCK = isBlock,
+            WEBREQUEST = isRequestWeb,
+            REQUEST = isRequestFromSite,
+            EXCEPTION = isException,
+            // No type above means these, and GetTipoMessaggio never returns them.
+            CERTIFICATE = 0,
+            TRIAL = 1,
         }
 
         /// <summary>
@@ -332,7 +344,7 @@ namespace PelvaVia.Classi
                 case TipoMessaggio.isRequestWeb:
                     // The image is always written to the same fixed file, so two sends running at
                     // once on this path would overwrite or delete each other's attachment.
-                    percorso = Globale.PercorsoVELMERIX + "\\OutSMTP\\001.BMP";
+                    percorso = Globale.PercorsoVELMERIX + "\\OUTSMTP\\001.BMP";
                     // Needs a MessageId and at least one From address; a message with an empty
                     // From list throws here before anything is sent.
                     displayCode = Funzioni.CodexAttachment(tpe, msg.MessageId.Id, msg.From[0].Address);

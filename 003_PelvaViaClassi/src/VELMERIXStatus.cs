@@ -19,6 +19,15 @@ namespace PelvaVia.Classi
             CANCELLAZIONE,
             ABILITA_VELMERIX,
             DISABILITA_VELMERIX,
+            // Names the engine and the server use, joined to the kind of line they log.
+            CONNESSO = CONNESSIONE,
+            FLAG_NAME = DISCONESSIONE,
+            INFO = LETTURA_INFO,
+            ELIMINA = CANCELLAZIONE,
+            IMPORTANTE = ABILITA_VELMERIX,
+            OK = DISABILITA_VELMERIX,
+            // A blocked message: no kind above means it.
+            WN,
         }
         
         public struct typeStatus

@@ -11,7 +11,8 @@ namespace SteganografiaBMP
         //carga de la imagen por ruta
         public void LoadImage(string path)
         {
-            this.bmpImg = new Bitmap(path);
+            // GDI+ takes the path as it is: the callers' "\\" separators are made the system's own.
+            this.bmpImg = new Bitmap(path.Replace('\\', System.IO.Path.DirectorySeparatorChar));
         }//Carga una imagen por medio de ruta
 
         //Carga de la imagen por su clase Bitmap
@@ -111,7 +112,7 @@ namespace SteganografiaBMP
         {
             // The low bits only survive if the format chosen for saving does not compress them
             // away.
-            this.bmpImg.Save(path);
+            this.bmpImg.Save(path.Replace('\\', System.IO.Path.DirectorySeparatorChar));
         }//Guarda la imagen en otra ruta
 
         //Metodo para liberar la memoria de la clase Bitmap

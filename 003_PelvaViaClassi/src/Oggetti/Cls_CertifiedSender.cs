@@ -120,7 +120,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message + "\nMittenteAttendibile", 40);
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message + "\nMittenteAttendibile", 40);
                 retVal = -1;
             }
 
@@ -163,7 +163,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message + "\nMittenteAttendibile", 41);
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message + "\nMittenteAttendibile", 41);
                 retVal = -1;
             }
             finally
@@ -206,7 +206,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message + "\nMittenteAttendibile", 42);
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message + "\nMittenteAttendibile", 42);
                 retVal = -1;
             }
             finally
@@ -266,7 +266,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message + "\nMittenteAttendibile_Rec", 49);
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message + "\nMittenteAttendibile_Rec", 49);
                 // Also undoes the deactivation, so earlier history rows keep their Active flag
                 // when the insert fails.
                 cls_trn.Rollback();
@@ -297,7 +297,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message + "\nMittenteAttendibile", 43);
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message + "\nMittenteAttendibile", 43);
                 retVal = -1;
             }
 
@@ -321,7 +321,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message + "\nMittenteAttendibile_Rec", 55);
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message + "\nMittenteAttendibile_Rec", 55);
                 retVal = -1;
             }
 
@@ -351,7 +351,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message, 105, e.GetType().ToString());
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message, 105, e.GetType().ToString());
             }
             finally
             {
@@ -398,7 +398,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message, 105, e.GetType().ToString());
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message, 105, e.GetType().ToString());
             }
             finally
             {
@@ -437,7 +437,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message, 105, e.GetType().ToString());
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message, 105, e.GetType().ToString());
             }
             finally
             {

@@ -103,7 +103,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message + "\nEccezione", 27);
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message + "\nEccezione", 27);
                 retVal = -1;
             }
 
@@ -143,7 +143,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message + "\nEccezione", 28);
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message + "\nEccezione", 28);
                 retVal = -1;
             }
             finally
@@ -185,7 +185,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message + "\nEccezione", 29);
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message + "\nEccezione", 29);
                 retVal = -1;
             }
             finally
@@ -213,7 +213,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message + "\nEccezione", 30);
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message + "\nEccezione", 30);
                 retVal = -1;
             }
             cls_DB.Dispose();
@@ -241,7 +241,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message, 102, e.GetType().ToString());
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message, 102, e.GetType().ToString());
             }
             finally
             {
@@ -285,7 +285,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message, 102, e.GetType().ToString());
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message, 102, e.GetType().ToString());
             }
             finally
             {
@@ -326,7 +326,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message, 102, e.GetType().ToString());
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message, 102, e.GetType().ToString());
             }
             finally
             {

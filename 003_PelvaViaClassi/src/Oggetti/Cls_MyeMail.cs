@@ -235,7 +235,8 @@ namespace PelvaVia.Classi.Oggetti
 			DateTime myDate;
 			int k = Convert.ToInt32(idate.Substring(0,2));
 			
-			myDate = Convert.ToDateTime( Funzioni.deCrypta(idate.Substring(2), k)  );
+			// Read back in the fixed form ConvertToString writes, whatever the machine's culture.
+			myDate = DateTime.ParseExact( Funzioni.deCrypta(idate.Substring(2), k), "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture );
 			return myDate.ToOADate();
 		}
 		

@@ -98,7 +98,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message + "\nRemind", 90);
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message + "\nRemind", 90);
                 retVal = -1;
             }
 
@@ -136,7 +136,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message + "\nRemind", 90);
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message + "\nRemind", 90);
                 retVal = -1;
             }
 
@@ -173,7 +173,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message + "\nRemind", 91);
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message + "\nRemind", 91);
                 retVal = -1;
             }
             finally
@@ -198,7 +198,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message + "\nRemind", 92);
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message + "\nRemind", 92);
                 retVal = -1;
             }
 
@@ -232,7 +232,7 @@ namespace PelvaVia.Classi.Oggetti
             }
             catch (Exception e)
             {
-                PelvaVia.Classi.Oggetti.VELMERIXErrori.AddErrore(e.Message + "\nRemind", 93);
+                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message + "\nRemind", 93);
                 retVal = -1;
             }
             finally

@@ -1,7 +1,7 @@
 using System;
 
 using System.Data.OleDb;
-using PelvaVia.Classi.Funzioni;
+using static PelvaVia.Classi.Funzioni;
 using PelvaVia.Classi.Data;
 
 namespace PelvaVia.Classi.Oggetti
@@ -18,7 +18,7 @@ namespace PelvaVia.Classi.Oggetti
         /// The numeric values are what is stored in the Action column and compared in SQL, so
         /// renumbering breaks existing rows and the count queries.
         /// </summary>
-        public enum ActionType : int{Waiting = 0, Processed = 1, Accept = 2};
+        public enum ActionType : int{Waiting = 0, Processed = 1, Accept = 2, WAIT = Waiting, SEND = Accept};
 
         #endregion
 
