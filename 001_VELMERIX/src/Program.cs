@@ -3,7 +3,7 @@ using System.IO;
 using System.Windows.Forms;
 using PelvaVia.Classi;
 using PelvaVia.Classi.Oggetti;
-using PelvaVia.Classi.Funzioni;
+using static PelvaVia.Classi.Funzioni;
 using VELMERIX.Properties;
 
 

@@ -151,7 +151,9 @@ namespace VELMERIX.Engine
             state.InsertCurrentState();
 
             // The separate server process is started every time the POP3 server is created.
-            Process.Start(PelvaVia.Globale.PercorsoVELMERIX + "\\VELMERIX_Server.EXE");
+            // Path.Combine, not "\\": mono takes the folder of "dir\\X.exe" as dir's parent, and the
+            // server then finds none of its assemblies.
+            Process.Start(Path.Combine(PelvaVia.Globale.PercorsoVELMERIX, "VELMERIX_Server.exe"));
         }
 
         /// <summary>
@@ -269,7 +271,7 @@ namespace VELMERIX.Engine
                 // The port is read only when the server is not already running. A changed setting
                 // takes effect after a restart.
                 if (_p3server.Enabled == false) {
-                    _p3server.Port = VELMERIX.Properties.Settings.Default.Pop3Srv;
+                    _p3server.Port = PelvaVia.Globale.Pop3Srv;
                     _p3server.Enabled = true;
                 }
             } catch (Exception e) {
@@ -442,7 +444,7 @@ if (_mail.nobackup == false)
                         PelvaViaBackup.Classi.Cls_Retrieve Retrieve = new PelvaViaBackup.Classi.Cls_Retrieve(DR);
                         // One GUID names both the temp file and the POP3 id, so each restored mail
                         // stays unique.
-                        tempMailPath = VELMERIX.Properties.Settings.Default.PercorsoVELMERIX + "\\TEMP\\bkp_" + testId.ToString() + ".eml";
+                        tempMailPath = PelvaVia.Globale.PercorsoVELMERIX + "\\TEMP\\bkp_" + testId.ToString() + ".eml";
                         Mail.MailMessage mailBackup = new Mail.MailMessage();
                         mailBackup = Retrieve.RetrieveMail();
                         mailBackup.Save(tempMailPath);
@@ -640,8 +642,8 @@ if (_mail.nobackup == false)
 
                 // The existing copy is deleted first, because File.Copy without the overwrite flag
                 // throws when the target exists.
-                File.Delete(VELMERIX.Properties.Settings.Default.PercorsoVELMERIX + "\\Rec_Certificate\\" + cert.filename);
-                File.Copy(fList[0], VELMERIX.Properties.Settings.Default.PercorsoVELMERIX + "\\Rec_Certificate\\" + cert.filename);
+                File.Delete(PelvaVia.Globale.PercorsoVELMERIX + "\\Rec_Certificate\\" + cert.filename);
+                File.Copy(fList[0], PelvaVia.Globale.PercorsoVELMERIX + "\\Rec_Certificate\\" + cert.filename);
 
                 RIsp = true;
 
@@ -692,7 +694,7 @@ if (_mail.nobackup == false)
             // These placeholders are replaced by the arrays LeggiFile reads.
             byte_reg = new Byte[1];
             byte_file = new Byte[1];
-            LeggiFile(VELMERIX.Properties.Settings.Default.PercorsoVELMERIX + "\\CERTIFICATE\\" + filename, ref byte_reg);
+            LeggiFile(PelvaVia.Globale.PercorsoVELMERIX + "\\CERTIFICATE\\" + filename, ref byte_reg);
 
             RIsp = false;
             // The loop stops at the first attachment whose bytes equal the stored certificate.
@@ -750,7 +752,7 @@ if (_mail.nobackup == false)
 
             string tempPath;
 
-            tempPath = VELMERIX.Properties.Settings.Default.PercorsoVELMERIX + "\\TEMP";
+            tempPath = PelvaVia.Globale.PercorsoVELMERIX + "\\TEMP";
             fList = new List<string>();
 
             foreach (Mail.Attachment ai in msg.Attachments) {
@@ -790,7 +792,7 @@ if (_mail.nobackup == false)
 
             try
             {
-                tempPath = VELMERIX.Properties.Settings.Default.PercorsoVELMERIX + "\\TEMP";
+                tempPath = PelvaVia.Globale.PercorsoVELMERIX + "\\TEMP";
                 fList = new List<string>();
 
                 for (int i = 0; i < msg.Attachments.Count; i++)
@@ -856,7 +858,7 @@ if (_mail.nobackup == false)
             try {
                 // Only the configured report mailbox ever receives the report; any other mailbox
                 // gets an empty id back.
-                if (mailbox == VELMERIX.Properties.Settings.Default.ReportMail) {
+                if (mailbox == PelvaVia.Globale.ReportMail) {
                     string nFile;
                     Cls_Report Rapporto = new Cls_Report();
                     Rapporto.SelectReport_Last();
@@ -869,7 +871,7 @@ if (_mail.nobackup == false)
                         Mail.MailMessage RptMsg = new Mail.MailMessage();
 
                         // genero un nome di file
-                        nFile = VELMERIX.Properties.Settings.Default.PercorsoVELMERIX + "\\TEMP\\" + p3serv + "(REPORTMESSAGE).eml";
+                        nFile = PelvaVia.Globale.PercorsoVELMERIX + "\\TEMP\\" + p3serv + "(REPORTMESSAGE).eml";
 
                         //scrivo gli errori
                         if (VELMERIXErrori.getCount() > 0) {
@@ -942,7 +944,7 @@ if (_mail.nobackup == false)
                                     Cls_OutgoingMail Mail = new Cls_OutgoingMail();
                                     Mail.GetMailUscita(OutMailList[indx]);
                                     RptMsg.BodyText += "\n	" + (indx + 1).ToString() + " - [" + System.IO.Path.GetFileName(Mail.filename) + "] Mail from: " + Mail.from + ", to: " + Mail.to + ", Date: " + DateTime.FromOADate(Mail.dttime).ToString() + ", Error: " + Mail.lasterror;
-                                    RptMsg.Attachments.Add(new Rebex.Mail.Attachment(VELMERIX.Properties.Settings.Default.PercorsoVELMERIX + "\\OUTSMTP\\" + Mail.filename));
+                                    RptMsg.Attachments.Add(new Rebex.Mail.Attachment(PelvaVia.Globale.PercorsoVELMERIX + "\\OUTSMTP\\" + Mail.filename));
                                 }
 
                                 // This is the unsent count not covered by the outgoing list,
@@ -1006,7 +1008,7 @@ if (_mail.nobackup == false)
                 ErrMsg.BodyText = "Warning. Your e-mail is not configured or is not registered in the VELMERIX program.\nPlease use VELMERIX Wizard or open the Settings/Advanced in order to fill VELMERIX with all the needed information";
 
                 // genero un nome di file
-                nFile = VELMERIX.Properties.Settings.Default.PercorsoVELMERIX + "\\TEMP\\" + Guid.NewGuid().ToString() + "(Pop3Message).eml";
+                nFile = PelvaVia.Globale.PercorsoVELMERIX + "\\TEMP\\" + Guid.NewGuid().ToString() + "(Pop3Message).eml";
                 MessaggioErrore.nomefile = nFile;
                 MessaggioErrore.tipo = VELMERIXMotore.TipoMessaggioScaricato.REPORT;
 
@@ -1046,7 +1048,7 @@ if (_mail.nobackup == false)
                     Mail.MailMessage RptMsg = new Mail.MailMessage();
 
                     // genero un nome di file
-                    nFile = VELMERIX.Properties.Settings.Default.PercorsoVELMERIX + "\\TEMP\\" + p3serv + "(" + mailbox + "_UNSENTMESSAGE).eml";
+                    nFile = PelvaVia.Globale.PercorsoVELMERIX + "\\TEMP\\" + p3serv + "(" + mailbox + "_UNSENTMESSAGE).eml";
 
                     // A non-empty id is the caller's signal that a notice exists. It stays "" when
                     // there is no unsent mail or when building the notice fails.

@@ -93,7 +93,7 @@ namespace VELMERIX.Finestre
             #region colEmail
             colEmail.AutoSizeMode = DataGridViewAutoSizeColumnMode.None;
             colEmail.HeaderText = "E-Mail";
-            colEmail.Name = "EMailFrom";
+            colEmail.Name = "EmailFrom";
             colEmail.ReadOnly = true;
             colEmail.Visible = false;
             #endregion
@@ -161,8 +161,6 @@ namespace VELMERIX.Finestre
             // share one domain. A single row always gets an address exception.
             if (dgView.SelectedRows.Count > 1 && isUnicoDominio())
             {
-                // Column lookup by name ignores case, so "EmailFrom" finds the column named
-                // "EMailFrom".
                 string att = dgView["EmailFrom", dgView.SelectedRows[0].Index].Value.ToString();
                 string dom = att.Substring(att.IndexOf("@") + 1, att.Length - att.IndexOf("@") - 1);
                 if(MessageBox.Show("Do you want to add this domain \"" + dom + "\" as an exception ?", "Add Domain as Exception", MessageBoxButtons.YesNo) == DialogResult.Yes)

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Odbc;
+using System.IO;
+using PelvaVia.Classi;
+using PelvaVia.Classi.Data;
+using Rebex.Mail;
+
+namespace PelvaViaBackup.Classi
+{
+    /// <summary>
+    /// Una e-mail conservata nel backup locale (tabella Emails).
+    /// </summary>
+    public class Cls_BackupEmailLocal
+    {
+        #region Variabili
+
+        public int email_id;
+        public string messageid;
+        public string sender;
+        public string recipients;
+        public string cc;
+        public string bcc;
+        public string subject;
+        public DateTime datemessage;
+
+        #endregion
+
+        public Cls_BackupEmailLocal()
+        {
+            email_id = -1;
+        }
+
+        #region METODI PUBBLICI
+
+        /// <summary>
+        /// Writes the message, gzip-compressed, with the addresses it can be searched by. Returns
+        /// the rows written, -1 on error (logged).
+        /// </summary>
+        public int InsertEmail(MailMessage msg)
+        {
+            MSCODBC connDb = new MSCODBC();
+            int ret = 1;
+            String sql = "";
+
+            try
+            {
+                // Outlook's internal addresses (/o=.../cn=) come back from GetFrom as user@org.local.
+                List<string> intMails = new List<string>();
+                sender = msg.From.Count > 0 ? Funzioni.GetFrom(msg.From[0], intMails) : "";
+                recipients = Funzioni.MailMessage_ToStr(msg, intMails);
+                cc = Funzioni.MailMessage_CCStr(msg, intMails);
+                bcc = Funzioni.MailMessage_BCCStr(msg, intMails);
+                subject = msg.Subject;
+                messageid = msg.MessageId != null ? msg.MessageId.ToString() : "";
+                datemessage = msg.Date.LocalTime;
+
+                MemoryStream strm = new MemoryStream();
+                msg.Save(strm);
+                MemoryStream gzStrm = Funzioni.GunzipCompress(strm);
+                byte[] data = gzStrm.ToArray();
+                strm.Close();
+                gzStrm.Close();
+
+                sql = "INSERT INTO Emails (MessageID, Sender, Recipients, CC, BCC, Subject, DateMessage, InsertDate, DataMessage) ";
+                sql += "VALUES (?, ?, ?, ?, ?, ?, ?, ?, ?)";
+
+                connDb.connessione.Open();
+                OdbcCommand cmd = new OdbcCommand(sql, connDb.connessione);
+                cmd.Parameters.Add(new OdbcParameter("MessageID", messageid));
+                cmd.Parameters.Add(new OdbcParameter("Sender", sender));
+                cmd.Parameters.Add(new OdbcParameter("Recipients", recipients));
+                cmd.Parameters.Add(new OdbcParameter("CC", cc));
+                cmd.Parameters.Add(new OdbcParameter("BCC", bcc));
+                cmd.Parameters.Add(new OdbcParameter("Subject", subject));
+                cmd.Parameters.Add(new OdbcParameter("DateMessage", datemessage));
+                cmd.Parameters.Add(new OdbcParameter("InsertDate", DateTime.Now));
+                cmd.Parameters.Add(new OdbcParameter("DataMessage", data));
+                ret = cmd.ExecuteNonQuery();
+                cmd.Parameters.Clear();
+
+                cmd.CommandText = "SELECT LAST_INSERT_ID()";
+                email_id = Convert.ToInt32(cmd.ExecuteScalar());
+                cmd.Dispose();
+            }
+            catch (Exception ex)
+            {
+                VELMERIXErrori.AddErrore(ex.Message + "\nInsertEmail" + sql, 7011);
+                ret = -1;
+            }
+            finally
+            {
+                connDb.connessione.Close();
+                connDb.Dispose();
+            }
+            return ret;
+        }
+
+        #endregion
+    }
+}
