@@ -109,17 +109,19 @@ namespace VELMERIX
                 return;
             }
 
+            // StatoServer is the state of the mail client's session; p3Active says whether the
+            // POP3 service is listening at all.
             VELMERIXMotore motore = _myApp.velmerixEngine;
-            string stato = "Engine: " + motore.StatoServer.ToString();
+            string stato;
             if (motore.p3Active)
             {
-                stato += motore.noSpamActive ? " - spam control active" : " - without spam control";
+                stato = motore.noSpamActive ? "Engine: started, spam control active" : "Engine: started, without spam control";
             }
             else
             {
-                stato += " - stopped";
+                stato = "Engine: stopped";
             }
-            lblStato.Text = stato;
+            lblStato.Text = stato + " - session: " + motore.StatoServer.ToString();
         }
 
         private void AvviaMotore(bool noSpam)
@@ -191,6 +193,14 @@ namespace VELMERIX
                 {
                     // The errors are already in the log file.
                 }
+            }
+
+            // Left to its finalizer, the tray icon is removed after the display has gone and the
+            // program ends with an exception.
+            if (_myApp.trayIcon != null)
+            {
+                _myApp.trayIcon.Visible = false;
+                _myApp.trayIcon.Dispose();
             }
         }
 

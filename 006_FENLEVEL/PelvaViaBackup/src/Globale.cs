@@ -25,8 +25,10 @@ namespace PelvaViaBackup
             {
                 if (String.IsNullOrEmpty(_percorsoFENLEVEL))
                 {
+                    // Globale writes the path with "\\": on Windows the Replace changes nothing,
+                    // elsewhere GetDirectoryName needs the folder separator.
                     if (!String.IsNullOrEmpty(PelvaVia.Globale.PercorsoFENLEVEL))
-                        return Path.GetDirectoryName(PelvaVia.Globale.PercorsoFENLEVEL);
+                        return Path.GetDirectoryName(PelvaVia.Globale.PercorsoFENLEVEL.Replace('\\', Path.DirectorySeparatorChar));
                     return Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
                 }
                 return _percorsoFENLEVEL;
