@@ -118,7 +118,7 @@ CREATE TABLE OutgoingEmail (
     [From]          TEXT COLLATE NOCASE,
     [To]            TEXT COLLATE NOCASE,
     [Date]          DOUBLE NOT NULL DEFAULT (julianday('now', 'localtime') - 2415018.5),
-    LastError       TEXT NOT NULL DEFAULT '',
+    LastError       TEXT DEFAULT '',
     EmailType       INT NOT NULL DEFAULT 0
 );
 
