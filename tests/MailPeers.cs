@@ -18,7 +18,7 @@ public abstract class MailPeer : IDisposable
         new Thread(() =>
         {
             try { while (true) { TcpClient c = listener.AcceptTcpClient(); new Thread(() => Serve(c)) { IsBackground = true }.Start(); } }
-            catch (SocketException) { }
+            catch (Exception) { } // the listener stopped (mono may throw other than SocketException)
         }) { IsBackground = true }.Start();
     }
 
@@ -29,7 +29,8 @@ public abstract class MailPeer : IDisposable
         {
             StreamReader r = new StreamReader(s, Encoding.ASCII);
             StreamWriter w = new StreamWriter(s, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
-            try { Session(r, w); } catch (IOException) { }
+            // Any fault ends this session only: an exception left on a peer thread would end the test run.
+            try { Session(r, w); } catch (Exception) { }
         }
     }
 
@@ -80,7 +81,8 @@ public class Pop3Peer : MailPeer
                 else if (cmd == "RETR")
                 {
                     w.WriteLine("+OK");
-                    foreach (string l in Messages[n - 1].Replace("\r\n", "\n").Split('\n')) w.WriteLine(l.StartsWith(".") ? "." + l : l);
+                    // The message's own last line break is the terminator's, not an extra empty line.
+                    foreach (string l in Messages[n - 1].Replace("\r\n", "\n").TrimEnd('\n').Split('\n')) w.WriteLine(l.StartsWith(".") ? "." + l : l);
                     w.WriteLine(".");
                 }
                 else if (cmd == "DELE") { deleted.Add(n); w.WriteLine("+OK"); }
@@ -108,13 +110,14 @@ public class SmtpPeer : MailPeer
             if (cmd == "EHLO") { w.WriteLine("250-provider"); w.WriteLine("250 AUTH PLAIN LOGIN"); }
             else if (cmd == "HELO") w.WriteLine("250 provider");
             else if (cmd == "AUTH") w.WriteLine("235 ok");
-            else if (cmd == "MAIL") { mail.From = line.Substring(10).Trim('<', '>', ' '); w.WriteLine("250 ok"); }
-            else if (cmd == "RCPT") { mail.To.Add(line.Substring(8).Trim('<', '>', ' ')); w.WriteLine("250 ok"); }
+            else if (cmd == "MAIL") { mail.From = Address(line); w.WriteLine("250 ok"); }
+            else if (cmd == "RCPT") { mail.To.Add(Address(line)); w.WriteLine("250 ok"); }
             else if (cmd == "DATA")
             {
                 w.WriteLine("354 go on");
                 StringBuilder sb = new StringBuilder();
-                while ((line = r.ReadLine()) != ".") sb.Append(line.StartsWith("..") ? line.Substring(1) : line).Append("\r\n");
+                while ((line = r.ReadLine()) != null && line != ".") sb.Append(line.StartsWith("..") ? line.Substring(1) : line).Append("\r\n");
+                if (line == null) return; // cut off before the end of the data: nothing received
                 mail.Data = sb.ToString();
                 lock (Mails) Mails.Add(mail);
                 mail = new Received();
@@ -123,5 +126,13 @@ public class SmtpPeer : MailPeer
             else if (cmd == "QUIT") { w.WriteLine("221 bye"); return; }
             else w.WriteLine("250 ok");
         }
+    }
+
+    // The address of "MAIL FROM:<a@b> SIZE=.." or "RCPT TO: <a@b>", without the parameters after it.
+    private static string Address(string line)
+    {
+        string arg = line.Substring(line.IndexOf(':') + 1).Trim();
+        int lt = arg.IndexOf('<'), gt = arg.IndexOf('>');
+        return lt >= 0 && gt > lt ? arg.Substring(lt + 1, gt - lt - 1) : arg.Split(' ')[0];
     }
 }
