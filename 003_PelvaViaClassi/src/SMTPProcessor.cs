@@ -263,7 +263,7 @@ namespace PelvaVia.Classi
                 cprov = cprov.Replace(">", "");
                 cprov = cprov.Replace("<", "");
 
-                if (rcpt.IndexOf(cprov) >= 0)
+                if (string.Equals(rcpt.Trim(), cprov.Trim(), StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }
