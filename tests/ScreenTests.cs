@@ -154,12 +154,17 @@ public class ScreenTests : IDisposable
 
         Assert.Equal(new[] { "Certify selected sender(s)?", "Certified_Senders_InsMod" }, seen);
         string file = (string)Scalar("select Filename from Certificate");
-        Assert.True(File.Exists(Path.Combine(dir, "CERTIFICATE", file + ".BMP")));
+        string path = Path.Combine(dir, "CERTIFICATE", file + ".BMP");
+        // The file carries its code as the server checks it (Funzioni.isCertificato, TSRServer).
+        Assert.True(Funzioni.isCertificato(path, file + ".BMP"));
         Assert.Equal(Scalar("select Certificate_ID from Certificate"), Scalar("select Certificate_ID from CertifiedSenders where ExtendedAddress = 'bob@far.test' and Active"));
         SmtpPeer.Received mail = smtp.Mails.Single();
         Assert.Equal(new[] { "bob@far.test" }, mail.To);
         Assert.Equal("me@mine.test", mail.From);
-        Assert.Contains(file + ".BMP", mail.Data);
+        MimeKit.MimePart att = MimeKit.MimeMessage.Load(new MemoryStream(System.Text.Encoding.ASCII.GetBytes(mail.Data))).Attachments.OfType<MimeKit.MimePart>().Single(a => a.FileName == file + ".BMP");
+        MemoryStream bytes = new MemoryStream();
+        att.Content.DecodeTo(bytes);
+        Assert.Equal(File.ReadAllBytes(path), bytes.ToArray());
         Assert.Equal(0L, Scalar("select count(*) from Senders"));
         Assert.Empty(grid.Rows);
     }
