@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using PelvaVia.Classi;
-using PelvaVia.Forms;
 
 namespace FENLEVEL.Forms
 {
