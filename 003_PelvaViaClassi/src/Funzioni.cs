@@ -461,7 +461,7 @@ namespace PelvaVia.Classi
             string filekey, cript;
 
             me1torna.LoadImage(nomefile);
-            FileDir.GetCertificato(nomefileSenzaDir);
+            FileDir.GetCertificato(nomefileSenzaDir.Substring(0, nomefileSenzaDir.Length - 4));
 
             dateFromCert = DateTime.FromOADate(FileDir.filedata);
 
