@@ -415,13 +415,14 @@ namespace PelvaVia.Classi.Oggetti
         }
 
         /// <summary>
-        /// Selects rows whose Action differs from Waiting, that is Processed or Accept. Returns an
-        /// empty table, never null, on no rows or error.
+        /// Selects rows whose Action differs from Processed, that is Waiting or Accept: the server
+        /// releases Accept at once and Waiting after Globale.WaitDays. Returns an empty table,
+        /// never null, on no rows or error.
         /// </summary>
         public static System.Data.DataTable GetAllWaitingMailNotProcessed()
         {
             VELMERIXDb d = new VELMERIXDb();
-            string sql = "SELECT * FROM WaitingEmail WHERE [Action] <> " + ((int)ActionType.Waiting).ToString();
+            string sql = "SELECT * FROM WaitingEmail WHERE [Action] <> " + ((int)ActionType.Processed).ToString();
             System.Data.DataSet ds = new System.Data.DataSet("result");
 
             try
