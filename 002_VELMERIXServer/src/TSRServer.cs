@@ -399,6 +399,7 @@ namespace VELMERIX_Server
                                 sendSpam = false;
 
                                 Temp = this.ProcessEmail(msg, nomefile, nomefilecompleto, false, -1, ref MessaggiSpam, sendSpam, Postino, popdl.recipient);
+                                msg.Save(nomefilecompleto);
                             }
 
                             FileStream FS = System.IO.File.Open(nomefilecompleto, FileMode.Open);
