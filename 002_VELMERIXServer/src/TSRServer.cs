@@ -921,6 +921,7 @@ namespace VELMERIX_Server
                                     Blocked = true;
                                     aSndr.attempts++;
                                     aSndr.UpdateMittente();
+                                    VELMERIXReplyMessage(msg, Funzioni.TypeEmail.BLOCCATO, mailbox);
                                     break;
                             }
                         }
