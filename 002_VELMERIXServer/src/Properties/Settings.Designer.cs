@@ -15,7 +15,7 @@ namespace VELMERIX_Server.Properties {
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("System.Data.OleDb")]
+        [global::System.Configuration.DefaultSettingValueAttribute("PelvaVia.AccessDb")]
         public string ProviderName {
             get {
                 return ((string)(this["ProviderName"]));
