@@ -17,8 +17,10 @@ namespace VELMERIX_Server
 
         private void _server_OnDispose(object sender, EventArgs e)
         {
-            // TSRServer stops itself when VELMERIX is gone or the current state is empty.
-            this.ExitThread();
+            // TSRServer stops itself when VELMERIX is gone or the current state is empty. This runs on
+            // its timer's thread: ExitThread would end only that thread's loop under mono, Exit
+            // ends the program's.
+            Application.Exit();
         }
     }
 }
