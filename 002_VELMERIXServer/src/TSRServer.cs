@@ -399,6 +399,7 @@ namespace VELMERIX_Server
                                 sendSpam = false;
 
                                 Temp = this.ProcessEmail(msg, nomefile, nomefilecompleto, false, -1, ref MessaggiSpam, sendSpam, Postino, popdl.recipient);
+                                msg.Save(nomefilecompleto);
                             }
 
                             FileStream FS = System.IO.File.Open(nomefilecompleto, FileMode.Open);
@@ -920,6 +921,7 @@ namespace VELMERIX_Server
                                     Blocked = true;
                                     aSndr.attempts++;
                                     aSndr.UpdateMittente();
+                                    VELMERIXReplyMessage(msg, Funzioni.TypeEmail.BLOCCATO, mailbox);
                                     break;
                             }
                         }
