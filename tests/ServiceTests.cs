@@ -136,7 +136,7 @@ public class ServiceTests
     public void LocalServiceKeepsTheMailAndItsErrorWhenProviderIsDown()
     {
         string dir = TestEnv.NewFolder();
-        Account("mario@example.com", FreePort()); // nothing listens there
+        Account("mario@example.com", 1); // nothing listens on port 1
         CSMSMTPServer server = SendLocally("anna@example.org", "anna@example.org");
         try { Until(() => Cls_OutgoingMail.GetTableError().Rows.Count == 1); }
         finally { server.Stop(); }
