@@ -1,0 +1,339 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Microsoft.Win32;
+using PelvaVia;
+using PelvaVia.Classi;
+using PelvaVia.Classi.Oggetti;
+using VELMERIX;
+using VELMERIX.Engine;
+using Xunit;
+using MailMessage = Rebex.Mail.MailMessage;
+
+// VELMERIX as the mail client and the user meet it: the start, the local POP3 service over the
+// container VELMERIX_Server fills, the local SMTP service, and the engine's start and stop.
+public class EngineTests : IDisposable
+{
+    const string User = "anna@example.test", Pass = "secret";
+    readonly string dir = TestEnv.NewFolder();
+    readonly List<Action> cleanup = new List<Action>();
+
+    public EngineTests()
+    {
+        Globale.Pop3Srv = FreePort();
+        VELMERIXErrori.ClearList();
+    }
+
+    public void Dispose()
+    {
+        foreach (Action a in cleanup) try { a(); } catch (Exception) { }
+        // Connect starts VELMERIX_Server.exe from the test folder: end the copies started here.
+        foreach (Process p in Process.GetProcesses())
+            try { if (File.ReadAllText("/proc/" + p.Id + "/cmdline").Contains(dir)) p.Kill(); } catch (Exception) { }
+    }
+
+    // ---- the jobs ----
+
+    [Fact]
+    public void Start_WithStartupArgument_StaysInTrayWithEngineListening()
+    {
+        CopyServer();
+        int smtp = FreePort();
+        // SplashScreen reads the settings from the registry, the folder from the executable's path
+        // unless PercorsoVELMERIX is set there: set the program's own values for the time of the start.
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey("Software\\Certified Security Email sl\\VELMERIX"))
+        {
+            var old = new[] { "PercorsoVELMERIX", "Pop3Server", "SMTPServer" }.ToDictionary(n => n, n => key.GetValue(n));
+            key.SetValue("PercorsoVELMERIX", dir); key.SetValue("Pop3Server", Globale.Pop3Srv.ToString()); key.SetValue("SMTPServer", smtp.ToString());
+            MyAppContext app;
+            try { app = new MyAppContext(new[] { "startup" }); }
+            finally { foreach (var kv in old) if (kv.Value == null) key.DeleteValue(kv.Key, false); else key.SetValue(kv.Key, kv.Value); }
+            cleanup.Add(() => { app.velmerixEngine.Disconnect(); app.SMTPServer.Stop(); app.trayIcon.Dispose(); app.mdiMain.Dispose(); });
+
+            Assert.True(app.trayIcon.Visible);
+            Assert.False(app.mdiMain.Visible);
+            Assert.True(app.velmerixEngine.p3Active);
+            Assert.StartsWith("+OK", new Pop3Client().Greeting);
+            Assert.Equal("NO-SPAM", CurrentState());
+            Assert.True(Connects(smtp));
+        }
+    }
+
+    [Fact]
+    public void Pop3_ClientReadsAndDeletesTheContainerMail_AndGetsLaterDownloadsAtNextLogin()
+    {
+        Account(User, new Pop3Peer(User, Pass), true);
+        byte[] first = Downloaded(User, "first");
+        Engine();
+
+        Pop3Client c = new Pop3Client().Login(User, Pass);
+        Assert.Equal("+OK 1 " + first.Length, c.Cmd("STAT"));
+        Assert.Equal(new[] { "1 " + first.Length }, c.Lines("LIST"));
+        Assert.Equal(first, c.Retr(1));
+        Assert.StartsWith("+OK", c.Cmd("DELE 1"));
+        Assert.StartsWith("+OK", c.Cmd("QUIT"));
+        Assert.Equal(0, Cls_MailContainer.SelectAll("127.0.0.1", User).Rows.Count);
+
+        byte[] second = Downloaded(User, "second");
+        c = new Pop3Client().Login(User, Pass);
+        Assert.Equal("+OK 1 " + second.Length, c.Cmd("STAT"));
+        Assert.Equal(second, c.Retr(1));
+    }
+
+    [Fact]
+    public void Smtp_MailSentThroughVELMERIXReachesTheProvider()
+    {
+        var provider = new SmtpPeer();
+        cleanup.Add(provider.Dispose);
+        Globale.SMTPSrv = FreePort();
+        Globale.SMTP_Host = "127.0.0.1";
+        Globale.SMTP_Port = provider.Port.ToString();
+        var smtp = new CSMSMTPServer();
+        Assert.True(smtp.Start());
+        cleanup.Add(smtp.Stop);
+
+        using (var tcp = new TcpClient("127.0.0.1", Globale.SMTPSrv) { ReceiveTimeout = 10000 })
+        {
+            var r = new StreamReader(tcp.GetStream(), Encoding.ASCII);
+            var w = new StreamWriter(tcp.GetStream(), Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
+            Assert.StartsWith("220", r.ReadLine());
+            foreach (string line in new[] { "HELO client", "MAIL FROM:<" + User + ">", "RCPT TO:<bob@example.test>", "DATA" })
+            { w.WriteLine(line); Assert.Matches("^[23]", r.ReadLine()); }
+            w.WriteLine("From: " + User + "\r\nTo: bob@example.test\r\nSubject: hello bob\r\n\r\nsee you\r\n.");
+            Assert.StartsWith("250", r.ReadLine());
+            w.WriteLine("QUIT");
+            r.ReadLine();
+        }
+
+        SmtpPeer.Received got = null;
+        for (int i = 0; i < 300 && got == null; i++) { lock (provider.Mails) got = provider.Mails.FirstOrDefault(); Thread.Sleep(100); }
+        Assert.NotNull(got);
+        Assert.Equal(User, got.From);
+        Assert.Equal(new[] { "bob@example.test" }, got.To);
+        Assert.Contains("Subject: hello bob", got.Data);
+        Assert.Contains("see you", got.Data);
+    }
+
+    [Fact]
+    public void StartAndStop_ChangeTheCurrentStateAndThePop3Listener()
+    {
+        VELMERIXMotore engine = Engine();
+        Assert.Equal("NO-SPAM", CurrentState());
+        Assert.True(Connects(Globale.Pop3Srv));
+
+        Assert.Equal("", engine.Connect(false));
+        Assert.Equal("SPAM", CurrentState());
+        Assert.False(engine.noSpamActive);
+
+        Assert.Equal("", engine.Disconnect());
+        Assert.False(engine.p3Active);
+        Assert.False(Connects(Globale.Pop3Srv));
+
+        Assert.Equal("", engine.Connect(true));
+        Assert.True(Connects(Globale.Pop3Srv));
+    }
+
+    // ---- the branches they rest on ----
+
+    [Fact]
+    public void Pop3_WrongPasswordIsRefused()
+    {
+        Account(User, new Pop3Peer(User, Pass), true);
+        Engine();
+        var c = new Pop3Client();
+        c.Cmd("USER " + User);
+        Assert.StartsWith("-ERR", c.Cmd("PASS wrong"));
+    }
+
+    [Fact]
+    public void Pop3_AddressWithoutPop3ServerGetsTheConfigurationNotice()
+    {
+        Engine();
+        Pop3Client c = new Pop3Client().Login("new@example.test", "any");
+        Assert.StartsWith("+OK 1 ", c.Cmd("STAT"));
+        string notice = Encoding.ASCII.GetString(c.Retr(1));
+        Assert.Contains("Subject: VELMERIX ADMIN - POP3 MESSAGE", notice);
+        Assert.Contains("not configured or is not registered", notice);
+    }
+
+    [Fact]
+    public void Pop3_ReportMailboxGetsTheReport()
+    {
+        Account(User, new Pop3Peer(User, Pass), true);
+        Globale.ReportMail = User;
+        VELMERIXErrori.AddErrore("Cant send the queued mail", 13);
+        Engine();
+        Pop3Client c = new Pop3Client().Login(User, Pass);
+        string report = Encoding.ASCII.GetString(c.Retr(1));
+        Assert.Contains("Subject: VELMERIX ADMIN - REPORT MESSAGE", report);
+        Assert.Contains("(13) Cant send the queued mail", report);
+    }
+
+    [Fact]
+    public void Pop3_MailboxWithUnsentMailGetsTheUnsentNotice()
+    {
+        Account(User, new Pop3Peer(User, Pass), true);
+        // Queued as the SMTP service queues a client's mail: a file in OUTSMTP and its OutgoingEmail row.
+        MailMessage queued = Message(User, "bob@example.test", "still here");
+        Funzioni.Local_SendMail(queued, Funzioni.TypeEmail.CSMNORMAL);
+        Engine();
+        Pop3Client c = new Pop3Client().Login(User, Pass);
+        string notice = Encoding.ASCII.GetString(c.Retr(1));
+        Assert.Contains("Subject: VELMERIX ADMIN - UNSENT E-MAIL MESSAGE", notice);
+        Assert.Contains("Subject: still here.", notice);
+    }
+
+    [Fact]
+    public void Connect_WithoutVELMERIXServerBesideIt_ReturnsTheErrorAndDoesNotListen()
+    {
+        var engine = new VELMERIXMotore(null);
+        cleanup.Add(() => engine.Disconnect());
+        Assert.NotEqual("", engine.Connect(true));
+        Assert.False(engine.p3Active);
+    }
+
+    // ---- setup ----
+
+    static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    static bool Connects(int port)
+    {
+        try { using (new TcpClient("127.0.0.1", port)) return true; } catch (SocketException) { return false; }
+    }
+
+    static string CurrentState()
+    {
+        DataTable t = Cls_CurrentState.SelectAll();
+        return t.Rows.Count == 1 ? t.Rows[0][0].ToString() : t.Rows.Count + " rows";
+    }
+
+    // Connect starts VELMERIX_Server.exe from the program's folder: the test folder gets a copy of the build.
+    void CopyServer()
+    {
+        string bin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin");
+        foreach (string f in Directory.GetFiles(bin, "*.dll").Concat(Directory.GetFiles(bin, "VELMERIX_Server.exe*")))
+            File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+    }
+
+    // The engine as SplashScreen starts it, with spam control.
+    VELMERIXMotore Engine()
+    {
+        CopyServer();
+        var engine = new VELMERIXMotore(null);
+        cleanup.Add(() => engine.Disconnect());
+        Assert.Equal("", engine.Connect(true));
+        return engine;
+    }
+
+    // An account as the settings window saves it, its POP3 server the provider.
+    void Account(string address, Pop3Peer provider, bool registered)
+    {
+        cleanup.Add(provider.Dispose);
+        Cls_MyeMail.CreateNewEmail(address);
+        var myem = new Cls_MyeMail();
+        Assert.True(myem.getEmail(address));
+        myem.pop3server = "127.0.0.1";
+        myem.port = provider.Port;
+        myem.username = address;
+        Assert.Equal(1, myem.UpdateMyeMailData());
+        if (registered) myem.UpdateMyeMailRegister(true);
+    }
+
+    static MailMessage Message(string from, string to, string subject)
+    {
+        var m = new MailMessage();
+        m.From.Add(new Rebex.Mime.Headers.MailAddress(from));
+        m.To.Add(new Rebex.Mime.Headers.MailAddress(to));
+        m.Subject = subject;
+        m.BodyText = "Hello.\r\n.leading dot\r\nBye.";
+        return m;
+    }
+
+    // A mail VELMERIX_Server downloaded for the mailbox, put in the container as it does; returns its bytes.
+    static byte[] Downloaded(string mailbox, string subject)
+    {
+        var mc = new Cls_MailContainer();
+        mc.emaildata = Message("carl@example.test", mailbox, subject);
+        mc.isbackup = true;
+        mc.popmessageid = "<" + Guid.NewGuid() + ">";
+        mc.popserver = "127.0.0.1";
+        mc.userid = mailbox;
+        Assert.Equal(1, mc.InsertMailContainer());
+        var ms = new MemoryStream();
+        mc.emaildata.Save(ms);
+        return ms.ToArray();
+    }
+
+    // The mail client: POP3 over TCP on 127.0.0.1:Globale.Pop3Srv, every read bounded.
+    class Pop3Client
+    {
+        readonly NetworkStream s;
+        public readonly string Greeting;
+
+        public Pop3Client()
+        {
+            var tcp = new TcpClient("127.0.0.1", Globale.Pop3Srv) { ReceiveTimeout = 20000 };
+            s = tcp.GetStream();
+            Greeting = Line();
+        }
+
+        public Pop3Client Login(string user, string pass)
+        {
+            Assert.StartsWith("+OK", Cmd("USER " + user));
+            Assert.StartsWith("+OK", Cmd("PASS " + pass));
+            return this;
+        }
+
+        byte[] RawLine()
+        {
+            var b = new List<byte>();
+            int c;
+            while ((c = s.ReadByte()) >= 0) { b.Add((byte)c); if (c == '\n') break; }
+            return b.ToArray();
+        }
+
+        string Line() { return Encoding.ASCII.GetString(RawLine()).TrimEnd('\r', '\n'); }
+
+        public string Cmd(string line)
+        {
+            byte[] b = Encoding.ASCII.GetBytes(line + "\r\n");
+            s.Write(b, 0, b.Length);
+            return Line();
+        }
+
+        public List<string> Lines(string cmd)
+        {
+            Assert.StartsWith("+OK", Cmd(cmd));
+            var lines = new List<string>();
+            for (string l = Line(); l != "."; l = Line()) lines.Add(l);
+            return lines;
+        }
+
+        // The message as sent, dot-stuffing undone: the bytes between the +OK line and ".".
+        public byte[] Retr(int n)
+        {
+            Assert.StartsWith("+OK", Cmd("RETR " + n));
+            var msg = new List<byte>();
+            for (byte[] l = RawLine(); Encoding.ASCII.GetString(l) != ".\r\n"; l = RawLine())
+            {
+                Assert.NotEmpty(l);
+                msg.AddRange(l.Length > 1 && l[0] == '.' ? l.Skip(1) : l);
+            }
+            return msg.ToArray();
+        }
+    }
+}
