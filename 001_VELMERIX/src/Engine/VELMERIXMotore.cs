@@ -489,7 +489,8 @@ if (_mail.nobackup == false)
 
             Mail = Cls_DownloadMail.SelectDownloadMail(DownMessageNr, myem.pop3server, e.UserName, out OriginalAMsgNo);
             Mail.emaildata.Save(MessaggioEmail);
-            RIsposta = MessaggioEmail.GetBuffer();
+            // ToArray, not GetBuffer: the buffer's unused capacity reached the client as trailing zero bytes.
+            RIsposta = MessaggioEmail.ToArray();
 
             string Msg;
             System.Text.Encoding EncodeUTF8 = System.Text.Encoding.GetEncoding("us-ascii");
