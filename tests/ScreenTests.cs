@@ -126,8 +126,8 @@ public class ScreenTests : IDisposable
         Assert.Equal(new[] { "ParametriFrm", "Account saved", "ParametriFrm" }, seen);
         Cls_MyeMail acc = new Cls_MyeMail();
         Assert.True(acc.getEmail("anna@mine.test"));
-        Assert.Equal(new object[] { "TRIAL", "pop.mine.test", 995, true, "anna", "smtp.mine.test", 587, true, "anna.s", "secret", "Explicit", "Login", false },
-            new object[] { acc.contracttype, acc.pop3server, acc.port, acc.useSSL, acc.username, acc.smtpserver, acc.smtpport, acc.smtpssl, acc.smtpusername, acc.smtppassword, acc.smtpsecurity, acc.smtpauthentication, acc.backupdata });
+        Assert.Equal(new object[] { "TRIAL", "pop.mine.test", 995, true, "anna", "smtp.mine.test", 587, true, "anna.s", "secret", "Explicit", "Login", false, true },
+            new object[] { acc.contracttype, acc.pop3server, acc.port, acc.useSSL, acc.username, acc.smtpserver, acc.smtpport, acc.smtpssl, acc.smtpusername, acc.smtppassword, acc.smtpsecurity, acc.smtpauthentication, acc.backupdata, acc.registered });
     }
 
     [Fact]

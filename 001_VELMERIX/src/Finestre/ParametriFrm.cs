@@ -167,7 +167,8 @@ namespace VELMERIX.Finestre
             myem.smtpsecurity = cmbSecurity.Text;
             myem.smtpauthentication = cmbAuthentication.Text;
             myem.backupdata = chkBackup.Checked;
-            if (myem.UpdateMyeMailData() <= 0)
+            // The POP3 service serves only registered accounts; its notice sends the user here.
+            if (myem.UpdateMyeMailData() <= 0 || myem.UpdateMyeMailRegister(true) <= 0)
             {
                 MessageBox.Show("Can't save the account", "Error");
                 return;
