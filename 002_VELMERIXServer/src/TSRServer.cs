@@ -118,7 +118,9 @@ namespace VELMERIX_Server
 
         private bool VELMERIX_isAlreadyOpen()
         {
-            Process[] processi = Process.GetProcessesByName("VELMERIX");
+            // Started by VELMERIX under mono, this process bears the runtime's name, VELMERIX's too:
+            // it is not VELMERIX.
+            Process[] processi = Array.FindAll(Process.GetProcessesByName("VELMERIX"), p => p.Id != Process.GetCurrentProcess().Id);
 
 
             if (processi.GetUpperBound(0) >= 0)
