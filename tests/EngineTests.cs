@@ -63,6 +63,14 @@ public class EngineTests : IDisposable
             Assert.StartsWith("+OK", new Pop3Client().Greeting);
             Assert.Equal("NO-SPAM", CurrentState());
             Assert.True(Connects(smtp));
+
+            // Closing the main window ends VELMERIX: services stopped, state removed, status log written.
+            app.mdiMain.Show();
+            app.mdiMain.Close();
+            Assert.False(app.velmerixEngine.p3Active);
+            Assert.False(Connects(smtp));
+            Assert.Equal("0 rows", CurrentState());
+            Assert.NotEmpty(Directory.GetFiles(Path.Combine(dir, "TEMP"), "Status_*.log"));
         }
     }
 
