@@ -160,7 +160,7 @@ public class ServerTests : IDisposable
     }
 
     [Fact]
-    public void BlockedSenderMailIsDroppedAndAnsweredBlocked()
+    public void BlockedSenderMailIsDroppedWithoutReply()
     {
         new Cls_Sender { sender_id = 5, emailfrom = "pest@unknown.test", emailto = Account, status = "BLOCKED" }.InsertMittente();
         Deliver(Mail("pest@unknown.test", "Again"));
@@ -169,9 +169,7 @@ public class ServerTests : IDisposable
 
         Assert.Empty(Container());
         Assert.Empty(provider.Messages);
-        DataRow reply = Assert.Single(Outgoing(Funzioni.TypeEmail.BLOCCATO).Rows.Cast<DataRow>());
-        Assert.Equal("pest@unknown.test", reply["To"]);
-        Assert.Contains("Your message was not delivered", OutFile(reply));
+        Assert.Empty(Outgoing(Funzioni.TypeEmail.BLOCCATO).Rows);
         Assert.Empty(Outgoing(Funzioni.TypeEmail.RISERVATO).Rows);
     }
 

@@ -120,7 +120,8 @@ namespace VELMERIX_Server
         {
             // Started by VELMERIX under mono, this process bears the runtime's name, VELMERIX's too:
             // it is not VELMERIX.
-            Process[] processi = Array.FindAll(Process.GetProcessesByName("VELMERIX"), p => p.Id != Process.GetCurrentProcess().Id);
+            int questo = Process.GetCurrentProcess().Id;
+            Process[] processi = Array.FindAll(Process.GetProcessesByName("VELMERIX"), p => p.Id != questo);
 
 
             if (processi.GetUpperBound(0) >= 0)
@@ -923,7 +924,6 @@ namespace VELMERIX_Server
                                     Blocked = true;
                                     aSndr.attempts++;
                                     aSndr.UpdateMittente();
-                                    VELMERIXReplyMessage(msg, Funzioni.TypeEmail.BLOCCATO, mailbox);
                                     break;
                             }
                         }

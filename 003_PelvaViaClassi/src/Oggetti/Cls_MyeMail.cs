@@ -235,8 +235,8 @@ namespace PelvaVia.Classi.Oggetti
 			DateTime myDate;
 			int k = Convert.ToInt32(idate.Substring(0,2));
 			
-			// Read back in the fixed form ConvertToString writes, whatever the machine's culture.
-			myDate = DateTime.ParseExact( Funzioni.deCrypta(idate.Substring(2), k), "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture );
+			// Read back in the form ConvertToString writes: day first, whatever the culture's order.
+			myDate = DateTime.ParseExact( Funzioni.deCrypta(idate.Substring(2), k), "dd/MM/yyyy", System.Globalization.CultureInfo.CurrentCulture );
 			return myDate.ToOADate();
 		}
 		
