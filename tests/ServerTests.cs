@@ -180,7 +180,7 @@ public class ServerTests : IDisposable
         cert.InsertCertificato();
         cert.GeneraCertificato(Path.Combine(dir, "CERTIFICATE"));
         cert.UpdateCertificato();
-        new Cls_CertifiedSender { certifiedsender_id = 1, certificate_id = cert.certificate_id, address = "luca", domain = "partner.test", extendedaddress = "luca@partner.test", active = true }.InsertMittenteAttendibile();
+        new Cls_CertifiedSender { certifiedsender_id = 7, certificate_id = cert.certificate_id, address = "luca", domain = "partner.test", extendedaddress = "luca@partner.test", active = true }.InsertMittenteAttendibile();
         MailMessage with = Mail("luca@partner.test", "Signed");
         with.Attachments.Add(new Attachment(Path.Combine(dir, "CERTIFICATE", cert.filename + ".BMP")));
         Deliver(with, Mail("luca@partner.test", "Unsigned"));

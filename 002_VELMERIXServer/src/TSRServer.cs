@@ -869,7 +869,10 @@ namespace VELMERIX_Server
                     {
                         #region Cerca mittenti attendibili
 
-                        if (ConfrontaCertificati(nCertif, ref msg))
+                        // nCertif is the certified sender; what is compared is its certificate.
+                        Cls_CertifiedSender mittAtt = new Cls_CertifiedSender();
+                        mittAtt.SelectMittenteAttendibile(nCertif);
+                        if (ConfrontaCertificati(mittAtt.certificate_id, ref msg))
                         {
                             tipoTec = TipoMessaggioTecnico.isCertified;
                             Funzioni.AddVELMERIXHeader(ref msg, "X-VELMERIX-MessageType", "certified");
