@@ -57,13 +57,11 @@ public class FenlevelTests
     }
 
     [Fact]
-    public void Dbx_ReadsCountSubjectAndMessage()
+    public void Dbx_ReadsCountAndMessage()
     {
         string lungo = "Subject: Due\r\n\r\n" + new string('x', 700) + "\r\n";
         string file = WriteDbx(new[] { "Uno", "<1@example.com>", "Subject: Uno\r\n\r\nciao\r\n" }, new[] { "Due", "<2@example.com>", lungo });
         Assert.Equal(2, Dbx.Count(file));
-        Assert.Equal("Due", Dbx.GetSubject(1, file));
-        Assert.Equal("<1@example.com>", Dbx.GetMessageId(0, file));
         Assert.Equal(lungo, Dbx.GetMessage(1, file));
     }
 

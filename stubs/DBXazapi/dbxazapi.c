@@ -1,7 +1,7 @@
-/* Stand-in for DBXazapi.dll, the native Outlook Express reader (not to be had here): the functions
- * 005_DBXanalyzer/src/Dbx.cs declares, over Outlook Express 5/6 message .dbx files, written from the
- * publicly described format. The build compiles it with gcc into bin/libDBXazapi.so and
- * DBXanalyzer.dll.config maps DBXazapi.dll to it.
+/* Stand-in for DBXazapi.dll, the native Outlook Express reader (not to be had here): of the functions
+ * 005_DBXanalyzer/src/Dbx.cs declares, the two the programs call (DBX_Count, DBX_GetMessage), over
+ * Outlook Express 5/6 message .dbx files, written from the publicly described format. The build
+ * compiles it with gcc into bin/libDBXazapi.so and DBXanalyzer.dll.config maps DBXazapi.dll to it.
  *
  * - File header (0x24C4 bytes): signature CF AD 12 FE C5 FD 74 6F, the message count at 0xC4, the
  *   file offset of the root node of the message index tree at 0xE4.
@@ -11,32 +11,20 @@
  *   after it.
  * - Message info: 0x00 self, 0x04 length after its 12-byte header, 0x0A (byte) number of fields,
  *   then fields of 4 bytes from 0x0C: byte 0 the field id, high bit set when the other 3 bytes are
- *   the value itself, else they are the value's offset after the field table. Fields read here:
- *   0x04 message data offset, 0x07 message id, 0x08 subject, 0x12 received time (FILETIME).
+ *   the value itself, else they are the value's offset after the field table. Field read here:
+ *   0x04 message data offset.
  * - Message data: chunks of 0x210 bytes: 0x00 self, 0x04 size (0x200), 0x08 length used, 0x0C next
  *   chunk (0 = last), then 0x200 bytes of data.
  *
- * Text comes back as Dbx.cs reads it: with a NULL buffer a function returns the size the text needs
- * (NUL included), with a buffer it fills at most nMsgLen bytes. When there is no text (no file, no
- * message at the index) it returns 0 and DBX_LastError tells why. */
+ * The message comes back as Dbx.cs reads it: with a NULL buffer DBX_GetMessage returns the size the
+ * text needs (NUL included), with a buffer it fills at most nMsgLen bytes. When there is no text (no
+ * file, no message at the index) it returns 0. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <stdint.h>
-#include <time.h>
 
 #define F_DATA 0x04
-#define F_MSGID 0x07
-#define F_SUBJECT 0x08
-#define F_RECEIVED 0x12
-
-static const char *errors[] = { "No error", "Cannot open the file", "Not an Outlook Express message file", "No message at this index" };
-static char lasterr[512] = "";
-
-static void fail(int code, const char *fname)
-{
-    snprintf(lasterr, sizeof lasterr, "%s: %s", errors[code], fname ? fname : "");
-}
 
 static uint32_t rd32(FILE *f, long off)
 {
@@ -55,8 +43,8 @@ static int rd8(FILE *f, long off)
 static FILE *open_dbx(const char *fname)
 {
     FILE *f = fopen(fname, "rb");
-    if (!f) { fail(1, fname); return NULL; }
-    if (rd32(f, 0) != 0xFE12ADCF || rd32(f, 4) != 0x6F74FDC5) { fclose(f); fail(2, fname); return NULL; }
+    if (!f) return NULL;
+    if (rd32(f, 0) != 0xFE12ADCF || rd32(f, 4) != 0x6F74FDC5) { fclose(f); return NULL; }
     return f;
 }
 
@@ -95,38 +83,6 @@ static int field(FILE *f, uint32_t info, int id, uint32_t *val, long *pos)
     return 0;
 }
 
-static char *read_string(FILE *f, uint32_t info, int id)
-{
-    uint32_t val;
-    long pos;
-    long end = info + 0x0C + rd32(f, info + 4);
-    if (!field(f, info, id, &val, &pos) || pos == 0 || pos >= end) return strdup("");
-    size_t max = end - pos, len = 0;
-    char *s = malloc(max + 1);
-    fseek(f, pos, SEEK_SET);
-    for (int c; len < max && (c = fgetc(f)) != EOF && c != 0; ) s[len++] = (char)c;
-    s[len] = 0;
-    return s;
-}
-
-/* The received time as YYYYMMDDHHMMSSmmm (UTC). */
-static char *read_time(FILE *f, uint32_t info)
-{
-    uint32_t val;
-    long pos;
-    char *s = calloc(80, 1);
-    if (!field(f, info, F_RECEIVED, &val, &pos) || pos == 0) return s;
-    uint64_t ft = rd32(f, pos) | (uint64_t)rd32(f, pos + 4) << 32;
-    if (ft < 116444736000000000ULL) return s;
-    uint64_t ms = (ft - 116444736000000000ULL) / 10000;
-    time_t t = (time_t)(ms / 1000);
-    struct tm tm;
-    gmtime_r(&t, &tm);
-    snprintf(s, 80, "%04d%02d%02d%02d%02d%02d%03d", tm.tm_year + 1900, tm.tm_mon + 1, tm.tm_mday,
-             tm.tm_hour, tm.tm_min, tm.tm_sec, (int)(ms % 1000));
-    return s;
-}
-
 static char *read_message(FILE *f, uint32_t info)
 {
     uint32_t chunk;
@@ -160,49 +116,6 @@ static int give(char *buf, int len, char *text)
     return need;
 }
 
-/* One text of message index: the info field id, F_RECEIVED as a time, F_DATA the message itself. */
-static char *message_text(int index, const char *fname, int id)
-{
-    FILE *f = open_dbx(fname);
-    if (!f) return NULL;
-    char *s = NULL;
-    uint32_t info = index < (int)rd32(f, 0xC4) ? info_at(f, index) : 0;
-    if (!info) fail(3, fname);
-    else if (id == F_RECEIVED) s = read_time(f, info);
-    else if (id == F_DATA) s = read_message(f, info);
-    else s = read_string(f, info, id);
-    fclose(f);
-    return s;
-}
-
-/* The index of the newest message, its time in *when (or NULL); -1 if none. */
-static int newest(const char *fname, char **when)
-{
-    FILE *f = open_dbx(fname);
-    int best = -1;
-    char *max = NULL;
-    if (!f) return -1;
-    for (int i = 0, n = (int)rd32(f, 0xC4); i < n; i++) {
-        uint32_t info = info_at(f, i);
-        char *t = info ? read_time(f, info) : NULL;
-        if (t && (!max || strcmp(t, max) > 0)) { free(max); max = t; best = i; }
-        else free(t);
-    }
-    fclose(f);
-    if (when) *when = max; else free(max);
-    return best;
-}
-
-int DBX_Version(void) { return 0x01000000; }
-
-int DBX_ErrorLookup(char *sbOutput, int nMsgLen, int nErrCode)
-{
-    if (nErrCode < 0 || nErrCode > 3) return 0;
-    return give(sbOutput, nMsgLen, strdup(errors[nErrCode]));
-}
-
-int DBX_LastError(char *sbErrMsg, int nMsgLen) { return give(sbErrMsg, nMsgLen, strdup(lasterr)); }
-
 int DBX_Count(const char *fname)
 {
     FILE *f = open_dbx(fname);
@@ -212,38 +125,12 @@ int DBX_Count(const char *fname)
     return n;
 }
 
-int DBX_Size(const char *fname)
+int DBX_GetMessage(char *buf, int len, int index, const char *fname)
 {
-    FILE *f = fopen(fname, "rb");
-    if (!f) { fail(1, fname); return -1; }
-    fseek(f, 0, SEEK_END);
-    int n = (int)ftell(f);
+    FILE *f = open_dbx(fname);
+    if (!f) return 0;
+    uint32_t info = index < (int)rd32(f, 0xC4) ? info_at(f, index) : 0;
+    char *s = info ? read_message(f, info) : NULL;
     fclose(f);
-    return n;
-}
-
-int DBX_GetSubject(char *buf, int len, int index, const char *fname) { return give(buf, len, message_text(index, fname, F_SUBJECT)); }
-int DBX_GetMessageId(char *buf, int len, int index, const char *fname) { return give(buf, len, message_text(index, fname, F_MSGID)); }
-int DBX_GetTimeReceived(char *buf, int len, int index, const char *fname) { return give(buf, len, message_text(index, fname, F_RECEIVED)); }
-int DBX_GetMessage(char *buf, int len, int index, const char *fname) { return give(buf, len, message_text(index, fname, F_DATA)); }
-
-int DBX_MaxTimeReceived(char *buf, int len, const char *fname)
-{
-    char *when = NULL;
-    newest(fname, &when);
-    return give(buf, len, when);
-}
-
-int DBX_IndexMaxTimeReceived(const char *fname) { return newest(fname, NULL); }
-
-/* The first message from startindex whose subject holds criteria; -1 if none. */
-int DBX_Find(const char *criteria, int startindex, const char *fname)
-{
-    for (int i = startindex < 0 ? 0 : startindex, n = DBX_Count(fname); i < n; i++) {
-        char *s = message_text(i, fname, F_SUBJECT);
-        int hit = s && strstr(s, criteria) != NULL;
-        free(s);
-        if (hit) return i;
-    }
-    return -1;
+    return give(buf, len, s);
 }
