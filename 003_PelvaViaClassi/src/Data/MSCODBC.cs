@@ -44,10 +44,6 @@ namespace PelvaVia.Classi.Data
             }
         }
 
-        public void Open()
-        {
-            _dbConn.Open();
-        }
         public void Close()
         {
             _dbConn.Close();

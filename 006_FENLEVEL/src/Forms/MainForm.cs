@@ -20,7 +20,7 @@ namespace FENLEVEL.Forms
         }
 
         /// <summary>
-        /// Legge le e-mail conservate (tabella Emails), newest first.
+        /// Reads the backed-up e-mails (table Emails), newest first.
         /// </summary>
         private void CaricaEmail()
         {
@@ -55,7 +55,7 @@ namespace FENLEVEL.Forms
         }
 
         /// <summary>
-        /// Mostra le intestazioni della e-mail scelta, read back from the backup.
+        /// Shows the headers of the chosen e-mail, read back from the backup.
         /// </summary>
         private void dgvEmails_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
         {

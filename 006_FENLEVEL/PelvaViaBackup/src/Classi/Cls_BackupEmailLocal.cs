@@ -13,24 +13,6 @@ namespace PelvaViaBackup.Classi
     /// </summary>
     public class Cls_BackupEmailLocal
     {
-        #region Variabili
-
-        public int email_id;
-        public string messageid;
-        public string sender;
-        public string recipients;
-        public string cc;
-        public string bcc;
-        public string subject;
-        public DateTime datemessage;
-
-        #endregion
-
-        public Cls_BackupEmailLocal()
-        {
-            email_id = -1;
-        }
-
         #region METODI PUBBLICI
 
         /// <summary>
@@ -47,13 +29,11 @@ namespace PelvaViaBackup.Classi
             {
                 // Outlook's internal addresses (/o=.../cn=) come back from GetFrom as user@org.local.
                 List<string> intMails = new List<string>();
-                sender = msg.From.Count > 0 ? Funzioni.GetFrom(msg.From[0], intMails) : "";
-                recipients = Funzioni.MailMessage_ToStr(msg, intMails);
-                cc = Funzioni.MailMessage_CCStr(msg, intMails);
-                bcc = Funzioni.MailMessage_BCCStr(msg, intMails);
-                subject = msg.Subject;
-                messageid = msg.MessageId != null ? msg.MessageId.ToString() : "";
-                datemessage = msg.Date.LocalTime;
+                string sender = msg.From.Count > 0 ? Funzioni.GetFrom(msg.From[0], intMails) : "";
+                string recipients = Funzioni.MailMessage_ToStr(msg, intMails);
+                string cc = Funzioni.MailMessage_CCStr(msg, intMails);
+                string bcc = Funzioni.MailMessage_BCCStr(msg, intMails);
+                string messageid = msg.MessageId != null ? msg.MessageId.ToString() : "";
 
                 MemoryStream strm = new MemoryStream();
                 msg.Save(strm);
@@ -72,15 +52,11 @@ namespace PelvaViaBackup.Classi
                 cmd.Parameters.Add(new OdbcParameter("Recipients", recipients));
                 cmd.Parameters.Add(new OdbcParameter("CC", cc));
                 cmd.Parameters.Add(new OdbcParameter("BCC", bcc));
-                cmd.Parameters.Add(new OdbcParameter("Subject", subject));
-                cmd.Parameters.Add(new OdbcParameter("DateMessage", datemessage));
+                cmd.Parameters.Add(new OdbcParameter("Subject", msg.Subject));
+                cmd.Parameters.Add(new OdbcParameter("DateMessage", msg.Date.LocalTime));
                 cmd.Parameters.Add(new OdbcParameter("InsertDate", DateTime.Now));
                 cmd.Parameters.Add(new OdbcParameter("DataMessage", data));
                 ret = cmd.ExecuteNonQuery();
-                cmd.Parameters.Clear();
-
-                cmd.CommandText = "SELECT LAST_INSERT_ID()";
-                email_id = Convert.ToInt32(cmd.ExecuteScalar());
                 cmd.Dispose();
             }
             catch (Exception ex)

@@ -9,8 +9,8 @@ using Rebex.Mail;
 namespace PelvaViaBackup.Classi
 {
     /// <summary>
-    /// Una richiesta di recupero (tabella Retrieves): the backed-up e-mail Email_ID is to be handed
-    /// back to the mailbox Recipient at its next download.
+    /// A retrieve request (table Retrieves): the backed-up e-mail Email_ID is to be handed back to
+    /// the mailbox Recipient at its next download.
     /// </summary>
     public class Cls_Retrieve
     {
@@ -18,7 +18,6 @@ namespace PelvaViaBackup.Classi
 
         public int retrieve_id;
         public int email_id;
-        public string recipient;
 
         #endregion
 
@@ -32,13 +31,12 @@ namespace PelvaViaBackup.Classi
         {
             retrieve_id = Convert.ToInt32(dRow["Retrieve_ID"]);
             email_id = Convert.ToInt32(dRow["Email_ID"]);
-            recipient = dRow["Recipient"].ToString();
         }
 
         #region METODI STATICI
 
         /// <summary>
-        /// Numero di e-mail da recuperare per la mailbox; 0 on error (logged).
+        /// The number of e-mails to retrieve for the mailbox; 0 on error (logged).
         /// </summary>
         public static int GetCountRetrieveMail(string mailbox)
         {
@@ -69,13 +67,13 @@ namespace PelvaViaBackup.Classi
         }
 
         /// <summary>
-        /// Le richieste di recupero della mailbox, oldest first.
+        /// The mailbox's retrieve requests, oldest first.
         /// </summary>
         public static DataTable GetRetrieveMails(string mailbox)
         {
             MSCODBC connDb = new MSCODBC();
             DataTable dt = new DataTable();
-            String sql = "SELECT Retrieve_ID, Email_ID, Recipient FROM Retrieves WHERE Recipient = ? ORDER BY Retrieve_ID";
+            String sql = "SELECT Retrieve_ID, Email_ID FROM Retrieves WHERE Recipient = ? ORDER BY Retrieve_ID";
 
             try
             {
@@ -99,7 +97,7 @@ namespace PelvaViaBackup.Classi
         #region METODI PUBBLICI
 
         /// <summary>
-        /// La mail conservata, decompressed; null when it is missing (logged).
+        /// The backed-up mail, decompressed; null when it is missing (logged).
         /// </summary>
         public MailMessage RetrieveMail()
         {
