@@ -24,11 +24,6 @@ namespace System.Data.OleDb
 
         public OleDbCommand() { }
 
-        public OleDbCommand(string cmdText)
-        {
-            CommandText = cmdText;
-        }
-
         public OleDbCommand(string cmdText, OleDbConnection connection)
         {
             CommandText = cmdText;
@@ -83,11 +78,7 @@ namespace System.Data.OleDb
 
         public override void Cancel() { }
 
-        public override void Prepare()
-        {
-            using (SqliteCommand cmd = Build())
-                cmd.Prepare();
-        }
+        public override void Prepare() { }
 
         public override int ExecuteNonQuery()
         {

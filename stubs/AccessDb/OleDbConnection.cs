@@ -48,10 +48,6 @@ namespace System.Data.OleDb
 
         public override void Open()
         {
-            if (State == ConnectionState.Open)
-                throw new InvalidOperationException("The connection is already open.");
-            if (DataSource == "")
-                throw new InvalidOperationException("The connection string names no Data Source.");
             _inner = new SqliteConnection("Data Source=" + DataSource + ";Version=3;FailIfMissing=True");
             _inner.Open();
         }
@@ -94,7 +90,7 @@ namespace System.Data.OleDb
 
         /// <summary>
         /// Only OleDbSchemaGuid.Tables: one row per table (TABLE) and view (VIEW), filtered by
-        /// restrictions[2] (name) and restrictions[3] (type) as the engine does.
+        /// restrictions[2] (name) as the engine does.
         /// </summary>
         public DataTable GetOleDbSchemaTable(Guid schema, object[] restrictions)
         {
@@ -104,7 +100,6 @@ namespace System.Data.OleDb
                 throw new InvalidOperationException("GetOleDbSchemaTable needs an open connection.");
 
             string name = restrictions != null && restrictions.Length > 2 ? restrictions[2] as string : null;
-            string type = restrictions != null && restrictions.Length > 3 ? restrictions[3] as string : null;
 
             DataTable result = new DataTable("Tables");
             result.Columns.Add("TABLE_CATALOG", typeof(string));
@@ -121,8 +116,6 @@ namespace System.Data.OleDb
                     string tName = r.GetString(0);
                     string tType = r.GetString(1);
                     if (name != null && !string.Equals(name, tName, StringComparison.OrdinalIgnoreCase))
-                        continue;
-                    if (type != null && !string.Equals(type, tType, StringComparison.OrdinalIgnoreCase))
                         continue;
                     result.Rows.Add(DBNull.Value, DBNull.Value, tName, tType);
                 }

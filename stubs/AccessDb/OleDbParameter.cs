@@ -50,12 +50,6 @@ namespace System.Data.OleDb
             set { _list[index] = value; }
         }
 
-        public new OleDbParameter this[string name]
-        {
-            get { return (OleDbParameter)GetParameter(name); }
-            set { SetParameter(name, value); }
-        }
-
         public override int Add(object value)
         {
             _list.Add((OleDbParameter)value);

@@ -112,14 +112,7 @@ namespace Rebex.Mime.Headers
 
         public void Add(MailAddress address) => _list.Add(address.Box);
         public void Clear() => _list.Clear();
-        public void RemoveAt(int index) => Remove(_list, Boxes[index]);
-
-        static bool Remove(InternetAddressList list, MailboxAddress box)
-        {
-            int i = list.IndexOf(box);
-            if (i >= 0) { list.RemoveAt(i); return true; }
-            return list.OfType<GroupAddress>().Any(g => Remove(g.Members, box));
-        }
+        public void RemoveAt(int index) => _list.Remove(Boxes[index]);
 
         public IEnumerator<MailAddress> GetEnumerator() => Boxes.Select(b => new MailAddress(b)).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
