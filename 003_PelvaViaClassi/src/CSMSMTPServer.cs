@@ -39,11 +39,6 @@ namespace PelvaVia.Classi
         /// </summary>
         public bool Start()
         {
-            if (_attivo)
-            {
-                return true;
-            }
-
             try
             {
                 // Loopback only: an open relay sending with the user's accounts must not be

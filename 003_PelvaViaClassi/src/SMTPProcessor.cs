@@ -263,7 +263,8 @@ namespace PelvaVia.Classi
                 cprov = cprov.Replace(">", "");
                 cprov = cprov.Replace("<", "");
 
-                if (string.Equals(rcpt.Trim(), cprov.Trim(), StringComparison.OrdinalIgnoreCase))
+                // rcpt is the text after "RCPT TO:", often with a space before the address.
+                if (string.Equals(rcpt.Trim(), cprov, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }

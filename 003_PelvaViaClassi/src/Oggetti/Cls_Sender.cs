@@ -88,13 +88,18 @@ namespace PelvaVia.Classi.Oggetti
         {
             string sql;
             PelvaVia.Classi.Data.VELMERIXDb cls_DB = new PelvaVia.Classi.Data.VELMERIXDb();
-            System.Data.DataSet dsSnd = new System.Data.DataSet();
-            sql = "select * from [Senders] where [Sender_ID] = " + snd_id.ToString();
+            System.Data.DataSet dsSnd = new System.Data.DataSet("result");
+            sql = "select * from [Senders] where [Sender_ID] = @Sender_ID";
             int retVal = -1;
 
             try
             {
-                dsSnd = cls_DB.GetDataSet(sql);
+                OleDbCommand cmdSelect = new OleDbCommand(sql, cls_DB.connessione);
+                cmdSelect.Parameters.Add(new OleDbParameter("@Sender_ID", snd_id));
+                OleDbDataAdapter daSelect = new OleDbDataAdapter(cmdSelect);
+                daSelect.Fill(dsSnd);
+                daSelect.Dispose();
+                cmdSelect.Dispose();
                 if (dsSnd.Tables[0].Rows.Count > 0)
                 {
                     retVal = this.SelectMittente(dsSnd.Tables[0].Rows[0]);
@@ -127,7 +132,7 @@ namespace PelvaVia.Classi.Oggetti
             try
             {
                 OleDbCommand cmdSelect = new OleDbCommand(sql, cls_DB.connessione);
-                cmdSelect.Parameters.Add(new OleDbParameter("@EMailFrom", emailfrom ?? ""));
+                cmdSelect.Parameters.Add(new OleDbParameter("@EMailFrom", emailfrom));
                 OleDbDataAdapter daSelect = new OleDbDataAdapter(cmdSelect);
                 daSelect.Fill(dsSnd);
                 daSelect.Dispose();
@@ -163,11 +168,11 @@ namespace PelvaVia.Classi.Oggetti
                 cls_DB.connessione.Open();
                 OleDbCommand cmdUpdate = new OleDbCommand(sql, cls_DB.connessione);
 
-                cmdUpdate.Parameters.Add(new OleDbParameter("@EMailFrom", this._emailfrom ?? ""));
-                cmdUpdate.Parameters.Add(new OleDbParameter("@EMailTo", this._emailto ?? ""));
-                cmdUpdate.Parameters.Add(new OleDbParameter("@Subject", this._subject ?? ""));
-                cmdUpdate.Parameters.Add(new OleDbParameter("@Body", this._body ?? ""));
-                cmdUpdate.Parameters.Add(new OleDbParameter("@Status", this._status ?? ""));
+                cmdUpdate.Parameters.Add(new OleDbParameter("@EMailFrom", this._emailfrom));
+                cmdUpdate.Parameters.Add(new OleDbParameter("@EMailTo", this._emailto));
+                cmdUpdate.Parameters.Add(new OleDbParameter("@Subject", this._subject));
+                cmdUpdate.Parameters.Add(new OleDbParameter("@Body", this._body));
+                cmdUpdate.Parameters.Add(new OleDbParameter("@Status", this._status));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@Attempts", this._attempts));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@LastAttempt", (double)this._lastattempt));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@Sender_ID", this._sender_id));
@@ -205,11 +210,11 @@ namespace PelvaVia.Classi.Oggetti
                 OleDbCommand cmdInsert = new OleDbCommand(sql, cls_DB.connessione);
 
                 cmdInsert.Parameters.Add(new OleDbParameter("@Sender_ID", this._sender_id));
-                cmdInsert.Parameters.Add(new OleDbParameter("@EMailFrom", this._emailfrom ?? ""));
-                cmdInsert.Parameters.Add(new OleDbParameter("@EMailTo", this._emailto ?? ""));
-                cmdInsert.Parameters.Add(new OleDbParameter("@Subject", this._subject ?? ""));
-                cmdInsert.Parameters.Add(new OleDbParameter("@Body", this._body ?? ""));
-                cmdInsert.Parameters.Add(new OleDbParameter("@Status", this._status ?? ""));
+                cmdInsert.Parameters.Add(new OleDbParameter("@EMailFrom", this._emailfrom));
+                cmdInsert.Parameters.Add(new OleDbParameter("@EMailTo", this._emailto));
+                cmdInsert.Parameters.Add(new OleDbParameter("@Subject", this._subject));
+                cmdInsert.Parameters.Add(new OleDbParameter("@Body", this._body));
+                cmdInsert.Parameters.Add(new OleDbParameter("@Status", this._status));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Attempts", this._attempts));
                 cmdInsert.Parameters.Add(new OleDbParameter("@LastAttempt", (double)this._lastattempt));
 
@@ -237,91 +242,46 @@ namespace PelvaVia.Classi.Oggetti
             string sql;
             PelvaVia.Classi.Data.VELMERIXDb cls_DB = new PelvaVia.Classi.Data.VELMERIXDb();
 
-            sql = "delete from [Senders] where [Sender_ID] = " + this._sender_id.ToString();
+            sql = "delete from [Senders] where [Sender_ID] = @Sender_ID";
             int retVal = -1;
 
             try
             {
-                retVal = cls_DB.ExecuteSql(sql);
+                cls_DB.connessione.Open();
+                OleDbCommand cmdDelete = new OleDbCommand(sql, cls_DB.connessione);
+                cmdDelete.Parameters.Add(new OleDbParameter("@Sender_ID", this._sender_id));
+                retVal = cmdDelete.ExecuteNonQuery();
+                cmdDelete.Dispose();
             }
             catch (Exception e)
             {
                 PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message + "\nMittente", 38);
                 retVal = -1;
             }
-            cls_DB.Dispose();
+            finally
+            {
+                cls_DB.connessione.Close();
+                cls_DB.Dispose();
+            }
 
             return retVal;
         }
 
         /// <summary>
-        /// Loads only when exactly one row matches; otherwise the fields stay unchanged.
+        /// Loads the sender with this id; with no match the fields stay unchanged.
         /// </summary>
         public void GetMittente(int snd_id)
         {
-            string sql;
-            PelvaVia.Classi.Data.VELMERIXDb cls_DB = new PelvaVia.Classi.Data.VELMERIXDb();
-            sql = "SELECT * FROM [Senders] WHERE [Sender_ID] = " + snd_id.ToString();
-
-            System.Data.DataSet tmpDataSet = new System.Data.DataSet("result");
-            try
-            {
-                tmpDataSet = cls_DB.GetDataSet(sql);
-                if (tmpDataSet.Tables[0].Rows.Count == 1)
-                {
-                    SelectMittente(tmpDataSet.Tables[0].Rows[0]);
-                }
-            }
-            catch (Exception e)
-            {
-                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message, 104, e.GetType().ToString());
-            }
-            finally
-            {
-                tmpDataSet.Dispose();
-            }
-
-            cls_DB.Dispose();
+            SelectMittente(snd_id);
         }
 
         /// <summary>
         /// Returns the Sender_ID of the sender with this address, or -1 when none matches or on a
-        /// failure logged with code 104.
+        /// logged failure.
         /// </summary>
         public static int TrovaMittente(string emailfrom)
         {
-            string sql;
-            PelvaVia.Classi.Data.VELMERIXDb cls_DB = new PelvaVia.Classi.Data.VELMERIXDb();
-            sql = "SELECT TOP 1 [Sender_ID] FROM [Senders] WHERE [EMailFrom] = @EMailFrom";
-
-            int retVal = -1;
-
-            System.Data.DataSet tmpDataSet = new System.Data.DataSet("result");
-            try
-            {
-                OleDbCommand cmdSelect = new OleDbCommand(sql, cls_DB.connessione);
-                cmdSelect.Parameters.Add(new OleDbParameter("@EMailFrom", emailfrom ?? ""));
-                OleDbDataAdapter daSelect = new OleDbDataAdapter(cmdSelect);
-                daSelect.Fill(tmpDataSet);
-                daSelect.Dispose();
-                cmdSelect.Dispose();
-                if (tmpDataSet.Tables[0].Rows.Count > 0)
-                {
-                    retVal = (int)tmpDataSet.Tables[0].Rows[0]["Sender_ID"];
-                }
-            }
-            catch (Exception e)
-            {
-                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message, 104, e.GetType().ToString());
-            }
-            finally
-            {
-                tmpDataSet.Dispose();
-            }
-
-            cls_DB.Dispose();
-
-            return retVal;
+            return new Cls_Sender().SelectMittente(emailfrom);
         }
     }
 }

@@ -32,6 +32,11 @@ namespace PelvaVia.Classi.Oggetti
             set { _message = value; }
         }
 
+        private static string CartellaOUTSMTP
+        {
+            get { return Globale.PercorsoVELMERIX + "\\OUTSMTP"; }
+        }
+
         #endregion
 
         public Cls_UnsentEmail(Cls_OutgoingMail outMail, MailMessage msg)
@@ -41,11 +46,6 @@ namespace PelvaVia.Classi.Oggetti
         }
 
         #region PUBLIC STATIC METODI
-
-        private static string CartellaOUTSMTP
-        {
-            get { return Globale.PercorsoVELMERIX + "\\OUTSMTP"; }
-        }
 
         /// <summary>
         /// Mail files waiting in OUTSMTP, with or without a recorded error; the report takes the

@@ -15,11 +15,7 @@ namespace PelvaVia.Properties {
         #region Private
 
         private static Stream LeggiRisorsa(string nome) {
-            Stream stream = typeof(Resources).Assembly.GetManifestResourceStream("PelvaVia.Resources." + nome);
-            if (stream == null) {
-                throw new FileNotFoundException("Resource not found: " + nome);
-            }
-            return stream;
+            return typeof(Resources).Assembly.GetManifestResourceStream("PelvaVia.Resources." + nome);
         }
 
         // The stream is not disposed: GDI+ reads a bitmap's pixels from its stream for as long as
