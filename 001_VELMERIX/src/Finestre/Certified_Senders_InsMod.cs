@@ -9,33 +9,31 @@ namespace VELMERIX.Finestre
 {
     public partial class Certified_Senders_InsMod : Form
     {
-        /// <summary>
-        /// Modalità inserimento (nuovo certificato e nuovo mittente attendibile), l'unica usata
-        /// </summary>
-        private const int MODO_INSERIMENTO = 1;
-
         private Cls_CertifiedSender _mittente;
+        private bool _certificatoSalvato;
+        private int _certificate_id;
 
         /// <summary>
         /// Vero se alla chiusura il certificato è stato salvato
         /// </summary>
-        public bool CertificatoSalvato { get; private set; }
+        public bool CertificatoSalvato
+        {
+            get { return _certificatoSalvato; }
+        }
 
         /// <summary>
         /// Identificativo del certificato salvato
         /// </summary>
-        public int Certificate_ID { get; private set; }
+        public int Certificate_ID
+        {
+            get { return _certificate_id; }
+        }
 
+        /// <param name="modo">1, insert (new certificate and new certified sender), the only mode</param>
         public Certified_Senders_InsMod(Cls_CertifiedSender mittente, int modo)
         {
-            if (modo != MODO_INSERIMENTO)
-            {
-                throw new ArgumentOutOfRangeException("modo");
-            }
             InitializeComponent();
             _mittente = mittente;
-            CertificatoSalvato = false;
-            Certificate_ID = 0;
 
             txtAddress.Text = mittente.extendedaddress;
             txtDomain.Text = mittente.domain;
@@ -52,7 +50,7 @@ namespace VELMERIX.Finestre
             }
             if (InserisciCertificato())
             {
-                CertificatoSalvato = true;
+                _certificatoSalvato = true;
                 Close();
             }
         }
@@ -75,7 +73,6 @@ namespace VELMERIX.Finestre
 
             string cartella = Path.Combine(Globale.PercorsoVELMERIX, "CERTIFICATE");
             string fileCert = Path.Combine(cartella, cert.filename + "." + Globale.CertificateExtension);
-            Directory.CreateDirectory(cartella);
             // FileDate is the key of the certificate's code (Funzioni.isCertificato reads it back):
             // GeneraCertificato sets it in memory only, so it is written with UpdateCertificato.
             if (cert.GeneraCertificato(cartella) != 1 || cert.UpdateCertificato() <= 0)
@@ -96,7 +93,7 @@ namespace VELMERIX.Finestre
                 MessageBox.Show("Can't save the certified sender", "Error");
                 return false;
             }
-            Certificate_ID = cert.certificate_id;
+            _certificate_id = cert.certificate_id;
             return true;
         }
 

@@ -4,13 +4,12 @@ using System.Windows.Forms;
 using PelvaVia.Classi;
 using PelvaVia.Classi.Oggetti;
 using VELMERIX.Engine;
-using VELMERIX.Finestre;
 
-namespace VELMERIX
+namespace VELMERIX.Finestre
 {
     /// <summary>
-    /// Finestra principale: stato del motore, avvio e arresto, richieste in attesa, impostazioni.
-    /// Closing it ends VELMERIX.
+    /// The main window: engine state, start and stop, waiting requests, settings. Closing it ends
+    /// VELMERIX.
     /// </summary>
     public partial class Main : Form
     {
@@ -172,19 +171,14 @@ namespace VELMERIX
 
             VELMERIXStatus.WriteStatusLog();
 
-            // WriteErroreLog and SaveToDB each empty the list, so the database gets a copy.
-            List<VELMERIXErrori.typeErrore> errori = new List<VELMERIXErrori.typeErrore>();
-            for (int i = 0; i < VELMERIXErrori.getCount(); i++)
+            // WriteErroreLog empties the list, so the errors are put back for SaveToDB.
+            if (VELMERIXErrori.getCount() > 0)
             {
-                errori.Add(VELMERIXErrori.getErrore(i));
-            }
-            if (errori.Count > 0)
-            {
+                List<VELMERIXErrori.typeErrore> errori = new List<VELMERIXErrori.typeErrore>();
+                for (int i = 0; i < VELMERIXErrori.getCount(); i++)
+                    errori.Add(VELMERIXErrori.getErrore(i));
                 VELMERIXErrori.WriteErroreLog();
-                foreach (VELMERIXErrori.typeErrore errore in errori)
-                {
-                    VELMERIXErrori.AddErrore(errore);
-                }
+                errori.ForEach(VELMERIXErrori.AddErrore);
                 try
                 {
                     VELMERIXErrori.SaveToDB();

@@ -45,7 +45,6 @@ namespace VELMERIX.Finestre
             lstAccount.Items.Clear();
             _ids.Clear();
             DataTable tbl = Cls_MyeMail.GetTable();
-            if (!tbl.Columns.Contains("MyEmail_ID")) return;
             foreach (DataRow dRow in tbl.Rows)
             {
                 _ids.Add((int)dRow["MyEmail_ID"]);

@@ -1,4 +1,4 @@
-namespace VELMERIX
+namespace VELMERIX.Finestre
 {
     partial class SplashScreen
     {

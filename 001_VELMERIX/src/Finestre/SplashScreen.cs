@@ -7,7 +7,7 @@ using PelvaVia.Classi;
 using PelvaVia.Classi.Parametri;
 using VELMERIX.Engine;
 
-namespace VELMERIX
+namespace VELMERIX.Finestre
 {
     /// <summary>
     /// Finestra di avvio: legge le impostazioni e avvia i servizi di VELMERIX.
