@@ -86,35 +86,7 @@ namespace PelvaVia.Classi.Oggetti
         /// <returns>-1 => errore o nessuna riga, altrimenti sender_id</returns>
         public int SelectMittente(int snd_id)
         {
-            string sql;
-            PelvaVia.Classi.Data.VELMERIXDb cls_DB = new PelvaVia.Classi.Data.VELMERIXDb();
-            System.Data.DataSet dsSnd = new System.Data.DataSet("result");
-            sql = "select * from [Senders] where [Sender_ID] = @Sender_ID";
-            int retVal = -1;
-
-            try
-            {
-                OleDbCommand cmdSelect = new OleDbCommand(sql, cls_DB.connessione);
-                cmdSelect.Parameters.Add(new OleDbParameter("@Sender_ID", snd_id));
-                OleDbDataAdapter daSelect = new OleDbDataAdapter(cmdSelect);
-                daSelect.Fill(dsSnd);
-                daSelect.Dispose();
-                cmdSelect.Dispose();
-                if (dsSnd.Tables[0].Rows.Count > 0)
-                {
-                    retVal = this.SelectMittente(dsSnd.Tables[0].Rows[0]);
-                }
-            }
-            catch (Exception e)
-            {
-                PelvaVia.Classi.VELMERIXErrori.AddErrore(e.Message + "\nMittente", 35);
-                retVal = -1;
-            }
-
-            dsSnd.Dispose();
-            cls_DB.Dispose();
-
-            return retVal;
+            return SelectMittente("select * from [Senders] where [Sender_ID] = @Sender_ID", new OleDbParameter("@Sender_ID", snd_id));
         }
 
         /// <summary>
@@ -123,16 +95,19 @@ namespace PelvaVia.Classi.Oggetti
         /// </summary>
         public int SelectMittente(string emailfrom)
         {
-            string sql;
+            return SelectMittente("SELECT TOP 1 * FROM [Senders] WHERE [EMailFrom] = @EMailFrom", new OleDbParameter("@EMailFrom", emailfrom));
+        }
+
+        private int SelectMittente(string sql, OleDbParameter chiave)
+        {
             PelvaVia.Classi.Data.VELMERIXDb cls_DB = new PelvaVia.Classi.Data.VELMERIXDb();
             System.Data.DataSet dsSnd = new System.Data.DataSet("result");
-            sql = "SELECT TOP 1 * FROM [Senders] WHERE [EMailFrom] = @EMailFrom";
             int retVal = -1;
 
             try
             {
                 OleDbCommand cmdSelect = new OleDbCommand(sql, cls_DB.connessione);
-                cmdSelect.Parameters.Add(new OleDbParameter("@EMailFrom", emailfrom));
+                cmdSelect.Parameters.Add(chiave);
                 OleDbDataAdapter daSelect = new OleDbDataAdapter(cmdSelect);
                 daSelect.Fill(dsSnd);
                 daSelect.Dispose();
