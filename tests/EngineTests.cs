@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Odbc;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -8,9 +9,12 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
+using FENLEVEL.Forms;
 using Microsoft.Win32;
 using PelvaVia;
 using PelvaVia.Classi;
+using PelvaVia.Classi.Data;
 using PelvaVia.Classi.Oggetti;
 using VELMERIX;
 using VELMERIX.Engine;
@@ -18,7 +22,8 @@ using Xunit;
 using MailMessage = Rebex.Mail.MailMessage;
 
 // VELMERIX as the mail client and the user meet it: the start, the local POP3 service over the
-// container VELMERIX_Server fills, the local SMTP service, and the engine's start and stop.
+// container VELMERIX_Server fills, the local SMTP service, the engine's start and stop, and the
+// backup in FENLEVEL with its restore.
 public class EngineTests : IDisposable
 {
     const string User = "anna@example.test", Pass = "secret";
@@ -44,34 +49,22 @@ public class EngineTests : IDisposable
     [Fact]
     public void Start_WithStartupArgument_StaysInTrayWithEngineListening()
     {
-        CopyServer();
         int smtp = FreePort();
-        // SplashScreen reads the settings from the registry, the folder from the executable's path
-        // unless PercorsoVELMERIX is set there: set the program's own values for the time of the start.
-        using (RegistryKey key = Registry.LocalMachine.CreateSubKey("Software\\Certified Security Email sl\\VELMERIX"))
-        {
-            var old = new[] { "PercorsoVELMERIX", "Pop3Server", "SMTPServer" }.ToDictionary(n => n, n => key.GetValue(n));
-            key.SetValue("PercorsoVELMERIX", dir); key.SetValue("Pop3Server", Globale.Pop3Srv.ToString()); key.SetValue("SMTPServer", smtp.ToString());
-            MyAppContext app;
-            try { app = new MyAppContext(new[] { "startup" }); }
-            finally { foreach (var kv in old) if (kv.Value == null) key.DeleteValue(kv.Key, false); else key.SetValue(kv.Key, kv.Value); }
-            cleanup.Add(() => { app.velmerixEngine.Disconnect(); app.SMTPServer.Stop(); app.trayIcon.Dispose(); app.mdiMain.Dispose(); });
+        MyAppContext app = Start(new Dictionary<string, string> { { "SMTPServer", smtp.ToString() } });
+        Assert.True(app.trayIcon.Visible);
+        Assert.False(app.mdiMain.Visible);
+        Assert.True(app.velmerixEngine.p3Active);
+        Assert.StartsWith("+OK", new Pop3Client().Greeting);
+        Assert.Equal("NO-SPAM", CurrentState());
+        Assert.True(Connects(smtp));
 
-            Assert.True(app.trayIcon.Visible);
-            Assert.False(app.mdiMain.Visible);
-            Assert.True(app.velmerixEngine.p3Active);
-            Assert.StartsWith("+OK", new Pop3Client().Greeting);
-            Assert.Equal("NO-SPAM", CurrentState());
-            Assert.True(Connects(smtp));
-
-            // Closing the main window ends VELMERIX: services stopped, state removed, status log written.
-            app.mdiMain.Show();
-            app.mdiMain.Close();
-            Assert.False(app.velmerixEngine.p3Active);
-            Assert.False(Connects(smtp));
-            Assert.Equal("0 rows", CurrentState());
-            Assert.NotEmpty(Directory.GetFiles(Path.Combine(dir, "TEMP"), "Status_*.log"));
-        }
+        // Closing the main window ends VELMERIX: services stopped, state removed, status log written.
+        app.mdiMain.Show();
+        app.mdiMain.Close();
+        Assert.False(app.velmerixEngine.p3Active);
+        Assert.False(Connects(smtp));
+        Assert.Equal("0 rows", CurrentState());
+        Assert.NotEmpty(Directory.GetFiles(Path.Combine(dir, "TEMP"), "Status_*.log"));
     }
 
     [Fact]
@@ -146,6 +139,100 @@ public class EngineTests : IDisposable
 
         Assert.Equal("", engine.Connect(true));
         Assert.True(Connects(Globale.Pop3Srv));
+    }
+
+    // ---- the backup (FENLEVEL) ----
+
+    [Fact]
+    public void Backup_MailReadThroughPop3IsListedInFENLEVELForItsAccount()
+    {
+        string box = Box(), subject = "backup " + Guid.NewGuid();
+        Account(box, new Pop3Peer(box, Pass), true, true);
+        byte[] mail = Downloaded(box, subject);
+        Start(Backup);
+        Assert.True(Globale.BackupAttivo);
+
+        Pop3Client c = new Pop3Client().Login(box, Pass);
+        Assert.Equal(mail, c.Retr(1));
+        Assert.Contains(subject, Listed(Fenlevel(box, "USER")));
+    }
+
+    [Fact]
+    public void Headers_ShowsTheHeaderBlockOfTheChosenMail()
+    {
+        string box = Box(), subject = "headers " + Guid.NewGuid();
+        Backed(box, subject);
+        MainForm f = Fenlevel(box, "USER");
+        string shown = null;
+        var user = new System.Windows.Forms.Timer { Interval = 100 };
+        user.Tick += (s, e) =>
+        {
+            Form h = Application.OpenForms.OfType<Headers>().FirstOrDefault();
+            if (h != null) { shown = h.Controls["txtHeader"].Text; h.Close(); }
+        };
+        user.Start();
+        Choose(f, subject, "btnHeaders");
+        user.Dispose();
+        Assert.Contains("Subject: " + subject + "\r\n", shown);
+        Assert.Contains("X-VELMERIX-Account: " + box, shown);
+    }
+
+    [Fact]
+    public void Restore_HandsTheMailToTheMailboxAgainAtItsNextLogin()
+    {
+        string box = Box(), subject = "restore " + Guid.NewGuid();
+        Account(box, new Pop3Peer(box, Pass), true, true);
+        Backed(box, subject);
+        Choose(Fenlevel(box, "USER"), subject, "btnRestore");
+        Start(Backup);
+
+        Pop3Client c = new Pop3Client().Login(box, Pass);
+        Assert.StartsWith("+OK 1 ", c.Cmd("STAT"));
+        Assert.Contains("Subject: " + subject, Encoding.ASCII.GetString(c.Retr(1)));
+        // Handed back once: the request is gone, and the restored copy is not backed up again.
+        c.Cmd("DELE 1"); c.Cmd("QUIT");
+        Assert.StartsWith("+OK 0 ", new Pop3Client().Login(box, Pass).Cmd("STAT"));
+        Assert.Single(Listed(Fenlevel(box, "USER")));
+    }
+
+    [Fact]
+    public void FENLEVEL_ListsTheMailToItsAccountsUsersAndTheAdministratorOnly()
+    {
+        string box = Box(), subject = "account " + Guid.NewGuid();
+        Backed(box, subject);
+        Assert.DoesNotContain(subject, Listed(Fenlevel(Box(), "USER")));
+        Assert.Contains(subject, Listed(Fenlevel(Box(), "ADMINISTRATOR")));
+    }
+
+    [Fact]
+    public void Login_FirstLoginCreatesTheAdministrator_AWrongPasswordIsRefused()
+    {
+        Sql("DELETE FROM Users");
+        Login first = LogIn("admin", "pw");
+        Assert.Equal(DialogResult.OK, first.DialogResult);
+        Assert.Equal("ADMINISTRATOR", first.Utente.level);
+
+        var user = new System.Windows.Forms.Timer { Interval = 100 };
+        user.Tick += (s, e) => { foreach (Form m in Application.OpenForms.Cast<Form>().Where(m => m.GetType().Name == "MessageBoxForm").ToList()) m.Close(); };
+        user.Start();
+        Login wrong = LogIn("admin", "wrong");
+        user.Dispose();
+        Assert.NotEqual(DialogResult.OK, wrong.DialogResult);
+        Assert.Null(wrong.Utente);
+    }
+
+    [Fact]
+    public void Backup_WithTheDatabaseDown_MailIsServedWithoutIt()
+    {
+        string box = Box(), subject = "down " + Guid.NewGuid();
+        Account(box, new Pop3Peer(box, Pass), true, true);
+        byte[] mail = Downloaded(box, subject);
+        Start(new Dictionary<string, string>(Backup) { { "CurrentBackupUser", "nobody" } });
+        Assert.False(Globale.BackupAttivo);
+
+        Assert.Equal(mail, new Pop3Client().Login(box, Pass).Retr(1));
+        Globale.CurrentBackupUser = "root";
+        Assert.DoesNotContain(subject, Listed(Fenlevel(box, "USER")));
     }
 
     // ---- the branches they rest on ----
@@ -237,6 +324,84 @@ public class EngineTests : IDisposable
             File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
     }
 
+    // VELMERIX as the user starts it ("startup"). SplashScreen reads the settings from the registry,
+    // the folder from the executable's path unless PercorsoVELMERIX is set there: the program's own
+    // values are set there for the time of the start.
+    MyAppContext Start(Dictionary<string, string> values)
+    {
+        CopyServer();
+        values = new Dictionary<string, string>(values) { { "PercorsoVELMERIX", dir }, { "Pop3Server", Globale.Pop3Srv.ToString() } };
+        if (!values.ContainsKey("SMTPServer")) values["SMTPServer"] = FreePort().ToString();
+        MyAppContext app;
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey("Software\\Certified Security Email sl\\VELMERIX"))
+        {
+            var old = values.Keys.ToDictionary(n => n, n => key.GetValue(n));
+            foreach (var kv in values) key.SetValue(kv.Key, kv.Value);
+            try { app = new MyAppContext(new[] { "startup" }); }
+            finally { foreach (var kv in old) if (kv.Value == null) key.DeleteValue(kv.Key, false); else key.SetValue(kv.Key, kv.Value); }
+        }
+        cleanup.Add(() => { Globale.BackupAttivo = false; app.velmerixEngine.Disconnect(); app.SMTPServer.Stop(); app.trayIcon.Dispose(); app.mdiMain.Dispose(); });
+        return app;
+    }
+
+    static readonly Dictionary<string, string> Backup = new Dictionary<string, string> { { "BackupProgram", "True" } };
+
+    // A mailbox of its own for each backup test: the backup database outlives the tests.
+    static string Box() { return "box" + Guid.NewGuid().ToString("N").Substring(0, 12) + "@example.test"; }
+
+    // A mail VELMERIX backed up for the mailbox, as VELMERIX_Server marks it.
+    static void Backed(string box, string subject)
+    {
+        MailMessage m = Message("carl@example.test", box, subject);
+        Funzioni.AddVELMERIXHeader(ref m, "X-VELMERIX-Account", box);
+        Assert.True(new PelvaViaBackup.FENLEVEL().AddMail(m));
+    }
+
+    static void Sql(string sql, params object[] values)
+    {
+        var cmd = new OdbcCommand(sql, new MSCODBC().connessione);
+        foreach (object v in values) cmd.Parameters.Add(new OdbcParameter("p", v));
+        cmd.Connection.Open();
+        cmd.ExecuteNonQuery();
+        cmd.Connection.Close();
+    }
+
+    static Login LogIn(string name, string password)
+    {
+        var login = new Login();
+        login.Show();
+        login.Controls["txtUsername"].Text = name;
+        login.Controls["txtPassword"].Text = password;
+        ((Button)login.Controls["btnOk"]).PerformClick();
+        login.Hide();
+        return login;
+    }
+
+    // FENLEVEL's main window for a new user of the mailbox, logged in through the login window.
+    MainForm Fenlevel(string box, string level)
+    {
+        string name = "user" + Guid.NewGuid().ToString("N");
+        Sql("INSERT INTO Users (Username, Password, UserLevel) VALUES (?, ?, ?)", name, "pw", level);
+        Sql("INSERT INTO Users_Account (User_ID, Recipient) SELECT User_ID, ? FROM Users WHERE Username = ?", box, name);
+        var f = new MainForm(LogIn(name, "pw").Utente);
+        f.Show();
+        cleanup.Add(f.Dispose);
+        return f;
+    }
+
+    static List<string> Listed(MainForm f)
+    {
+        return ((DataGridView)f.Controls["dgvEmails"]).Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Subject"].Value.ToString()).ToList();
+    }
+
+    // The user selects the mail's row and presses the button.
+    static void Choose(MainForm f, string subject, string button)
+    {
+        var grid = (DataGridView)f.Controls["dgvEmails"];
+        grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => r.Cells["Subject"].Value.ToString() == subject).Cells["Subject"];
+        ((Button)f.Controls[button]).PerformClick();
+    }
+
     // The engine as SplashScreen starts it, with spam control.
     VELMERIXMotore Engine()
     {
@@ -248,7 +413,7 @@ public class EngineTests : IDisposable
     }
 
     // An account as the settings window saves it, its POP3 server the provider.
-    void Account(string address, Pop3Peer provider, bool registered)
+    void Account(string address, Pop3Peer provider, bool registered, bool backup = false)
     {
         cleanup.Add(provider.Dispose);
         Cls_MyeMail.CreateNewEmail(address);
@@ -257,6 +422,7 @@ public class EngineTests : IDisposable
         myem.pop3server = "127.0.0.1";
         myem.port = provider.Port;
         myem.username = address;
+        myem.backupdata = backup;
         Assert.Equal(1, myem.UpdateMyeMailData());
         if (registered) myem.UpdateMyeMailRegister(true);
     }
@@ -275,7 +441,9 @@ public class EngineTests : IDisposable
     static byte[] Downloaded(string mailbox, string subject)
     {
         var mc = new Cls_MailContainer();
-        mc.emaildata = Message("carl@example.test", mailbox, subject);
+        MailMessage m = Message("carl@example.test", mailbox, subject);
+        Funzioni.AddVELMERIXHeader(ref m, "X-VELMERIX-Account", mailbox);
+        mc.emaildata = m;
         mc.isbackup = true;
         mc.popmessageid = "<" + Guid.NewGuid() + ">";
         mc.popserver = "127.0.0.1";

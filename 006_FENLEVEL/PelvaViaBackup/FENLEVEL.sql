@@ -13,7 +13,7 @@ CREATE TABLE IF NOT EXISTS Users (
     MyEmail VARCHAR(255) NULL
 );
 
--- The mailboxes held in the backup; an ADMINISTRATOR sees them all.
+-- The mailboxes held in the backup (Cls_BackupEmailLocal adds each); an ADMINISTRATOR sees them all.
 CREATE TABLE IF NOT EXISTS Accounts (
     Recipient VARCHAR(255) NOT NULL PRIMARY KEY
 );
@@ -33,9 +33,11 @@ CREATE TABLE IF NOT EXISTS Imports (
 );
 
 -- The backed-up e-mails (Cls_BackupEmailLocal); DataMessage is the .eml, gzip-compressed.
--- Address columns hold "a@x; b@y; " lists as Funzioni.MailMessage_ToStr writes them.
+-- Account is the mailbox the mail was backed up for; address columns hold "a@x; b@y; " lists as
+-- Funzioni.MailMessage_ToStr writes them.
 CREATE TABLE IF NOT EXISTS Emails (
     Email_ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    Account VARCHAR(255) NOT NULL DEFAULT '',
     MessageID VARCHAR(255) NULL,
     Sender VARCHAR(255) NULL,
     Recipients TEXT NULL,
@@ -45,7 +47,8 @@ CREATE TABLE IF NOT EXISTS Emails (
     DateMessage DATETIME NULL,
     InsertDate DATETIME NULL,
     DataMessage LONGBLOB NOT NULL,
-    INDEX (DateMessage)
+    INDEX (DateMessage),
+    INDEX (Account)
 );
 
 -- E-mails to hand back to a mailbox at its next download (Cls_Retrieve).

@@ -20,7 +20,9 @@ namespace FENLEVEL
             // and CurrentBackupPassword, read here as the other programs read them.
             PelvaVia.Globale.ReadSettings(Application.ExecutablePath, ProgramVersion.Version2);
 
-            Application.Run(new Forms.MainForm());
+            Forms.Login login = new Forms.Login();
+            if (login.ShowDialog() == DialogResult.OK)
+                Application.Run(new Forms.MainForm(login.Utente));
         }
     }
 }

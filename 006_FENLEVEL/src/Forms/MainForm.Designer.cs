@@ -19,6 +19,8 @@ namespace FENLEVEL.Forms
         {
             this.btnImport = new System.Windows.Forms.Button();
             this.btnErrorLog = new System.Windows.Forms.Button();
+            this.btnHeaders = new System.Windows.Forms.Button();
+            this.btnRestore = new System.Windows.Forms.Button();
             this.dgvEmails = new System.Windows.Forms.DataGridView();
             ((System.ComponentModel.ISupportInitialize)(this.dgvEmails)).BeginInit();
             this.SuspendLayout();
@@ -47,6 +49,30 @@ namespace FENLEVEL.Forms
             this.btnErrorLog.UseVisualStyleBackColor = true;
             this.btnErrorLog.Click += new System.EventHandler(this.btnErrorLog_Click);
             // 
+            // btnHeaders
+            // 
+            this.btnHeaders.FlatAppearance.BorderColor = System.Drawing.Color.DimGray;
+            this.btnHeaders.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.btnHeaders.Location = new System.Drawing.Point(198, 12);
+            this.btnHeaders.Name = "btnHeaders";
+            this.btnHeaders.Size = new System.Drawing.Size(87, 25);
+            this.btnHeaders.TabIndex = 3;
+            this.btnHeaders.Text = "Headers";
+            this.btnHeaders.UseVisualStyleBackColor = true;
+            this.btnHeaders.Click += new System.EventHandler(this.btnHeaders_Click);
+            // 
+            // btnRestore
+            // 
+            this.btnRestore.FlatAppearance.BorderColor = System.Drawing.Color.DimGray;
+            this.btnRestore.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.btnRestore.Location = new System.Drawing.Point(291, 12);
+            this.btnRestore.Name = "btnRestore";
+            this.btnRestore.Size = new System.Drawing.Size(87, 25);
+            this.btnRestore.TabIndex = 4;
+            this.btnRestore.Text = "Restore";
+            this.btnRestore.UseVisualStyleBackColor = true;
+            this.btnRestore.Click += new System.EventHandler(this.btnRestore_Click);
+            // 
             // dgvEmails
             // 
             this.dgvEmails.AllowUserToAddRows = false;
@@ -68,11 +94,14 @@ namespace FENLEVEL.Forms
             this.ClientSize = new System.Drawing.Size(684, 421);
             this.Controls.Add(this.dgvEmails);
             this.Controls.Add(this.btnErrorLog);
+            this.Controls.Add(this.btnHeaders);
+            this.Controls.Add(this.btnRestore);
             this.Controls.Add(this.btnImport);
             this.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.Name = "MainForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "FENLEVEL";
+            this.Load += new System.EventHandler(this.MainForm_Load);
             ((System.ComponentModel.ISupportInitialize)(this.dgvEmails)).EndInit();
             this.ResumeLayout(false);
         }
@@ -81,6 +110,8 @@ namespace FENLEVEL.Forms
 
         private System.Windows.Forms.Button btnImport;
         private System.Windows.Forms.Button btnErrorLog;
+        private System.Windows.Forms.Button btnHeaders;
+        private System.Windows.Forms.Button btnRestore;
         private System.Windows.Forms.DataGridView dgvEmails;
     }
 }

@@ -16,8 +16,9 @@ namespace PelvaViaBackup.Classi
         #region METODI PUBBLICI
 
         /// <summary>
-        /// Writes the message, gzip-compressed, with the addresses it can be searched by. Returns
-        /// the rows written, -1 on error (logged).
+        /// Writes the message, gzip-compressed, with the addresses it can be searched by, for its
+        /// account: the mailbox VELMERIX_Server put in X-VELMERIX-Account, else the first recipient
+        /// (imported mail). Returns the rows written, -1 on error (logged).
         /// </summary>
         public int InsertEmail(MailMessage msg)
         {
@@ -34,6 +35,8 @@ namespace PelvaViaBackup.Classi
                 string cc = Funzioni.MailMessage_CCStr(msg, intMails);
                 string bcc = Funzioni.MailMessage_BCCStr(msg, intMails);
                 string messageid = msg.MessageId != null ? msg.MessageId.ToString() : "";
+                string account = Funzioni.GetHeader(ref msg, "X-VELMERIX-Account").Trim();
+                if (account == "" && msg.To.Count > 0) account = Funzioni.GetFrom(msg.To[0], intMails);
 
                 MemoryStream strm = new MemoryStream();
                 msg.Save(strm);
@@ -42,11 +45,12 @@ namespace PelvaViaBackup.Classi
                 strm.Close();
                 gzStrm.Close();
 
-                sql = "INSERT INTO Emails (MessageID, Sender, Recipients, CC, BCC, Subject, DateMessage, InsertDate, DataMessage) ";
-                sql += "VALUES (?, ?, ?, ?, ?, ?, ?, ?, ?)";
+                sql = "INSERT INTO Emails (Account, MessageID, Sender, Recipients, CC, BCC, Subject, DateMessage, InsertDate, DataMessage) ";
+                sql += "VALUES (?, ?, ?, ?, ?, ?, ?, ?, ?, ?)";
 
                 connDb.connessione.Open();
                 OdbcCommand cmd = new OdbcCommand(sql, connDb.connessione);
+                cmd.Parameters.Add(new OdbcParameter("Account", account));
                 cmd.Parameters.Add(new OdbcParameter("MessageID", messageid));
                 cmd.Parameters.Add(new OdbcParameter("Sender", sender));
                 cmd.Parameters.Add(new OdbcParameter("Recipients", recipients));
@@ -57,6 +61,13 @@ namespace PelvaViaBackup.Classi
                 cmd.Parameters.Add(new OdbcParameter("InsertDate", DateTime.Now));
                 cmd.Parameters.Add(new OdbcParameter("DataMessage", data));
                 ret = cmd.ExecuteNonQuery();
+                cmd.Dispose();
+
+                // The account joins the list an ADMINISTRATOR sees (Cls_User).
+                sql = "INSERT IGNORE INTO Accounts (Recipient) VALUES (?)";
+                cmd = new OdbcCommand(sql, connDb.connessione);
+                cmd.Parameters.Add(new OdbcParameter("Recipient", account));
+                cmd.ExecuteNonQuery();
                 cmd.Dispose();
             }
             catch (Exception ex)

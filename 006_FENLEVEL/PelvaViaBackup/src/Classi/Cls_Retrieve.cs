@@ -138,6 +138,37 @@ namespace PelvaViaBackup.Classi
         }
 
         /// <summary>
+        /// Queues the backed-up e-mail for the mailbox (FENLEVEL's Restore); -1 on error (logged).
+        /// </summary>
+        public int Insert(string mailbox)
+        {
+            MSCODBC connDb = new MSCODBC();
+            int ret = 1;
+            String sql = "INSERT INTO Retrieves (Email_ID, Recipient) VALUES (?, ?)";
+
+            try
+            {
+                connDb.connessione.Open();
+                OdbcCommand cmd = new OdbcCommand(sql, connDb.connessione);
+                cmd.Parameters.Add(new OdbcParameter("Email_ID", email_id));
+                cmd.Parameters.Add(new OdbcParameter("Recipient", mailbox));
+                ret = cmd.ExecuteNonQuery();
+                cmd.Dispose();
+            }
+            catch (Exception ex)
+            {
+                VELMERIXErrori.AddErrore(ex.Message + "\nInsert", 7017);
+                ret = -1;
+            }
+            finally
+            {
+                connDb.connessione.Close();
+                connDb.Dispose();
+            }
+            return ret;
+        }
+
+        /// <summary>
         /// Removes the request only: the e-mail stays in the backup.
         /// </summary>
         public int DeleteMessage()
