@@ -286,6 +286,17 @@ public class EngineTests : IDisposable
     }
 
     [Fact]
+    public void Backup_LeavesOutAccountsWithBackupOffAndExpiredAccounts()
+    {
+        MailMessage m = Message("carl@example.test", User, "backup rule");
+        Func<bool, string, bool> backedUp = (on, contract) =>
+            Funzioni.CheckBackup(new Cls_MyeMail { backupdata = on, contracttype = contract, expiredate = DateTime.Now.AddDays(30).ToOADate() }, m);
+        Assert.True(backedUp(true, "CERT"));
+        Assert.False(backedUp(false, "CERT"));
+        Assert.False(backedUp(true, "EXPD"));
+    }
+
+    [Fact]
     public void Connect_WithoutVELMERIXServerBesideIt_ReturnsTheErrorAndDoesNotListen()
     {
         var engine = new VELMERIXMotore(null);
