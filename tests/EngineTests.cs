@@ -259,16 +259,25 @@ public class EngineTests : IDisposable
     }
 
     [Fact]
-    public void Pop3_ReportMailboxGetsTheReport()
+    public void Pop3_ReportMailboxGetsTheReport_ListedOnceBesideTheContainerMail()
     {
         Account(User, new Pop3Peer(User, Pass), true);
         Globale.ReportMail = User;
         VELMERIXErrori.AddErrore("Cant send the queued mail", 13);
+        byte[] mail = Downloaded(User, "Dave third");
         Engine();
         Pop3Client c = new Pop3Client().Login(User, Pass);
-        string report = Encoding.ASCII.GetString(c.Retr(1));
+        List<string> list = c.Lines("LIST");
+        byte[][] got = { c.Retr(1), c.Retr(2) };
+        Assert.Equal(new[] { "1 " + got[0].Length, "2 " + got[1].Length }, list);
+        Assert.Equal(mail, got[0]);
+        string report = Encoding.ASCII.GetString(got[1]);
         Assert.Contains("Subject: VELMERIX ADMIN - REPORT MESSAGE", report);
         Assert.Contains("(13) Cant send the queued mail", report);
+
+        // DELE 2 removes the report, the mail numbered 1 stays.
+        c.Cmd("DELE 2"); c.Cmd("QUIT");
+        Assert.Equal("Dave third", new Cls_MailContainer(Cls_MailContainer.SelectAll("127.0.0.1", User).Rows.Cast<DataRow>().Single()).emaildata.Subject);
     }
 
     [Fact]
@@ -368,7 +377,7 @@ public class EngineTests : IDisposable
         Assert.True(new PelvaViaBackup.FENLEVEL().AddMail(m));
     }
 
-    static void Sql(string sql, params object[] values)
+    internal static void Sql(string sql, params object[] values)
     {
         var cmd = new OdbcCommand(sql, new MSCODBC().connessione);
         foreach (object v in values) cmd.Parameters.Add(new OdbcParameter("p", v));
@@ -377,7 +386,7 @@ public class EngineTests : IDisposable
         cmd.Connection.Close();
     }
 
-    static Login LogIn(string name, string password)
+    internal static Login LogIn(string name, string password)
     {
         var login = new Login();
         login.Show();
@@ -400,7 +409,7 @@ public class EngineTests : IDisposable
         return f;
     }
 
-    static List<string> Listed(MainForm f)
+    internal static List<string> Listed(MainForm f)
     {
         return ((DataGridView)f.Controls["dgvEmails"]).Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Subject"].Value.ToString()).ToList();
     }

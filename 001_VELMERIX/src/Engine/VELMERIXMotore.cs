@@ -333,16 +333,12 @@ namespace VELMERIX.Engine
                 if (rptMess.id != "")
                 {
                     AddMailToContainer(rptMess, myem.pop3server, e.UserName, true);
-                    // Report and unsent notices are also announced directly to the session, with
-                    // the size taken from the saved file.
-                    e.Messages.AddMessage(rptMess.id.ToString(), Convert.ToInt32(rptMess.oSize));
                 }
 
                 unsentMess = UnsentMessage(e.Mailbox, myem.pop3server);
                 if (unsentMess.id != "")
                 {
                     AddMailToContainer(unsentMess, myem.pop3server, e.UserName, true);
-                    e.Messages.AddMessage(unsentMess.id.ToString(), Convert.ToInt32(unsentMess.oSize));
                 } 
 
                 if (PelvaVia.Globale.VELMERIXBackupInstalled) this.RetrieveBackupEmail(myem.pop3server, e);
