@@ -154,7 +154,10 @@ public class EngineTests : IDisposable
 
         Pop3Client c = new Pop3Client().Login(box, Pass);
         Assert.Equal(mail, c.Retr(1));
-        Assert.Contains(subject, Listed(Fenlevel(box, "USER")));
+        c.Cmd("QUIT");
+        // A client that leaves its mail on the server checks again: the mail is backed up once.
+        Assert.StartsWith("+OK 1 ", new Pop3Client().Login(box, Pass).Cmd("STAT"));
+        Assert.Equal(new[] { subject }, Listed(Fenlevel(box, "USER")));
     }
 
     [Fact]

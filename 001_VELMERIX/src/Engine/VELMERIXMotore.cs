@@ -375,7 +375,8 @@ foreach (DataRow DR in AllMail.Rows)
 {
  Cls_MailContainer _mail = new Cls_MailContainer(DR);
 
-if (_mail.nobackup == false)
+// isBackup marks a mail still to be backed up: it is cleared once the mail is in the backup.
+if (_mail.nobackup == false && _mail.isbackup)
 {
  if (Funzioni.CheckBackup(myem, _mail.emaildata) == true)
  {
@@ -384,6 +385,8 @@ if (_mail.nobackup == false)
    // A failed backup stops the STAT, and the error surfaces through p3server_OnStat.
    throw new Exception("Can't backup received e-mail");
   }
+  _mail.isbackup = false;
+  _mail.UpdateMailContainer();
  }
 }
 }
