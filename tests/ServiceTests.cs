@@ -160,23 +160,32 @@ public class ServiceTests
     }
 
     [Fact]
-    public void GeneratedCertificateIsRecognisedAndAnotherFileIsNot()
+    public void CertificatesMadeOnOneDayGetTheirOwnNamesAndAreRecognised_AnotherFileIsNot()
     {
         string dir = TestEnv.NewFolder();
-        // As the certified senders window makes one: row, image, then the image's date.
-        Cls_Certificate cert = new Cls_Certificate();
-        cert.certificate_id = Funzioni.Contatore("Certificate");
-        cert.insertdate = DateTime.Now.ToOADate();
-        cert.description = "Customers";
-        Assert.Equal(1, cert.InsertCertificato());
-        Assert.Equal(1, cert.GeneraCertificato(dir + "\\CERTIFICATE"));
-        Assert.Equal(1, cert.UpdateCertificato());
+        string[] names = new string[2];
+        for (int i = 0; i < 2; i++)
+        {
+            // Ten seconds apart the key (the stamp's parts summed, modulo 10) is the same: only
+            // the time tells the two apart.
+            if (i > 0) Thread.Sleep(10000);
+            // As the certified senders window makes one: row, image, then the image's date.
+            Cls_Certificate cert = new Cls_Certificate();
+            cert.certificate_id = Funzioni.Contatore("Certificate");
+            cert.insertdate = DateTime.Now.ToOADate();
+            cert.description = "Customers";
+            Assert.Equal(1, cert.InsertCertificato());
+            Assert.Equal(1, cert.GeneraCertificato(dir + "\\CERTIFICATE"));
+            Assert.Equal(1, cert.UpdateCertificato());
+            names[i] = cert.filename + "." + Globale.CertificateExtension;
+        }
 
-        string name = cert.filename + "." + Globale.CertificateExtension;
-        Assert.True(Funzioni.isCertificato(Path.Combine(dir, "CERTIFICATE", name), name));
-        string other = Path.Combine(dir, "TEMP", name);
+        Assert.NotEqual(names[0], names[1]);
+        foreach (string name in names)
+            Assert.True(Funzioni.isCertificato(Path.Combine(dir, "CERTIFICATE", name), name));
+        string other = Path.Combine(dir, "TEMP", names[0]);
         new Bitmap(32, 32).Save(other, ImageFormat.Bmp);
-        Assert.False(Funzioni.isCertificato(other, name));
+        Assert.False(Funzioni.isCertificato(other, names[0]));
     }
 
     [Fact]

@@ -232,8 +232,8 @@ namespace PelvaVia.Classi.Oggetti
         }
 
         /// <summary>
-        /// Builds a 20-character name: 5 characters of CodiceAzienda padded with '0', then 15
-        /// characters of the encoded timestamp padded with '0'.
+        /// Builds a 20-character name: 5 characters of CodiceAzienda padded with '0', then the
+        /// last 15 digits of the encoded timestamp.
         /// </summary>
         void CreateFileName()
         {
@@ -248,7 +248,10 @@ namespace PelvaVia.Classi.Oggetti
             {
                 mm1 = 10;
             }
-            _filename = ((Globale.CodiceAzienda + "00000").Substring(0, 5) + ((Funzioni.Crypt(mm, mm1)) + "000000000000000").Substring(0, 15));
+            // Crypt writes two digits per character of the stamp: the first 15 encode only the
+            // date, the last 15 the time.
+            string cripta = Funzioni.Crypt(mm, mm1);
+            _filename = ((Globale.CodiceAzienda + "00000").Substring(0, 5) + cripta.Substring(cripta.Length - 15));
         }
 
         /// <summary>
