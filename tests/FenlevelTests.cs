@@ -13,11 +13,11 @@ using Rebex.Mail;
 using Xunit;
 
 // FENLEVEL's import from an Outlook store (the Redemption stand-in's folder of .eml files) through
-// ImportForm into the MariaDB backup.
+// ImportForm into the MariaDB backup and the main window's list.
 public class FenlevelTests
 {
     [Fact]
-    public void ImportForm_ImportsTwoCheckedOutlookFoldersIntoBackup()
+    public void ImportForm_ImportsTwoCheckedOutlookFoldersIntoBackup_ListedRightAfter()
     {
         string dir = TestEnv.NewFolder();
         string store = Path.Combine(dir, "Outlook", "Personal");
@@ -30,27 +30,41 @@ public class FenlevelTests
         Mail(store, "Drafts", "From: user@example.com\r\nTo: anna@example.org\r\nSubject: Drafts " + g + "\r\n\r\nciao\r\n");
         Environment.SetEnvironmentVariable("REDEMPTION_STORES", Path.GetDirectoryName(store));
 
-        // The user's part in the dialogs: Inbox and Sent checked, the closing message box dismissed.
+        // An administrator logged in on an empty backup imports from the main window.
+        EngineTests.Sql("DELETE FROM Accounts");
+        EngineTests.Sql("INSERT INTO Users (Username, Password, UserLevel) VALUES (?, ?, ?)", "admin" + g, "pw", "ADMINISTRATOR");
+        MainForm main = new MainForm(EngineTests.LogIn("admin" + g, "pw").Utente);
+        main.Show();
+
+        // The user's part in the dialogs: Import pressed, Inbox and Sent checked, the closing message box dismissed.
+        bool pressed = false;
         Timer user = new Timer { Interval = 100 };
         user.Tick += (s, e) =>
         {
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
             {
-                if (f is FolderSelect)
+                if (f is ImportForm)
+                {
+                    if (!pressed) f.BeginInvoke((Action)((Button)f.Controls["btnImport"]).PerformClick);
+                    pressed = true;
+                }
+                else if (f is FolderSelect)
                 {
                     CheckedListBox clb = (CheckedListBox)f.Controls["clbFolders"];
                     for (int i = 0; i < clb.Items.Count; i++)
                         clb.SetItemChecked(i, new[] { "Personal\\Inbox", "Personal\\Sent" }.Contains(clb.Items[i]));
                     f.DialogResult = DialogResult.OK;
                 }
-                else if (!(f is ImportForm)) f.Close();
+                else if (!(f is MainForm)) f.Close();
             }
         };
         user.Start();
-        ImportForm frm = new ImportForm();
-        frm.Show();
-        ((Button)frm.Controls["btnImport"]).PerformClick();
+        ((Button)main.Controls["btnImport"]).PerformClick();
         user.Stop();
+        List<string> listed = EngineTests.Listed(main);
+        main.Dispose();
+        Assert.Contains("Inbox " + g, listed);
+        Assert.Contains("Sent " + g, listed);
 
         OdbcCommand cmd = new OdbcCommand("SELECT Subject, Sender, Recipients, CC, DataMessage FROM Emails WHERE Subject LIKE ? ORDER BY Subject", new MSCODBC().connessione);
         cmd.Parameters.Add(new OdbcParameter("Subject", "% " + g));

@@ -63,6 +63,10 @@ namespace FENLEVEL.Forms
             ImportForm frm = new ImportForm();
             frm.ShowDialog(this);
             frm.Dispose();
+            // The import may add mailboxes: the user's accounts are read again, as at login.
+            _utente.GetUser(_utente.user_id);
+            _utente.accounts.Clear();
+            _utente.GetUser(_utente.usname, _utente.password);
             CaricaEmail();
         }
 
