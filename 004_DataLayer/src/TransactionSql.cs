@@ -108,15 +108,12 @@ namespace DataLayer
         
         ~TransactionSql()
         {
-            // Runs the same cleanup as Dispose when the object is collected without an explicit
-            // call.
-            Dispose();            
+            // Nothing to do: the connection and the transaction are finalized by themselves, maybe
+            // before this object, so only an explicit Dispose closes them.
         }
 
         public void Dispose()
         {
-            // The null checks matter because the finalizer also runs when the constructor threw
-            // before a field was assigned, for example if Open failed.
             if(_dbconn!=null&&_dbconn.State!=ConnectionState.Closed)
                 _dbconn.Close();
             if (_dbconn != null)
