@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using SteganografiaBMP;
 using Xunit;
@@ -19,6 +20,20 @@ public class SteganografiaTests
         reader.LoadImage(path);
         Assert.Equal("CERT-0042|mario@example.com", reader.DeCryptCode(27));
         reader.Dispose();
+        File.Delete(path);
+    }
+
+    [Fact]
+    public void CodeHiddenInPaletteBitmapFileIsReadBack()
+    {
+        string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".bmp");
+        using (Bitmap palette = new Bitmap(20, 20, PixelFormat.Format8bppIndexed))
+            palette.Save(path, ImageFormat.Bmp);
+        BMPCrypt crypt = new BMPCrypt();
+        crypt.LoadImage(path);
+        crypt.CryptCode("CERT-0042");
+        Assert.Equal("CERT-0042", crypt.DeCryptCode(9));
+        crypt.Dispose();
         File.Delete(path);
     }
 

@@ -12,13 +12,23 @@ namespace SteganografiaBMP
         public void LoadImage(string path)
         {
             // GDI+ takes the path as it is: the callers' "\\" separators are made the system's own.
-            this.bmpImg = new Bitmap(path.Replace('\\', System.IO.Path.DirectorySeparatorChar));
+            // Read from memory, so the file stays free to be saved over.
+            if (this.bmpImg != null) this.bmpImg.Dispose();
+            this.bmpImg = new Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(path.Replace('\\', System.IO.Path.DirectorySeparatorChar))));
+            if ((this.bmpImg.PixelFormat & System.Drawing.Imaging.PixelFormat.Indexed) != 0)
+            {
+                // SetPixel cannot write a palette bitmap: the code goes on a 32-bit copy.
+                Bitmap palette = this.bmpImg;
+                this.bmpImg = new Bitmap(palette);
+                palette.Dispose();
+            }
         }//Carga una imagen por medio de ruta
 
         //Carga de la imagen por su clase Bitmap
         public void LoadImage(Bitmap bmp)
         {
             // Works on its own clone, so later changes do not alter the caller's bitmap.
+            if (this.bmpImg != null) this.bmpImg.Dispose();
             this.bmpImg = (Bitmap)bmp.Clone();
         }//Carga una imagen por medio de su clase Bitmap
 
