@@ -214,6 +214,9 @@ public class EngineTests : IDisposable
         Login first = LogIn("admin", "pw");
         Assert.Equal(DialogResult.OK, first.DialogResult);
         Assert.Equal("ADMINISTRATOR", first.Utente.level);
+        // The table keeps no password in plain text, and the password still logs in.
+        Assert.NotEqual("pw", new MSCODBC().GetDataTable("SELECT Password FROM Users").Rows[0][0]);
+        Assert.Equal(DialogResult.OK, LogIn("admin", "pw").DialogResult);
 
         var user = new System.Windows.Forms.Timer { Interval = 100 };
         user.Tick += (s, e) => { foreach (Form m in Application.OpenForms.Cast<Form>().Where(m => m.GetType().Name == "MessageBoxForm").ToList()) m.Close(); };
@@ -404,7 +407,7 @@ public class EngineTests : IDisposable
     MainForm Fenlevel(string box, string level)
     {
         string name = "user" + Guid.NewGuid().ToString("N");
-        Sql("INSERT INTO Users (Username, Password, UserLevel) VALUES (?, ?, ?)", name, "pw", level);
+        Sql("INSERT INTO Users (Username, Password, UserLevel) VALUES (?, ?, ?)", name, FENLEVEL.Classi.Cls_User.Hash("pw"), level);
         Sql("INSERT INTO Users_Account (User_ID, Recipient) SELECT User_ID, ? FROM Users WHERE Username = ?", box, name);
         var f = new MainForm(LogIn(name, "pw").Utente);
         f.Show();

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using PelvaVia.Classi;
 using PelvaVia.Classi.Data;
 using System.Data;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace FENLEVEL.Classi
 {
@@ -14,6 +16,9 @@ namespace FENLEVEL.Classi
         public List<String> accounts;
         public string level;
         public string myaccount;
+        /// <summary>
+        /// The password as the table keeps it: its hash (Hash), never the text typed.
+        /// </summary>
         public String password;
 
 
@@ -22,6 +27,15 @@ namespace FENLEVEL.Classi
             user_id = -1;
             level = "USER";
             accounts = new List<String>();
+        }
+
+        /// <summary>
+        /// One-way hash (SHA-256, Base64) of a typed password, the form Password is stored and compared in.
+        /// </summary>
+        public static string Hash(String pwd)
+        {
+            using (SHA256 sha = SHA256.Create())
+                return Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(pwd)));
         }
 
         internal void GetUser(String usname, String pwd)
