@@ -29,7 +29,7 @@ public class DbxTests
         List<long> infos = new List<long>();
         foreach (string[] m in mails)
         {
-            byte[] data = Encoding.ASCII.GetBytes(m[2]);
+            byte[] data = Encoding.UTF8.GetBytes(m[2]);
             long first = f.Length;
             for (int p = 0; p < data.Length; p += 0x200)
             {
@@ -147,14 +147,14 @@ public class DbxTests
         string dir = TestEnv.NewFolder();
         string tag = "Dbx " + Guid.NewGuid().ToString("N");
         string[] dates = { "Mon, 14 Dec 2026 10:00:00 +0000", "Tue, 15 Dec 2026 11:30:00 +0100", "Fri, 01 Jan 2027 08:00:00 -0500" };
-        File.Move(WriteDbx(dates.Select((d, i) => Mail(tag + " " + i, d)).ToArray()), Path.Combine(dir, "Import", "Inbox.dbx"));
+        File.Move(WriteDbx(dates.Select((d, i) => Mail(tag + " " + i + " perché", d)).ToArray()), Path.Combine(dir, "Import", "Inbox.dbx"));
         ImportOE(Path.Combine(dir, "Import"));
 
         DataTable dt = Backup(tag);
         Assert.Equal(3, dt.Rows.Count);
         for (int i = 0; i < 3; i++)
         {
-            Assert.Equal(tag + " " + i, dt.Rows[i]["Subject"]);
+            Assert.Equal(tag + " " + i + " perché", dt.Rows[i]["Subject"]);
             Assert.Equal(DateTimeOffset.Parse(dates[i].Substring(5), CultureInfo.InvariantCulture).LocalDateTime, dt.Rows[i]["DateMessage"]);
         }
         Assert.Equal(0L, Convert.ToInt64(new MSCODBC().GetDataTable("SELECT COUNT(*) FROM Imports").Rows[0][0]));

@@ -565,9 +565,9 @@ namespace FENLEVEL.Forms
         }
         public static byte[] StrToByteArray(string str)
         {
-            // ASCII encoding turns every character above code 127 into '?', so non-ASCII text in a
-            // message is stored that way.
-            System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
+            // The message text came through the ANSI marshalling of DBX_GetMessage: the same code
+            // page gives back its bytes, accented characters included.
+            System.Text.Encoding encoding = System.Text.Encoding.Default;
             return encoding.GetBytes(str);
         }
     }
