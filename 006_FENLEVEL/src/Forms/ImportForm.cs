@@ -125,7 +125,7 @@ namespace FENLEVEL.Forms
                             }
                             catch (Exception exc)
                             {
-
+                                VELMERIXErrori.AddErrore("Cant import e-mail n°" + i.ToString() + ", folder: " + fld.Name + ", error: " + exc.Message);
                             }
                             mlitem = null;
                         }
@@ -342,7 +342,7 @@ namespace FENLEVEL.Forms
             }
             catch (Exception exc)
             {
-                MessageBox.Show(exc.Message, "Error " + mlitem.SenderEmailAddress + " " + mlitem.CreationTime.ToString("dd MM yyyy, hh MM"), MessageBoxButtons.OK);
+                MessageBox.Show(exc.Message, "Error " + mlitem.SenderEmailAddress + " " + mlitem.CreationTime.ToString("dd MM yyyy, hh mm"), MessageBoxButtons.OK);
                 return false;
             }
         }
@@ -370,6 +370,9 @@ namespace FENLEVEL.Forms
             if (Hdr.Count == 0) return;
             string Intestazione = "";
             string Contenuto = "";
+            // The clear drops the recipients AddMail added: the raw block gives To and Cc back, but
+            // transport headers hold no Bcc, so those are added again after it.
+            List<Rebex.Mime.Headers.MailAddress> bcc = new List<Rebex.Mime.Headers.MailAddress>(rebml.Bcc);
             rebml.Headers.Clear();
             foreach (string s in Hdr)
             {
@@ -395,7 +398,8 @@ namespace FENLEVEL.Forms
                 }
             }
             if (Intestazione != "") rebml.Headers.Add(Intestazione, Contenuto);
-
+            if (rebml.Bcc.Count == 0)
+                foreach (Rebex.Mime.Headers.MailAddress a in bcc) rebml.Bcc.Add(a);
         }
         private List<string> GetMails(string mails)
         {
@@ -419,7 +423,7 @@ namespace FENLEVEL.Forms
             int per = 0;
             int curper = 0;
             double tmp;
-            int tot = 1;
+            int tot = 0;
             pbar.Minimum = 0;
             pbar.Value = 0;
             if (imp.Count == 0)
@@ -487,8 +491,7 @@ namespace FENLEVEL.Forms
             }
             if (tot > 0)
             {
-                // tot starts at 1 and counts every attempted message, failed or not, so 40
-                // messages pass 41 here. The write pass then shows at most 100/41*40, about 97%.
+                // tot counts every attempted message, failed or not, so 40 messages pass 40 here.
                 BackupAllMail(tot);
             }
         }
