@@ -81,7 +81,8 @@ namespace FENLEVEL.Classi
 
                     foreach (DataRow row in dt.Rows)
                     {
-                        accounts.Add(row["Recipient"].ToString());
+                        // A user with no account has one row, its recipient null from the left join.
+                        if (row["Recipient"] != DBNull.Value) accounts.Add(row["Recipient"].ToString());
                     }
                 }
             }
@@ -225,7 +226,7 @@ namespace FENLEVEL.Classi
             return ret;
         }
 
-        internal void Delete()
+        internal int Delete()
         {
             MSCODBC connDb = new MSCODBC();
             int ret = 1;
@@ -251,6 +252,7 @@ namespace FENLEVEL.Classi
                 connDb.connessione.Close();
                 connDb.Dispose();
             }
+            return ret;
         }
     }
 }
