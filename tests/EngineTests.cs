@@ -407,7 +407,7 @@ public class EngineTests : IDisposable
     MainForm Fenlevel(string box, string level)
     {
         string name = "user" + Guid.NewGuid().ToString("N");
-        Sql("INSERT INTO Users (Username, Password, UserLevel) VALUES (?, ?, ?)", name, FENLEVEL.Classi.Cls_User.Hash("pw"), level);
+        Sql("INSERT INTO Users (Username, Password, UserLevel) VALUES (?, ?, ?)", name, FENLEVEL.Classi.Cls_User.Hash(name, "pw"), level);
         Sql("INSERT INTO Users_Account (User_ID, Recipient) SELECT User_ID, ? FROM Users WHERE Username = ?", box, name);
         var f = new MainForm(LogIn(name, "pw").Utente);
         f.Show();

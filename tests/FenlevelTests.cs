@@ -32,7 +32,7 @@ public class FenlevelTests
 
         // An administrator logged in on an empty backup imports from the main window.
         EngineTests.Sql("DELETE FROM Accounts");
-        EngineTests.Sql("INSERT INTO Users (Username, Password, UserLevel) VALUES (?, ?, ?)", "admin" + g, FENLEVEL.Classi.Cls_User.Hash("pw"), "ADMINISTRATOR");
+        EngineTests.Sql("INSERT INTO Users (Username, Password, UserLevel) VALUES (?, ?, ?)", "admin" + g, FENLEVEL.Classi.Cls_User.Hash("admin" + g, "pw"), "ADMINISTRATOR");
         MainForm main = new MainForm(EngineTests.LogIn("admin" + g, "pw").Utente);
         main.Show();
 

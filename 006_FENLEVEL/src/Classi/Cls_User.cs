@@ -30,12 +30,14 @@ namespace FENLEVEL.Classi
         }
 
         /// <summary>
-        /// One-way hash (SHA-256, Base64) of a typed password, the form Password is stored and compared in.
+        /// One-way hash of a typed password, the form Password is stored and compared in: PBKDF2,
+        /// salted with the user name as the login matches it (whatever its case).
         /// </summary>
-        public static string Hash(String pwd)
+        public static string Hash(String usname, String pwd)
         {
-            using (SHA256 sha = SHA256.Create())
-                return Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(pwd)));
+            byte[] salt = Encoding.UTF8.GetBytes("FENLEVEL " + usname.ToLowerInvariant());
+            using (Rfc2898DeriveBytes kdf = new Rfc2898DeriveBytes(pwd, salt, 10000, HashAlgorithmName.SHA256))
+                return Convert.ToBase64String(kdf.GetBytes(32));
         }
 
         internal void GetUser(String usname, String pwd)

@@ -131,14 +131,14 @@ namespace FENLEVEL.Forms
             if (Cls_User.Count() == 0)
             {
                 user.usname = txtUsername.Text;
-                user.password = Cls_User.Hash(txtPassword.Text);
+                user.password = Cls_User.Hash(txtUsername.Text, txtPassword.Text);
                 user.level = "ADMINISTRATOR";
                 user.myaccount = "";
                 user.Insert();
             }
             else
             {
-                user.GetUser(txtUsername.Text, Cls_User.Hash(txtPassword.Text));
+                user.GetUser(txtUsername.Text, Cls_User.Hash(txtUsername.Text, txtPassword.Text));
             }
 
             if (user.user_id == -1)
