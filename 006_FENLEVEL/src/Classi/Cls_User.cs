@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using PelvaVia.Classi;
 using PelvaVia.Classi.Data;
 using System.Data;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace FENLEVEL.Classi
 {
@@ -14,6 +16,9 @@ namespace FENLEVEL.Classi
         public List<String> accounts;
         public string level;
         public string myaccount;
+        /// <summary>
+        /// The password as the table keeps it: its hash (Hash), never the text typed.
+        /// </summary>
         public String password;
 
 
@@ -22,6 +27,17 @@ namespace FENLEVEL.Classi
             user_id = -1;
             level = "USER";
             accounts = new List<String>();
+        }
+
+        /// <summary>
+        /// One-way hash of a typed password, the form Password is stored and compared in: PBKDF2,
+        /// salted with the user name as the login matches it (whatever its case).
+        /// </summary>
+        public static string Hash(String usname, String pwd)
+        {
+            byte[] salt = Encoding.UTF8.GetBytes("FENLEVEL " + usname.ToLowerInvariant());
+            using (Rfc2898DeriveBytes kdf = new Rfc2898DeriveBytes(pwd, salt, 10000, HashAlgorithmName.SHA256))
+                return Convert.ToBase64String(kdf.GetBytes(32));
         }
 
         internal void GetUser(String usname, String pwd)
@@ -67,7 +83,8 @@ namespace FENLEVEL.Classi
 
                     foreach (DataRow row in dt.Rows)
                     {
-                        accounts.Add(row["Recipient"].ToString());
+                        // A user with no account has one row, its recipient null from the left join.
+                        if (row["Recipient"] != DBNull.Value) accounts.Add(row["Recipient"].ToString());
                     }
                 }
             }
@@ -211,7 +228,7 @@ namespace FENLEVEL.Classi
             return ret;
         }
 
-        internal void Delete()
+        internal int Delete()
         {
             MSCODBC connDb = new MSCODBC();
             int ret = 1;
@@ -237,6 +254,7 @@ namespace FENLEVEL.Classi
                 connDb.connessione.Close();
                 connDb.Dispose();
             }
+            return ret;
         }
     }
 }
