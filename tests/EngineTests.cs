@@ -241,13 +241,16 @@ public class EngineTests : IDisposable
     // ---- the branches they rest on ----
 
     [Fact]
-    public void Pop3_WrongPasswordIsRefused()
+    public void Pop3_WrongPasswordIsRefusedAndNotStored_TheRightOneIs()
     {
         Account(User, new Pop3Peer(User, Pass), true);
         Engine();
         var c = new Pop3Client();
         c.Cmd("USER " + User);
         Assert.StartsWith("-ERR", c.Cmd("PASS wrong"));
+        Assert.Empty(Cls_PopDownload.SelectAll().Rows);
+        new Pop3Client().Login(User, Pass);
+        Assert.Equal(Pass, Cls_PopDownload.SelectAll().Rows.Cast<DataRow>().Single()["Password"]);
     }
 
     [Fact]

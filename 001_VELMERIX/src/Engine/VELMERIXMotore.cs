@@ -567,20 +567,24 @@ if (_mail.nobackup == false && _mail.isbackup)
                     }
                     p3ServerConnection.Dispose();
 
-                    _StatoServer = StatoP3Server.CONNECTED;
-                    VELMERIXStatus.AddStatus("Verifing username / password... OK " + nomeutente, VELMERIXStatus.TypeTipoRiga.INFO);
+                    // A refused password is neither reported OK nor stored.
+                    if (Ritorno == "")
+                    {
+                        _StatoServer = StatoP3Server.CONNECTED;
+                        VELMERIXStatus.AddStatus("Verifing username / password... OK " + nomeutente, VELMERIXStatus.TypeTipoRiga.INFO);
 
-                    // passwdStore
-                    Cls_PopDownload pop = new Cls_PopDownload();
-                    pop.myemail_id = myem.myEmail_id;
-                    pop.popserver = myem.pop3server;
-                    // The password is stored with the mailbox so the later download can log in to
-                    // the real server.
-                    pop.password = password;
-                    pop.recipient = myem.recipient;
-                    pop.userid = myem.username;
-                    pop.errormessage = "";
-                    pop.InsertPopDownload();
+                        // passwdStore
+                        Cls_PopDownload pop = new Cls_PopDownload();
+                        pop.myemail_id = myem.myEmail_id;
+                        pop.popserver = myem.pop3server;
+                        // The password is stored with the mailbox so the later download can log in to
+                        // the real server.
+                        pop.password = password;
+                        pop.recipient = myem.recipient;
+                        pop.userid = myem.username;
+                        pop.errormessage = "";
+                        pop.InsertPopDownload();
+                    }
                 }
 
             } catch (ThreadAbortException) {
