@@ -82,7 +82,10 @@ public class EngineTests : IDisposable
         Assert.StartsWith("+OK", c.Cmd("QUIT"));
         Assert.Equal(0, Cls_MailContainer.SelectAll("127.0.0.1", User).Rows.Count);
 
-        byte[] second = Downloaded(User, "second");
+        // 8-bit text, as a provider may deliver it, is served byte for byte.
+        MailMessage eight = new MailMessage();
+        eight.Load(new MemoryStream(Encoding.UTF8.GetBytes("Subject: second\r\nContent-Type: text/plain; charset=utf-8\r\nContent-Transfer-Encoding: 8bit\r\n\r\nCaff\u00e8 alle tre.\r\n")));
+        byte[] second = Downloaded(User, "second", eight);
         c = new Pop3Client().Login(User, Pass);
         Assert.Equal("+OK 1 " + second.Length, c.Cmd("STAT"));
         Assert.Equal(second, c.Retr(1));
@@ -464,10 +467,10 @@ public class EngineTests : IDisposable
     }
 
     // A mail VELMERIX_Server downloaded for the mailbox, put in the container as it does; returns its bytes.
-    static byte[] Downloaded(string mailbox, string subject)
+    static byte[] Downloaded(string mailbox, string subject, MailMessage m = null)
     {
         var mc = new Cls_MailContainer();
-        MailMessage m = Message("carl@example.test", mailbox, subject);
+        m = m ?? Message("carl@example.test", mailbox, subject);
         Funzioni.AddVELMERIXHeader(ref m, "X-VELMERIX-Account", mailbox);
         mc.emaildata = m;
         mc.isbackup = true;

@@ -177,7 +177,7 @@ namespace VELMERIX.Engine
                 message = Pop3_GetMessage(e);
                 if (message.Length > 0) {
                     // When the message is empty, MessageData is left unset.
-                    e.MessageData = System.Text.Encoding.ASCII.GetBytes(message.ToString());
+                    e.MessageData = System.Text.Encoding.GetEncoding("iso-8859-1").GetBytes(message.ToString());
                 }
             } catch (Exception ex) {
                 throw ex;
@@ -492,7 +492,9 @@ if (_mail.nobackup == false && _mail.isbackup)
             RIsposta = MessaggioEmail.ToArray();
 
             string Msg;
-            System.Text.Encoding EncodeUTF8 = System.Text.Encoding.GetEncoding("us-ascii");
+            // ISO-8859-1 maps each byte to one character and back, so 8-bit content reaches the
+            // client unchanged.
+            System.Text.Encoding EncodeUTF8 = System.Text.Encoding.GetEncoding("iso-8859-1");
             Msg = EncodeUTF8.GetString(RIsposta);
             // A line holding only "." ends the message for a POP3 client, so each soft line break
             // "=" followed by such a line is joined with it. For example "ab=\r\n.\r\ncd" becomes
