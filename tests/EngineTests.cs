@@ -290,6 +290,24 @@ public class EngineTests : IDisposable
     }
 
     [Fact]
+    public void Pop3_ReportThatCannotBeBuilt_LeavesTheMailboxReadable()
+    {
+        Account(User, new Pop3Peer(User, Pass), true);
+        Globale.ReportMail = User;
+        // Two mails wait in OUTSMTP; the one whose sending failed has lost its file, so the report cannot attach it.
+        Funzioni.Local_SendMail(Message("carl@example.test", "bob@example.test", "waiting"), Funzioni.TypeEmail.CSMNORMAL);
+        Funzioni.Local_SendMail(Message("carl@example.test", "bob@example.test", "failed"), Funzioni.TypeEmail.CSMNORMAL);
+        var failed = new Cls_OutgoingMail();
+        failed.SelectMailUscita(Cls_OutgoingMail.GetTable(-1).Rows[1]);
+        failed.lasterror = "550 mailbox unavailable";
+        failed.UpdateMailUscita();
+        File.Delete(Path.Combine(dir, "OUTSMTP", failed.filename));
+        byte[] mail = Downloaded(User, "fourth");
+        Engine();
+        Assert.Equal(mail, new Pop3Client().Login(User, Pass).Retr(1));
+    }
+
+    [Fact]
     public void Pop3_MailboxWithUnsentMailGetsTheUnsentNotice()
     {
         Account(User, new Pop3Peer(User, Pass), true);

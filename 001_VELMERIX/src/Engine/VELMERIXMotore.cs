@@ -984,6 +984,8 @@ if (_mail.nobackup == false && _mail.isbackup)
                 }
             } catch (Exception) {
                 VELMERIXErrori.AddErrore("Cant create report message", 54);
+                // No saved report: the caller must not load one.
+                MessaggioRapporto.id = "";
             }
 
             return MessaggioRapporto;
@@ -996,8 +998,8 @@ if (_mail.nobackup == false && _mail.isbackup)
         private VELMERIXMotore.MessaggioScaricato NoPop3ServerMessage(string mailbox) {
 
             VELMERIXMotore.MessaggioScaricato MessaggioErrore = new VELMERIXMotore.MessaggioScaricato();
-            // The id is set before the try block, so it is non-empty even when saving fails. In
-            // that case nomefile may be left null.
+            // The id is set before the try block and cleared when saving fails, so the caller
+            // never loads a notice that was not saved.
             MessaggioErrore.id = "POP3MESSAGE";
             MessaggioErrore.originalAMsgNo = -1;
 
@@ -1025,6 +1027,7 @@ if (_mail.nobackup == false && _mail.isbackup)
                 fStrm.Close();
             } catch (Exception) {
                 VELMERIXErrori.AddErrore("Cant create pop3 message warning", 54);
+                MessaggioErrore.id = "";
             }
 
             return MessaggioErrore;
