@@ -294,6 +294,8 @@ namespace VELMERIX.Engine
                 if (_p3server != null && _p3server.Enabled == true) {
                     _p3server.Enabled = false;
                     _p3server.Dispose();
+                    // A disposed server cannot be enabled again: the next Connect creates a new one.
+                    _p3server = null;
                 }
             } catch (Exception e) {
                 dconnattrs = e.Message;
