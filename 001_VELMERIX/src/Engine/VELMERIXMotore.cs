@@ -833,8 +833,9 @@ if (_mail.nobackup == false && _mail.isbackup)
 
                 while (delList.Count > 0)
                 {
-                    msg.Attachments.RemoveAt(delList[0]);
-                    delList.RemoveAt(0);
+                    // From the last index back, so the removals do not shift the indices still to go.
+                    msg.Attachments.RemoveAt(delList[delList.Count - 1]);
+                    delList.RemoveAt(delList.Count - 1);
                 }
 
             }
@@ -978,7 +979,7 @@ if (_mail.nobackup == false && _mail.isbackup)
                             Cls_Report report = new Cls_Report();
                             report.sentdate = System.DateTime.Now.ToOADate();
                             report.body = RptMsg.BodyText;
-                            report.emailTo = RptMsg.From[0].Address;
+                            report.emailTo = RptMsg.To[0].Address;
                             report.title = "REPORT MESSAGE";
                             report.InsertReport();
                         }
