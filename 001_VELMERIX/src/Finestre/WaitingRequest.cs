@@ -209,18 +209,19 @@ namespace VELMERIX.Finestre
                         if (returnValue == -1)
                         {
                             MessageBox.Show("Can't create exception");
-                            // This return also skips the grid row removal below. Senders already
-                            // handled in earlier iterations are gone from the database but stay
-                            // listed until the grid is reloaded.
+                            // This return also skips the grid row removal below, so the grid is
+                            // read again: senders handled in earlier iterations are gone from it.
+                            CaricaGridReq();
                             return;
                         }
                     }
                     catch (Exception ex)
                     {
-                        // After an exception the loop goes on, so the mail and the sender delete
-                        // still run for this row.
+                        // As above: with no exception saved, no mail is sent and the sender stays.
                         returnValue = -1;
                         MessageBox.Show("Can't create exception. Cause: " + ex.Message);
+                        CaricaGridReq();
+                        return;
                     }
                 }
                 try
@@ -312,7 +313,7 @@ namespace VELMERIX.Finestre
         /// </summary>
         private void AddMittenteAttendibileReq()
         {
-            int i = dgView.SelectedRows.Count;
+            List<DataRowView> certificati = new List<DataRowView>();
             for (int r = 0; r < dgView.SelectedRows.Count; r++)
             {
                 Cls_Sender snd = new Cls_Sender();
@@ -342,14 +343,14 @@ namespace VELMERIX.Finestre
                         MessageBox.Show("Cant send certificate mail. Cause: " + ex.Message, "Error");
                     }
                     snd.DeleteMittente();
+                    certificati.Add((DataRowView)dgView.SelectedRows[r].DataBoundItem);
                 }
                 Application.DoEvents();
             }
-            // Rows are removed from the grid whether or not the dialog saved a certificate for
-            // them.
-            for (int r = 0; r < i; r++)
+            // Only the rows whose sender got a certificate leave the grid; the others stay pending.
+            foreach (DataRowView riga in certificati)
             {
-                ((DataRowView)dgView.SelectedRows[0].DataBoundItem).Delete();
+                riga.Delete();
             }
         }
         
@@ -416,6 +417,7 @@ namespace VELMERIX.Finestre
             if (e.RowIndex == -1) return;
             ViewRequest frm = new ViewRequest((int)dgView["Sender_ID", e.RowIndex].Value);
             frm.ShowDialog();
+            frm.Dispose();
         }
     }
 }
