@@ -94,10 +94,10 @@ namespace VELMERIX
 			frmSplash.Close();
 			frmSplash.Dispose();
 
-			//the notification
-			_trayIcon.ShowBalloonTip(1000, "VELMERIX - Engine", "Here is VELMERIX", ToolTipIcon.Info);						
+			//the notification, once the icon shows: a hidden icon shows no balloon
 			_trayIcon.Text = "VELMERIX";
 			_trayIcon.Visible = true;
+			_trayIcon.ShowBalloonTip(1000, "VELMERIX - Engine", "Here is VELMERIX", ToolTipIcon.Info);						
 
 			// Only a first argument of "startup" skips the main window; no arguments, a null array
 			// or any other argument opens it.
