@@ -142,6 +142,8 @@ public class EngineTests : IDisposable
 
         Assert.Equal("", engine.Connect(true));
         Assert.True(Connects(Globale.Pop3Srv));
+        // The downloader started at the first start goes on: a second one is not started.
+        Assert.Single(Directory.GetDirectories("/proc").Where(p => { try { return File.ReadAllText(p + "/cmdline").Contains(Path.Combine(dir, "VELMERIX_Server.exe")); } catch { return false; } }));
     }
 
     // ---- the backup (FENLEVEL) ----

@@ -83,6 +83,7 @@ namespace VELMERIX.Engine
         private StatoP3Server _StatoServer = StatoP3Server.DISCONNECTED;
 
         private Net.POP3.Server.POP3_Server _p3server;
+        private Process _velmerixServer;
         private bool _noSpamActive;
 
         #region "proprieta'"
@@ -150,10 +151,12 @@ namespace VELMERIX.Engine
 
             state.InsertCurrentState();
 
-            // The separate server process is started every time the POP3 server is created.
+            // The separate server process is started when the POP3 server is created, unless the
+            // one started before still runs: a second would download the same mailboxes beside it.
             // Path.Combine, not "\\": mono takes the folder of "dir\\X.exe" as dir's parent, and the
             // server then finds none of its assemblies.
-            Process.Start(Path.Combine(PelvaVia.Globale.PercorsoVELMERIX, "VELMERIX_Server.exe"));
+            if (_velmerixServer == null || _velmerixServer.HasExited)
+                _velmerixServer = Process.Start(Path.Combine(PelvaVia.Globale.PercorsoVELMERIX, "VELMERIX_Server.exe"));
         }
 
         /// <summary>
