@@ -82,7 +82,10 @@ public class EngineTests : IDisposable
         Assert.StartsWith("+OK", c.Cmd("QUIT"));
         Assert.Equal(0, Cls_MailContainer.SelectAll("127.0.0.1", User).Rows.Count);
 
-        byte[] second = Downloaded(User, "second");
+        // 8-bit text, as a provider may deliver it, is served byte for byte.
+        MailMessage eight = new MailMessage();
+        eight.Load(new MemoryStream(Encoding.UTF8.GetBytes("Subject: second\r\nContent-Type: text/plain; charset=utf-8\r\nContent-Transfer-Encoding: 8bit\r\n\r\nCaff\u00e8 alle tre.\r\n")));
+        byte[] second = Downloaded(User, "second", eight);
         c = new Pop3Client().Login(User, Pass);
         Assert.Equal("+OK 1 " + second.Length, c.Cmd("STAT"));
         Assert.Equal(second, c.Retr(1));
@@ -139,6 +142,8 @@ public class EngineTests : IDisposable
 
         Assert.Equal("", engine.Connect(true));
         Assert.True(Connects(Globale.Pop3Srv));
+        // The downloader started at the first start goes on: a second one is not started.
+        Assert.Single(Directory.GetDirectories("/proc").Where(p => { try { return File.ReadAllText(p + "/cmdline").Contains(Path.Combine(dir, "VELMERIX_Server.exe")); } catch { return false; } }));
     }
 
     // ---- the backup (FENLEVEL) ----
@@ -244,13 +249,16 @@ public class EngineTests : IDisposable
     // ---- the branches they rest on ----
 
     [Fact]
-    public void Pop3_WrongPasswordIsRefused()
+    public void Pop3_WrongPasswordIsRefusedAndNotStored_TheRightOneIs()
     {
         Account(User, new Pop3Peer(User, Pass), true);
         Engine();
         var c = new Pop3Client();
         c.Cmd("USER " + User);
         Assert.StartsWith("-ERR", c.Cmd("PASS wrong"));
+        Assert.Empty(Cls_PopDownload.SelectAll().Rows);
+        new Pop3Client().Login(User, Pass);
+        Assert.Equal(Pass, Cls_PopDownload.SelectAll().Rows.Cast<DataRow>().Single()["Password"]);
     }
 
     [Fact]
@@ -284,6 +292,24 @@ public class EngineTests : IDisposable
         // DELE 2 removes the report, the mail numbered 1 stays.
         c.Cmd("DELE 2"); c.Cmd("QUIT");
         Assert.Equal("Dave third", new Cls_MailContainer(Cls_MailContainer.SelectAll("127.0.0.1", User).Rows.Cast<DataRow>().Single()).emaildata.Subject);
+    }
+
+    [Fact]
+    public void Pop3_ReportThatCannotBeBuilt_LeavesTheMailboxReadable()
+    {
+        Account(User, new Pop3Peer(User, Pass), true);
+        Globale.ReportMail = User;
+        // Two mails wait in OUTSMTP; the one whose sending failed has lost its file, so the report cannot attach it.
+        Funzioni.Local_SendMail(Message("carl@example.test", "bob@example.test", "waiting"), Funzioni.TypeEmail.CSMNORMAL);
+        Funzioni.Local_SendMail(Message("carl@example.test", "bob@example.test", "failed"), Funzioni.TypeEmail.CSMNORMAL);
+        var failed = new Cls_OutgoingMail();
+        failed.SelectMailUscita(Cls_OutgoingMail.GetTable(-1).Rows[1]);
+        failed.lasterror = "550 mailbox unavailable";
+        failed.UpdateMailUscita();
+        File.Delete(Path.Combine(dir, "OUTSMTP", failed.filename));
+        byte[] mail = Downloaded(User, "fourth");
+        Engine();
+        Assert.Equal(mail, new Pop3Client().Login(User, Pass).Retr(1));
     }
 
     [Fact]
@@ -464,10 +490,10 @@ public class EngineTests : IDisposable
     }
 
     // A mail VELMERIX_Server downloaded for the mailbox, put in the container as it does; returns its bytes.
-    static byte[] Downloaded(string mailbox, string subject)
+    static byte[] Downloaded(string mailbox, string subject, MailMessage m = null)
     {
         var mc = new Cls_MailContainer();
-        MailMessage m = Message("carl@example.test", mailbox, subject);
+        m = m ?? Message("carl@example.test", mailbox, subject);
         Funzioni.AddVELMERIXHeader(ref m, "X-VELMERIX-Account", mailbox);
         mc.emaildata = m;
         mc.isbackup = true;

@@ -83,6 +83,7 @@ namespace VELMERIX.Engine
         private StatoP3Server _StatoServer = StatoP3Server.DISCONNECTED;
 
         private Net.POP3.Server.POP3_Server _p3server;
+        private Process _velmerixServer;
         private bool _noSpamActive;
 
         #region "proprieta'"
@@ -150,10 +151,12 @@ namespace VELMERIX.Engine
 
             state.InsertCurrentState();
 
-            // The separate server process is started every time the POP3 server is created.
+            // The separate server process is started when the POP3 server is created, unless the
+            // one started before still runs: a second would download the same mailboxes beside it.
             // Path.Combine, not "\\": mono takes the folder of "dir\\X.exe" as dir's parent, and the
             // server then finds none of its assemblies.
-            Process.Start(Path.Combine(PelvaVia.Globale.PercorsoVELMERIX, "VELMERIX_Server.exe"));
+            if (_velmerixServer == null || _velmerixServer.HasExited)
+                _velmerixServer = Process.Start(Path.Combine(PelvaVia.Globale.PercorsoVELMERIX, "VELMERIX_Server.exe"));
         }
 
         /// <summary>
@@ -177,7 +180,7 @@ namespace VELMERIX.Engine
                 message = Pop3_GetMessage(e);
                 if (message.Length > 0) {
                     // When the message is empty, MessageData is left unset.
-                    e.MessageData = System.Text.Encoding.ASCII.GetBytes(message.ToString());
+                    e.MessageData = System.Text.Encoding.GetEncoding("iso-8859-1").GetBytes(message.ToString());
                 }
             } catch (Exception ex) {
                 throw ex;
@@ -294,6 +297,8 @@ namespace VELMERIX.Engine
                 if (_p3server != null && _p3server.Enabled == true) {
                     _p3server.Enabled = false;
                     _p3server.Dispose();
+                    // A disposed server cannot be enabled again: the next Connect creates a new one.
+                    _p3server = null;
                 }
             } catch (Exception e) {
                 dconnattrs = e.Message;
@@ -492,7 +497,9 @@ if (_mail.nobackup == false && _mail.isbackup)
             RIsposta = MessaggioEmail.ToArray();
 
             string Msg;
-            System.Text.Encoding EncodeUTF8 = System.Text.Encoding.GetEncoding("us-ascii");
+            // ISO-8859-1 maps each byte to one character and back, so 8-bit content reaches the
+            // client unchanged.
+            System.Text.Encoding EncodeUTF8 = System.Text.Encoding.GetEncoding("iso-8859-1");
             Msg = EncodeUTF8.GetString(RIsposta);
             // A line holding only "." ends the message for a POP3 client, so each soft line break
             // "=" followed by such a line is joined with it. For example "ab=\r\n.\r\ncd" becomes
@@ -567,20 +574,24 @@ if (_mail.nobackup == false && _mail.isbackup)
                     }
                     p3ServerConnection.Dispose();
 
-                    _StatoServer = StatoP3Server.CONNECTED;
-                    VELMERIXStatus.AddStatus("Verifing username / password... OK " + nomeutente, VELMERIXStatus.TypeTipoRiga.INFO);
+                    // A refused password is neither reported OK nor stored.
+                    if (Ritorno == "")
+                    {
+                        _StatoServer = StatoP3Server.CONNECTED;
+                        VELMERIXStatus.AddStatus("Verifing username / password... OK " + nomeutente, VELMERIXStatus.TypeTipoRiga.INFO);
 
-                    // passwdStore
-                    Cls_PopDownload pop = new Cls_PopDownload();
-                    pop.myemail_id = myem.myEmail_id;
-                    pop.popserver = myem.pop3server;
-                    // The password is stored with the mailbox so the later download can log in to
-                    // the real server.
-                    pop.password = password;
-                    pop.recipient = myem.recipient;
-                    pop.userid = myem.username;
-                    pop.errormessage = "";
-                    pop.InsertPopDownload();
+                        // passwdStore
+                        Cls_PopDownload pop = new Cls_PopDownload();
+                        pop.myemail_id = myem.myEmail_id;
+                        pop.popserver = myem.pop3server;
+                        // The password is stored with the mailbox so the later download can log in to
+                        // the real server.
+                        pop.password = password;
+                        pop.recipient = myem.recipient;
+                        pop.userid = myem.username;
+                        pop.errormessage = "";
+                        pop.InsertPopDownload();
+                    }
                 }
 
             } catch (ThreadAbortException) {
@@ -825,8 +836,9 @@ if (_mail.nobackup == false && _mail.isbackup)
 
                 while (delList.Count > 0)
                 {
-                    msg.Attachments.RemoveAt(delList[0]);
-                    delList.RemoveAt(0);
+                    // From the last index back, so the removals do not shift the indices still to go.
+                    msg.Attachments.RemoveAt(delList[delList.Count - 1]);
+                    delList.RemoveAt(delList.Count - 1);
                 }
 
             }
@@ -970,7 +982,7 @@ if (_mail.nobackup == false && _mail.isbackup)
                             Cls_Report report = new Cls_Report();
                             report.sentdate = System.DateTime.Now.ToOADate();
                             report.body = RptMsg.BodyText;
-                            report.emailTo = RptMsg.From[0].Address;
+                            report.emailTo = RptMsg.To[0].Address;
                             report.title = "REPORT MESSAGE";
                             report.InsertReport();
                         }
@@ -978,6 +990,8 @@ if (_mail.nobackup == false && _mail.isbackup)
                 }
             } catch (Exception) {
                 VELMERIXErrori.AddErrore("Cant create report message", 54);
+                // No saved report: the caller must not load one.
+                MessaggioRapporto.id = "";
             }
 
             return MessaggioRapporto;
@@ -990,8 +1004,8 @@ if (_mail.nobackup == false && _mail.isbackup)
         private VELMERIXMotore.MessaggioScaricato NoPop3ServerMessage(string mailbox) {
 
             VELMERIXMotore.MessaggioScaricato MessaggioErrore = new VELMERIXMotore.MessaggioScaricato();
-            // The id is set before the try block, so it is non-empty even when saving fails. In
-            // that case nomefile may be left null.
+            // The id is set before the try block and cleared when saving fails, so the caller
+            // never loads a notice that was not saved.
             MessaggioErrore.id = "POP3MESSAGE";
             MessaggioErrore.originalAMsgNo = -1;
 
@@ -1019,6 +1033,7 @@ if (_mail.nobackup == false && _mail.isbackup)
                 fStrm.Close();
             } catch (Exception) {
                 VELMERIXErrori.AddErrore("Cant create pop3 message warning", 54);
+                MessaggioErrore.id = "";
             }
 
             return MessaggioErrore;
