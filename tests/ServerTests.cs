@@ -160,6 +160,19 @@ public class ServerTests : IDisposable
     }
 
     [Fact]
+    public void OnlyTheProvidersPostmasterSkipsTheSenderChecks()
+    {
+        Deliver(Mail("postmaster@provider.test", "Undelivered Mail Returned to Sender"), Mail("postmaster@offers.test", "Cheap pills"));
+
+        Check();
+
+        string mail = Assert.Single(Container());
+        Assert.Contains("Subject: Undelivered Mail Returned to Sender", mail);
+        Assert.Contains("X-VELMERIX-MessageType: postmaster", mail);
+        Assert.Equal("postmaster@offers.test", Assert.Single(Outgoing(Funzioni.TypeEmail.RISERVATO).Rows.Cast<DataRow>())["To"]);
+    }
+
+    [Fact]
     public void BlockedSenderMailIsDroppedWithoutReply()
     {
         new Cls_Sender { sender_id = 5, emailfrom = "pest@unknown.test", emailto = Account, status = "BLOCKED" }.InsertMittente();

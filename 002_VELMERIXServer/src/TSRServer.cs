@@ -845,7 +845,9 @@ namespace VELMERIX_Server
 
             if (tipoTec == TipoMessaggioTecnico.isUnspecified)
             {
-                if (msg.From[0].User.ToLower() == "postmaster")
+                // The provider's notices (delivery failures) come from the postmaster of the mailbox's
+                // own domain; a postmaster of any other domain is checked like any sender.
+                if ((msg.From[0].User.ToLower() == "postmaster") && (msg.From[0].Host.ToLower() == mailbox.Substring(mailbox.IndexOf('@') + 1).ToLower()))
                 {
                     tipoTec = TipoMessaggioTecnico.isCertified;
                     Funzioni.AddVELMERIXHeader(ref msg, "X-VELMERIX-MessageType", "postmaster");
