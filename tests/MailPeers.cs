@@ -42,6 +42,7 @@ public abstract class MailPeer : IDisposable
 public class Pop3Peer : MailPeer
 {
     public readonly List<string> Messages = new List<string>();
+    public bool RefuseDelete; // a mailbox that refuses DELE, as a read-only or locked one does
     private readonly string user, pass;
 
     public Pop3Peer(string user, string pass, params string[] messages)
@@ -85,6 +86,7 @@ public class Pop3Peer : MailPeer
                     foreach (string l in Messages[n - 1].Replace("\r\n", "\n").TrimEnd('\n').Split('\n')) w.WriteLine(l.StartsWith(".") ? "." + l : l);
                     w.WriteLine(".");
                 }
+                else if (cmd == "DELE" && RefuseDelete) w.WriteLine("-ERR mailbox is read-only");
                 else if (cmd == "DELE") { deleted.Add(n); w.WriteLine("+OK"); }
                 else if (cmd == "RSET") { deleted.Clear(); w.WriteLine("+OK"); }
                 else if (cmd == "NOOP") w.WriteLine("+OK");

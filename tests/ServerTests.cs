@@ -55,12 +55,13 @@ public class ServerTests : IDisposable
         if (state != null) new Cls_CurrentState { currstate = state }.InsertCurrentState();
     }
 
+    bool Check() { return Check(new TSRServer()); }
+
     // What VELMERIXMotore stores at the client's login, then one check of the worker.
-    bool Check()
+    bool Check(TSRServer server)
     {
         Cls_PopDownload pop = new Cls_PopDownload { myemail_id = account.myEmail_id, popserver = account.pop3server, password = "secret", recipient = Account, userid = "anna", errormessage = "" };
         pop.InsertPopDownload();
-        TSRServer server = new TSRServer();
         bool ended = false;
         server.OnDispose += (s, e) => ended = true;
         server.CheckStatus(null);
@@ -170,6 +171,22 @@ public class ServerTests : IDisposable
         Assert.Contains("Subject: Undelivered Mail Returned to Sender", mail);
         Assert.Contains("X-VELMERIX-MessageType: postmaster", mail);
         Assert.Equal("postmaster@offers.test", Assert.Single(Outgoing(Funzioni.TypeEmail.RISERVATO).Rows.Cast<DataRow>())["To"]);
+    }
+
+    [Fact]
+    public void FailedRunIsLoggedAndTheNextCheckRunsAgain()
+    {
+        new Cls_Exception { exception_id = 1, extendedaddress = "luca@friends.test", active = true }.InsertEccezione();
+        Deliver(Mail("luca@friends.test", "Dinner"));
+        provider.RefuseDelete = true;
+        TSRServer server = new TSRServer();
+
+        Assert.False(Check(server));
+        Assert.Contains(Enumerable.Range(0, VELMERIXErrori.getCount()), i => VELMERIXErrori.getErrore(i).dettaglio.Contains("Cannot delete message num 1"));
+        provider.RefuseDelete = false;
+        Check(server);
+
+        Assert.Empty(provider.Messages);
     }
 
     [Fact]

@@ -64,7 +64,15 @@ namespace VELMERIX_Server
                 {
                     _startCheck = DateTime.Now;
 
-                    DownloadEmail();
+                    try
+                    {
+                        DownloadEmail();
+                    }
+                    catch (Exception ex)
+                    {
+                        // Left on the timer's thread, the error would end the program with the flag set.
+                        VELMERIXErrori.AddErrore("DownloadEmail, Cause: " + ex.Message, 99993);
+                    }
 
                     _isChecking = false;
                 }
@@ -198,8 +206,16 @@ namespace VELMERIX_Server
                 {
                     Cls_PopDownload popdl = new Cls_PopDownload();
                     popdl.SelectPopDownload(rw);
-                    DownloadEmail(popdl);
-                    popdl.DeletePopDownload();
+                    try
+                    {
+                        DownloadEmail(popdl);
+                    }
+                    finally
+                    {
+                        // A failed run drops its request, as a refused connection does: the client's
+                        // next login asks again, and the next check reaches the other mailboxes.
+                        popdl.DeletePopDownload();
+                    }
 
                 }
 
