@@ -174,6 +174,19 @@ public class ServerTests : IDisposable
     }
 
     [Fact]
+    public void MailWithoutSenderIsBlockedAndTheNextMailStillArrives()
+    {
+        new Cls_Exception { exception_id = 1, extendedaddress = "luca@friends.test", active = true }.InsertEccezione();
+        provider.Messages.Add("To: " + Account + "\r\nSubject: Nobody\r\n\r\nHello\r\n");
+        Deliver(Mail("luca@friends.test", "Dinner"));
+
+        Assert.False(Check());
+
+        Assert.Contains("Subject: Dinner", Assert.Single(Container()));
+        Assert.Empty(provider.Messages);
+    }
+
+    [Fact]
     public void FailedRunIsLoggedAndTheNextCheckRunsAgain()
     {
         new Cls_Exception { exception_id = 1, extendedaddress = "luca@friends.test", active = true }.InsertEccezione();

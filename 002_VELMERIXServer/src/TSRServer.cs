@@ -861,6 +861,12 @@ namespace VELMERIX_Server
 
             if (tipoTec == TipoMessaggioTecnico.isUnspecified)
             {
+                // Without a sender no rule can let the mail through and nobody can be answered.
+                if (msg.From.Count == 0)
+                {
+                    return IncrementaStats(tipoTec);
+                }
+
                 // The provider's notices (delivery failures) come from the postmaster of the mailbox's
                 // own domain; a postmaster of any other domain is checked like any sender.
                 if ((msg.From[0].User.ToLower() == "postmaster") && (msg.From[0].Host.ToLower() == mailbox.Substring(mailbox.IndexOf('@') + 1).ToLower()))
