@@ -212,8 +212,9 @@ namespace VELMERIX_Server
                     }
                     finally
                     {
-                        // A failed run drops its request, as a refused connection does: the client's
-                        // next login asks again, and the next check reaches the other mailboxes.
+                        // A failed run too ends its session and drops its request, as a refused connection
+                        // does: the client's next login asks again, the next check reaches the others.
+                        popdl.Pop3Disconnect();
                         popdl.DeletePopDownload();
                     }
 
@@ -739,8 +740,14 @@ namespace VELMERIX_Server
 
                     bc.LoadImage(aFile);
                     string decodedCode;
-                    decodedCode = bc.DeCryptCode(108);
-                    bc.Dispose();
+                    try
+                    {
+                        decodedCode = bc.DeCryptCode(108);
+                    }
+                    finally
+                    {
+                        bc.Dispose();
+                    }
 
                     VELMERIXSmtp.TipoMessaggio xMsg;
                     xMsg = Funzioni.GetTipoMessaggio(msg, decodedCode);
@@ -1235,7 +1242,7 @@ namespace VELMERIX_Server
                             rpt2 = new Cls_Report();
                             rpt2.sentdate = DateTime.Now.ToOADate();
                             rpt2.body = msg.BodyText;
-                            rpt2.emailTo = msg.From[0].Address;
+                            rpt2.emailTo = mailbox;
                             rpt2.title = "REPORT MESSAGE";
                             rpt2.InsertReport();
 
@@ -1459,6 +1466,7 @@ namespace VELMERIX_Server
                         SpamMsg.Attachments.Add(new Attachment(allMsgF));
 
                         Funzioni.Local_SendMail(SpamMsg, Funzioni.TypeEmail.SPAM);
+                        File.Delete(allMsgF);
 
                         break;
                     }
@@ -1563,6 +1571,11 @@ namespace VELMERIX_Server
                     LeggiFile(certTmp, ref file2);
                     xTrovato = ConfrontaFile(file1, file2);
                 }
+            }
+
+            foreach (string certTmp in fList)
+            {
+                File.Delete(certTmp);
             }
 
             return xTrovato;
