@@ -64,7 +64,15 @@ namespace VELMERIX_Server
                 {
                     _startCheck = DateTime.Now;
 
-                    DownloadEmail();
+                    try
+                    {
+                        DownloadEmail();
+                    }
+                    catch (Exception ex)
+                    {
+                        // Left on the timer's thread, the error would end the program with the flag set.
+                        VELMERIXErrori.AddErrore("DownloadEmail, Cause: " + ex.Message, 99993);
+                    }
 
                     _isChecking = false;
                 }
@@ -198,8 +206,17 @@ namespace VELMERIX_Server
                 {
                     Cls_PopDownload popdl = new Cls_PopDownload();
                     popdl.SelectPopDownload(rw);
-                    DownloadEmail(popdl);
-                    popdl.DeletePopDownload();
+                    try
+                    {
+                        DownloadEmail(popdl);
+                    }
+                    finally
+                    {
+                        // A failed run too ends its session and drops its request, as a refused connection
+                        // does: the client's next login asks again, the next check reaches the others.
+                        popdl.Pop3Disconnect();
+                        popdl.DeletePopDownload();
+                    }
 
                 }
 
@@ -723,8 +740,14 @@ namespace VELMERIX_Server
 
                     bc.LoadImage(aFile);
                     string decodedCode;
-                    decodedCode = bc.DeCryptCode(108);
-                    bc.Dispose();
+                    try
+                    {
+                        decodedCode = bc.DeCryptCode(108);
+                    }
+                    finally
+                    {
+                        bc.Dispose();
+                    }
 
                     VELMERIXSmtp.TipoMessaggio xMsg;
                     xMsg = Funzioni.GetTipoMessaggio(msg, decodedCode);
@@ -845,7 +868,15 @@ namespace VELMERIX_Server
 
             if (tipoTec == TipoMessaggioTecnico.isUnspecified)
             {
-                if (msg.From[0].User.ToLower() == "postmaster")
+                // Without a sender no rule can let the mail through and nobody can be answered.
+                if (msg.From.Count == 0)
+                {
+                    return IncrementaStats(tipoTec);
+                }
+
+                // The provider's notices (delivery failures) come from the postmaster of the mailbox's
+                // own domain; a postmaster of any other domain is checked like any sender.
+                if ((msg.From[0].User.ToLower() == "postmaster") && (msg.From[0].Host.ToLower() == mailbox.Substring(mailbox.IndexOf('@') + 1).ToLower()))
                 {
                     tipoTec = TipoMessaggioTecnico.isCertified;
                     Funzioni.AddVELMERIXHeader(ref msg, "X-VELMERIX-MessageType", "postmaster");
@@ -1211,7 +1242,7 @@ namespace VELMERIX_Server
                             rpt2 = new Cls_Report();
                             rpt2.sentdate = DateTime.Now.ToOADate();
                             rpt2.body = msg.BodyText;
-                            rpt2.emailTo = msg.From[0].Address;
+                            rpt2.emailTo = mailbox;
                             rpt2.title = "REPORT MESSAGE";
                             rpt2.InsertReport();
 
@@ -1435,6 +1466,7 @@ namespace VELMERIX_Server
                         SpamMsg.Attachments.Add(new Attachment(allMsgF));
 
                         Funzioni.Local_SendMail(SpamMsg, Funzioni.TypeEmail.SPAM);
+                        File.Delete(allMsgF);
 
                         break;
                     }
@@ -1539,6 +1571,11 @@ namespace VELMERIX_Server
                     LeggiFile(certTmp, ref file2);
                     xTrovato = ConfrontaFile(file1, file2);
                 }
+            }
+
+            foreach (string certTmp in fList)
+            {
+                File.Delete(certTmp);
             }
 
             return xTrovato;
