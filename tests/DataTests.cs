@@ -131,6 +131,20 @@ public class DataTests
         Assert.Equal(-1, Cls_WaitingMail.TrovaWaitingMail("<none@example.org>"));
     }
 
+    // A command the database refuses leaves the shared connection closed, as one that succeeds.
+    [Fact]
+    public void RefusedCommandClosesTheConnection()
+    {
+        TestEnv.NewFolder();
+        SaveAccount("user@example.com");
+
+        VELMERIXDb db = new VELMERIXDb();
+        DbCommand cmd = db.CreateCommand();
+        cmd.CommandText = "INSERT INTO MyEmail (MyEmail_ID) VALUES (1)";
+        Assert.ThrowsAny<Exception>(() => db.ExecuteCommand(cmd));
+        Assert.Equal(ConnectionState.Closed, db.connessione.State);
+    }
+
     // The report lists as failed only the mails whose LastError holds text; an empty or NULL
     // LastError is a mail still waiting to be sent, which the notice of unsent mail lists.
     [Fact]

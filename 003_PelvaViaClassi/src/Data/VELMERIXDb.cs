@@ -268,8 +268,14 @@ namespace PelvaVia.Classi.Data
         public void ExecuteCommand(DbCommand cmd)
         {
             cmd.Connection.Open();
-            cmd.ExecuteNonQuery();
-            cmd.Connection.Close();            
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                cmd.Connection.Close();
+            }
         }
         public void ExecuteCommandTrans(DbCommand cmd)
         {
