@@ -114,7 +114,8 @@ public class DataTests
     }
 
     // A miss is -1 wherever the programs take it as "not there": an unknown account, an unknown
-    // sender (neither let through nor certified), no waiting mail.
+    // sender (neither let through nor certified), no waiting mail, no stored mail or download of
+    // that id.
     [Fact]
     public void MissingRowGivesMinusOne()
     {
@@ -129,6 +130,8 @@ public class DataTests
         Assert.Equal(-1, Cls_Exception.TrovaEccezione("stranger", "example.org", "stranger@example.org"));
         Assert.Equal(-1, Cls_CertifiedSender.TrovaMittenteAttendibile("stranger@example.org"));
         Assert.Equal(-1, Cls_WaitingMail.TrovaWaitingMail("<none@example.org>"));
+        Assert.Equal(-1, new Cls_MailContainer().SelectMailContainer(99));
+        Assert.Equal(-1, new Cls_PopDownload().SelectPopDownload(99));
     }
 
     // A command the database refuses leaves the shared connection closed, as one that succeeds.

@@ -210,7 +210,7 @@ namespace PelvaVia.Classi.Oggetti
 
             // mailID is an int, so the concatenated text holds only digits and a sign.
             sql = "select * from MailContainer where MailContainer_ID = " + mailID.ToString();
-            int risultato = 1;
+            int risultato = -1;
 
             try
             {

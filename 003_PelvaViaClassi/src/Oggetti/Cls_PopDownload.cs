@@ -211,13 +211,13 @@ namespace PelvaVia.Classi.Oggetti
 
             // downID is an int, so only digits and a possible minus sign end up in the SQL text.
             sqlString = "select * from PopDownload where Download_ID = " + downID.ToString();
-            int retID = 1; ;
+            int retID = -1; ;
             try
             {
                 CommandSql dCommand = new CommandSql(sqlString, pvName, cString);
                 dTable = dCommand.ExecuteSelect();
                 // When no row matches, the fields keep their previous values and the method
-                // returns 1. Only an exception gives -1.
+                // returns -1, as on an exception.
                 if (dTable.Rows.Count > 0)
                 {
                     retID = SelectPopDownload(dTable.Rows[0]);
