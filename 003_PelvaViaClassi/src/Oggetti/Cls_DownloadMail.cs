@@ -132,7 +132,7 @@ namespace PelvaVia.Classi.Oggetti
             DataTable dataset = new DataTable();
 
             sql = "select * from DownloadMail where [DownloadMail_ID] = @DownloadMail_ID";
-            int risultato = 1;
+            int risultato = -1;
 
             try
             {
@@ -243,14 +243,16 @@ namespace PelvaVia.Classi.Oggetti
         {
             int risultato;
             string sql = "";
-            // Stays 0 on success. A failed single insert logs its own error but does not change
-            // this result.
+            // Stays 0 on success. A failed delete or single insert logs its own error and gives -1.
             risultato = 0;
 
             try
             {
                 //Cancella il DownloadMail per il Pop3 relativo all'utente
-                DeleteDownloadMailPop(popsrv, usid);
+                if (DeleteDownloadMailPop(popsrv, usid) == -1)
+                {
+                    return -1;
+                }
 
                 DataTable dataset = new DataTable();
                 // SelectAllHead returns null on error. The foreach then throws
@@ -272,7 +274,10 @@ namespace PelvaVia.Classi.Oggetti
 
                     // Each insert is a separate command with no transaction. Rows inserted before
                     // a failure remain.
-                    cls.InsertDownloadMail();
+                    if (cls.InsertDownloadMail() == -1)
+                    {
+                        risultato = -1;
+                    }
                 }
 
             }
