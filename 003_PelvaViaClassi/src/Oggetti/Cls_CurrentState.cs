@@ -82,7 +82,7 @@ namespace PelvaVia.Classi.Oggetti
             try
             {
                 // There is no WHERE clause, so every row of CurrentState gets the same value.
-                mySql = "update [CurrentState] SET [CurrState] = @CurrentState";
+                mySql = "update [CurrentState] SET [CurrState] = @CurrState";
 
                 MyCmd = new CommandSql(mySql, pvName, cString);
                 MyCmd.AddParameter("@CurrState", System.Data.DbType.String, _currstate);
