@@ -70,13 +70,14 @@ namespace PelvaVia.Classi
         public static string WriteStatusLog()
         {
             string strError="";
+            TextWriter tw = null;
             try
             {
                 
                 // The filename value is used as a directory. The name has minute resolution, so a
                 // second write in the same minute recreates the same file and replaces its
                 // content.
-                TextWriter tw = File.CreateText(_filename+"\\Status_" + System.DateTime.Now.ToString("yyyy_MM_dd_HHmm") + ".log");
+                tw = File.CreateText(_filename+"\\Status_" + System.DateTime.Now.ToString("yyyy_MM_dd_HHmm") + ".log");
                 
                 tw.WriteLine("*************************************************************");
                 tw.WriteLine("*********************** File Status Log *********************");
@@ -107,6 +108,8 @@ namespace PelvaVia.Classi
                 // The list is cleared even when writing fails, so entries are dropped either way;
                 // an empty return string means success, otherwise it holds the exception message.
                 tList.Clear();
+                if (tw != null)
+                    tw.Dispose();
             }
             return strError;
         }

@@ -354,6 +354,7 @@ namespace PelvaVia.Classi.Oggetti
             finally
             {
                 MyDs.Dispose();
+                VelmerixDb.Dispose();
             }
         }
 
@@ -381,6 +382,7 @@ namespace PelvaVia.Classi.Oggetti
             finally
             {
                 MyDs.Dispose();
+                VelmerixDb.Dispose();
             }
             // Returns an empty table, never null, when there are no rows or the query fails.
             return (new DataTable());
@@ -413,6 +415,7 @@ namespace PelvaVia.Classi.Oggetti
             finally
             {
                 MyDs.Dispose();
+                VelmerixDb.Dispose();
             }
         }
     }

@@ -764,6 +764,7 @@ namespace PelvaVia.Classi.Oggetti
 			finally
 			{
 				dtSet.Dispose();
+				myDb.Dispose();
 			}
 			// Marks the converted values as unchanged, so an adapter does not see them as edits.
 			retTable.AcceptChanges();
@@ -797,6 +798,7 @@ namespace PelvaVia.Classi.Oggetti
             finally
             {
                 dtSet.Dispose();
+                myDb.Dispose();
             }
             return retTable;
         }
@@ -826,6 +828,7 @@ namespace PelvaVia.Classi.Oggetti
 			finally
 			{
 				dtSet.Dispose();
+				myDb.Dispose();
 			}
 			return false;
 		}
@@ -854,6 +857,7 @@ namespace PelvaVia.Classi.Oggetti
 			finally
 			{
 				dtSet.Dispose();
+				myDb.Dispose();
 			}
 			return null;
 		}
@@ -882,6 +886,7 @@ namespace PelvaVia.Classi.Oggetti
 			finally
 			{
 				dtSet.Dispose();
+				myDb.Dispose();
 			}
 			return null;
 		}
@@ -910,6 +915,7 @@ namespace PelvaVia.Classi.Oggetti
 			finally
 			{
 				dtSet.Dispose();
+				myDb.Dispose();
 			}
 			return 0;
 		}

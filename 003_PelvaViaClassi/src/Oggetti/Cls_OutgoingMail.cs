@@ -430,8 +430,8 @@ namespace PelvaVia.Classi.Oggetti
 			finally
 			{
 				ds.Dispose();
+				db.Dispose();
 			}
-			db.Dispose();
 
 			return 0;
 		}
@@ -465,8 +465,8 @@ namespace PelvaVia.Classi.Oggetti
 			finally
 			{
 				ds.Dispose();
+				db.Dispose();
 			}
-			db.Dispose();
 
 			// An empty table rather than null, so callers can iterate without a null check.
 			return new DataTable();
@@ -498,8 +498,8 @@ namespace PelvaVia.Classi.Oggetti
 			finally
 			{
 				ds.Dispose();
+				db.Dispose();
 			}
-			db.Dispose();
 
 			return new DataTable();
 		}

@@ -393,8 +393,7 @@ namespace PelvaVia.Classi.Oggetti
                 ds = d.GetDataSet(sql);
                 if (ds.Tables[0].Rows.Count == 1)
                 {
-                    // This return goes through finally, which disposes ds, but d.Dispose below is
-                    // skipped on this path.
+                    // This return goes through finally, which disposes ds and d.
                     return int.Parse(ds.Tables[0].Rows[0]["Conto"].ToString());
                 }
                 
@@ -407,9 +406,8 @@ namespace PelvaVia.Classi.Oggetti
             finally
             {
                 ds.Dispose();
+                d.Dispose();
             }
-            
-            d.Dispose();
 
             return 0;
         }
@@ -443,9 +441,8 @@ namespace PelvaVia.Classi.Oggetti
             finally
             {
                 ds.Dispose();
+                d.Dispose();
             }
-
-            d.Dispose();
 
             return new System.Data.DataTable();
         }

@@ -209,6 +209,7 @@ namespace PelvaVia.Classi.Parametri
                     oleCmd.Parameters.Add(new OleDbParameter("@Answer_ID",  m_Answers[i].answer_id));
 
                     oleCmd.ExecuteNonQuery();
+                    oleCmd.Dispose();
                 }
 
                 trans.Commit();
@@ -222,9 +223,9 @@ namespace PelvaVia.Classi.Parametri
             }
             finally
             {
-                // d is closed but not disposed here.
                 if(d.connessione.State != System.Data.ConnectionState.Closed)
                     d.connessione.Close();
+                d.Dispose();
             }
         }
         #endregion

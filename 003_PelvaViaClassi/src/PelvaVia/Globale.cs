@@ -154,11 +154,11 @@ namespace PelvaVia
             CurrentBackupPassword = "";
 
             // Each step runs only if the parent key opened, so a missing level leaves regkey null
-            // and the whole registry block is skipped.
+            // and the whole registry block is skipped; each parent is closed once its child is open.
             if (regkey != null)
-                regkey = regkey.OpenSubKey("Certified Security Email sl");
+                using (RegistryKey parent = regkey) regkey = parent.OpenSubKey("Certified Security Email sl");
             if (regkey != null)
-                regkey = regkey.OpenSubKey("VELMERIX");
+                using (RegistryKey parent = regkey) regkey = parent.OpenSubKey("VELMERIX");
 
             if (regkey != null)
             {
@@ -229,6 +229,7 @@ namespace PelvaVia
                 if (regkey.GetValue("CurrentBackupPassword") != null)
                     CurrentBackupPassword = regkey.GetValue("CurrentBackupPassword").ToString();
 
+                regkey.Close();
             }
 
             // Done last so the folders follow any PercorsoVELMERIX override read from the registry;
