@@ -75,9 +75,8 @@ namespace PelvaVia.Classi
             {
                 
                 // The filename value is used as a directory. The name has minute resolution, so a
-                // second write in the same minute recreates the same file and replaces its
-                // content.
-                tw = File.CreateText(_filename+"\\Status_" + System.DateTime.Now.ToString("yyyy_MM_dd_HHmm") + ".log");
+                // second write in the same minute adds its entries to the same file.
+                tw = File.AppendText(_filename+"\\Status_" + System.DateTime.Now.ToString("yyyy_MM_dd_HHmm") + ".log");
                 
                 tw.WriteLine("*************************************************************");
                 tw.WriteLine("*********************** File Status Log *********************");
