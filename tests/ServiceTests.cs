@@ -52,8 +52,9 @@ public class ServiceTests
         Assert.True(line != null && line.StartsWith(code), "expected " + code + ", got " + line);
     }
 
-    // A mail client handing a message to the local service, one RCPT per recipient.
-    private static CSMSMTPServer SendLocally(string to, params string[] rcpts)
+    // A mail client handing a message to the local service, one RCPT per recipient; with quit
+    // false it closes the link without QUIT.
+    private static CSMSMTPServer SendLocally(bool quit, string to, params string[] rcpts)
     {
         Globale.SMTPSrv = FreePort();
         CSMSMTPServer server = new CSMSMTPServer();
@@ -79,8 +80,11 @@ public class ServiceTests
             foreach (string line in new[] { "From: Mario <mario@example.com>", "To: " + to, "Subject: Offer", "", "Here is the offer.", "." })
                 w.WriteLine(line);
             Expect(r, "250");
-            w.WriteLine("QUIT");
-            Expect(r, "221");
+            if (quit)
+            {
+                w.WriteLine("QUIT");
+                Expect(r, "221");
+            }
         }
         return server;
     }
@@ -112,7 +116,7 @@ public class ServiceTests
             new Bitmap(32, 32).Save(Path.Combine(dir, "Rec_Certificate", cert.filename), ImageFormat.Bmp);
 
             // The extra recipient's address ends with the To's: it is still one of its own.
-            CSMSMTPServer server = SendLocally("anna@cert.example", "anna@cert.example", "joanna@cert.example");
+            CSMSMTPServer server = SendLocally(true, "anna@cert.example", "anna@cert.example", "joanna@cert.example");
             try
             {
                 Until(() => provider.Mails.Count == 1 && Cls_OutgoingMail.nOutgoingMail == 0 &&
@@ -137,7 +141,7 @@ public class ServiceTests
     {
         string dir = TestEnv.NewFolder();
         Account("mario@example.com", 1); // nothing listens on port 1
-        CSMSMTPServer server = SendLocally("anna@example.org", "anna@example.org");
+        CSMSMTPServer server = SendLocally(true, "anna@example.org", "anna@example.org");
         try { Until(() => Cls_OutgoingMail.GetTableError().Rows.Count == 1); }
         finally { server.Stop(); }
 
@@ -155,6 +159,19 @@ public class ServiceTests
             myem.UpdateMyeMailData();
             Assert.True(server.Start());
             try { Until(() => provider.Mails.Count == 1 && Cls_UnsentEmail.Count() == 0 && Cls_OutgoingMail.nOutgoingMail == 0); }
+            finally { server.Stop(); }
+        }
+    }
+
+    [Fact]
+    public void LocalServiceSendsTheMailOfAClientThatLeavesWithoutQuit()
+    {
+        TestEnv.NewFolder();
+        using (SmtpPeer provider = new SmtpPeer())
+        {
+            Account("mario@example.com", provider.Port);
+            CSMSMTPServer server = SendLocally(false, "anna@example.org", "anna@example.org");
+            try { Until(() => provider.Mails.Count == 1); }
             finally { server.Stop(); }
         }
     }

@@ -70,6 +70,17 @@ namespace PelvaVia.Classi
                     // Read client message
                     clientMessage = inputStream.ReadLine();
 
+                    // The client has closed the link without QUIT: what it ended with "." is still
+                    // sent, a message cut off inside DATA is not.
+                    if (clientMessage == null)
+                    {
+                        if (_isDataPartStarted && _outputStream != null && _outputStream.BaseStream != null)
+                        {
+                            sendmsg.Remove(flname);
+                        }
+                        break;
+                    }
+
                     // Evaluate client message
                     serverResponse = EvaluateCommand(clientMessage, ref messageclosed, ref writedata, ref recipients);
                     imsize += clientMessage.Length;
