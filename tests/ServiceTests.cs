@@ -77,7 +77,7 @@ public class ServiceTests
             }
             w.WriteLine("DATA");
             Expect(r, "354");
-            foreach (string line in new[] { "From: Mario <mario@example.com>", "To: " + to, "Subject: Offer", "", "Here is the offer.", "." })
+            foreach (string line in new[] { "From: Mario <mario@example.com>", "To: " + to, "Subject: Offer", "", "Here is the offer.", "..NET inside.", "." })
                 w.WriteLine(line);
             Expect(r, "250");
             if (quit)
@@ -130,6 +130,7 @@ public class ServiceTests
             Assert.DoesNotContain("joanna", got.Data);
             MailMessage received = MailTests.Parse(got.Data);
             Assert.Equal(new[] { cert.filename }, received.Attachments.Select(a => a.FileName));
+            Assert.Contains("\n.NET inside.", received.BodyText);
             Assert.Contains("Certified by VELMERIX", received.BodyText);
             Assert.Contains("please go to the website http://www.productinfo.example", received.BodyText);
             Assert.Empty(Directory.GetFiles(Path.Combine(dir, "SMTPSRV")));

@@ -115,7 +115,9 @@ namespace PelvaVia.Classi
 
                         }
 
-                        _outputStream.WriteLine(clientMessage);
+                        // The client doubles a dot that starts a line of the message (RFC 5321
+                        // 4.5.2); the mail keeps one.
+                        _outputStream.WriteLine(clientMessage.StartsWith(".") ? clientMessage.Substring(1) : clientMessage);
                     }
 
                     // Close data stream when message ends
