@@ -123,11 +123,17 @@ namespace PelvaVia.Classi
                     // Close data stream when message ends
                     if (messageclosed == true)
                     {
-                        _outputStream.Close();
+                        // A DATA with no lines before "." opens no file of its own; flname is emptied
+                        // after each message, so such a message's recipients never go to the one before.
+                        if (_outputStream != null)
+                        {
+                            _outputStream.Close();
+                        }
                         if (flname != "")
                         {
                             ControllaRecipients(recipients, flname);
                         }
+                        flname = "";
                         // Clear recipients list.
                         recipients.Clear();
                     }
@@ -164,14 +170,14 @@ namespace PelvaVia.Classi
         }
         private void SendMessage(List<string> sendmsg)
         {
-            try
+            if (sendmsg.Count > 0)
             {
-                if (sendmsg.Count > 0)
+                MailMessage message;
+                foreach (string sm in sendmsg)
                 {
-                    MailMessage message;
-                    foreach (string sm in sendmsg)
+                    // Each mail on its own: one that fails stays saved and the others still go.
+                    try
                     {
-
                         message = new MailMessage();
                         message.Load(sm);
                         if (message.From.Count == 0)
@@ -190,16 +196,12 @@ namespace PelvaVia.Classi
                         Funzioni.Local_SendMail(message, Funzioni.TypeEmail.CSMNORMAL);
 
                         File.Delete(sm);
-
                     }
-                }
-            }
-            catch (Exception ex)
-            {
-                // Handling exceptions here
-                foreach (string st in sendmsg)
-                {
-                    VELMERIXErrori.AddErrore("Process: " + ex.Message + ", Mail: " + st + " saved.", 501);
+                    catch (Exception ex)
+                    {
+                        // Handling exceptions here
+                        VELMERIXErrori.AddErrore("Process: " + ex.Message + ", Mail: " + sm + " saved.", 501);
+                    }
                 }
             }
         }
@@ -239,7 +241,7 @@ namespace PelvaVia.Classi
                 int k = 0;
                 string scprov = "";
 
-                while ((rcpt.IndexOf(",", i) != -1) && (rcpt.IndexOf(",", i) != -1))
+                while ((rcpt.IndexOf(",", i) != -1) || (rcpt.IndexOf(";", i) != -1))
                 {
                     if (rcpt.IndexOf(",", i) != -1)
                     {
@@ -253,7 +255,7 @@ namespace PelvaVia.Classi
                     }
                     scprov = rcpt.Substring(k, i - k);
                     rcpts.Add(scprov);
-                    k = i;
+                    k = i + 1;
                     i++;
                 }
                 scprov = rcpt.Substring(k);
@@ -293,8 +295,8 @@ namespace PelvaVia.Classi
             messageclosed = false;
             writedata = false;
  
-            // Determine if we are now using the DATA part
-            if (clientMessage.ToUpper() == "DATA")
+            // Determine if we are now using the DATA part; inside it "data" is a line of the message.
+            if (!_isDataPartStarted && clientMessage.ToUpper() == "DATA")
             {
                 _isDataPartStarted = true;
                 outputMessage = "354 Please start mail input; end with <CRLF>.<CRLF>";
