@@ -236,6 +236,12 @@ public class ServiceTests
         Assert.Equal("", VELMERIXErrori.WriteErroreLog());
         string log = File.ReadAllText(Directory.GetFiles(Path.Combine(dir, "ERRORS"), "Errore_*.log").Single());
         Assert.Contains("(0x46 - Pop3) - provider refused.", log);
+        // A second write in the same minute goes to the same file and keeps the first one's errors.
+        VELMERIXErrori.AddErrore("provider gone", 71, "Pop3");
+        Assert.Equal("", VELMERIXErrori.WriteErroreLog());
+        log = string.Concat(Directory.GetFiles(Path.Combine(dir, "ERRORS"), "Errore_*.log").Select(File.ReadAllText));
+        Assert.Contains("provider refused.", log);
+        Assert.Contains("provider gone.", log);
 
         VELMERIXStatus.AddStatus("connected to provider", VELMERIXStatus.TypeTipoRiga.CONNESSO);
         Assert.Equal("", VELMERIXStatus.WriteStatusLog());

@@ -122,9 +122,9 @@ namespace PelvaVia.Classi
 
             try
             {
-                // The name changes once a minute, so two calls in the same minute overwrite the
-                // same file.
-                TextWriter txtErrFile = File.CreateText(_filename + "\\Errore_" + DateTime.Now.ToString("yyyy_MM_dd_HHmm") + ".log");
+                // The name changes once a minute: a second call in the same minute adds its
+                // block to the same file.
+                TextWriter txtErrFile = File.AppendText(_filename + "\\Errore_" + DateTime.Now.ToString("yyyy_MM_dd_HHmm") + ".log");
                 txtErrFile.WriteLine("*************************************************************");
                 txtErrFile.WriteLine("*********************** File Errore Log *********************");
                 txtErrFile.WriteLine("***************************** VELMERIX ***************************");
