@@ -55,18 +55,19 @@ namespace PelvaVia.Classi
 		#region METODI PUBBLICI
 
         /// <summary>
-        /// Writes only the message and code. An exception stops the loop and skips ClearList, so
-        /// entries already written would be inserted again on the next call.
+        /// Writes only the message and code. Each entry leaves the list once written, so after an
+        /// exception the next call writes only the entries not yet written.
         /// </summary>
         public static void SaveToDB()
         {
-            for (int p = 0; p < tList.Count; p++)
+            while (tList.Count > 0)
             {
                 string sql = "INSERT INTO [Errors] ([ErrorMessage], [ErrorCode]) VALUES (@ErrorMessage, @ErrorCode)";
                 DataLayer.CommandSql cmd = new DataLayer.CommandSql(sql, pvName, cString);
-                cmd.AddParameter("@ErrorMessage", System.Data.DbType.String, tList[p].dettaglio);
-                cmd.AddParameter("@ErrorCode", System.Data.DbType.Int32, tList[p].codice);
+                cmd.AddParameter("@ErrorMessage", System.Data.DbType.String, tList[0].dettaglio);
+                cmd.AddParameter("@ErrorCode", System.Data.DbType.Int32, tList[0].codice);
                 cmd.ExecuteNonQuery();
+                tList.RemoveAt(0);
             }
             ClearList();
         }
@@ -119,12 +120,13 @@ namespace PelvaVia.Classi
         public static string WriteErroreLog()
         {
             string rVal = "";
+            TextWriter txtErrFile = null;
 
             try
             {
                 // The name changes once a minute: a second call in the same minute adds its
                 // block to the same file.
-                TextWriter txtErrFile = File.AppendText(_filename + "\\Errore_" + DateTime.Now.ToString("yyyy_MM_dd_HHmm") + ".log");
+                txtErrFile = File.AppendText(_filename + "\\Errore_" + DateTime.Now.ToString("yyyy_MM_dd_HHmm") + ".log");
                 txtErrFile.WriteLine("*************************************************************");
                 txtErrFile.WriteLine("*********************** File Errore Log *********************");
                 txtErrFile.WriteLine("***************************** VELMERIX ***************************");
@@ -154,6 +156,11 @@ namespace PelvaVia.Classi
             }
             finally
             {
+                // Closed also when a write fails, so the file is not left open.
+                if (txtErrFile != null)
+                {
+                    txtErrFile.Dispose();
+                }
                 tList.Clear();
             }
 
