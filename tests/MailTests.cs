@@ -94,4 +94,19 @@ public class MailTests
             Assert.False(File.Exists(Path.Combine(dir, "OUTSMTP", "001.BMP")));
         }
     }
+
+    [Fact]
+    public void SmtpSendsTwoMailsOnOneConnection()
+    {
+        TestEnv.NewFolder();
+        using (SmtpPeer provider = new SmtpPeer())
+        {
+            VELMERIXSmtp smtp = new VELMERIXSmtp();
+            smtp.Connect("127.0.0.1", "mario", "s3cret", provider.Port);
+            smtp.SendMail("mario@example.com", "anna@example.org", "First", "One.", VELMERIXSmtp.TipoMessaggio.isMail);
+            smtp.SendMail("mario@example.com", "anna@example.org", "Second", "Two.", VELMERIXSmtp.TipoMessaggio.isMail);
+            smtp.Disconnect();
+            Assert.Equal(new[] { "First", "Second" }, provider.Mails.Select(m => Parse(m.Data).Subject));
+        }
+    }
 }

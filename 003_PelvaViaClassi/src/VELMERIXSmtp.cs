@@ -20,6 +20,8 @@ namespace PelvaVia.Classi
         private string m_password;
         private TlsParameters m_params;
         private SmtpSecurity m_security;
+        // True once this connection has logged in: a server refuses a second AUTH on a session.
+        private bool m_logged;
 
         /// <summary>
         /// Rappresenta il tipo security
@@ -261,6 +263,7 @@ namespace PelvaVia.Classi
         /// <param name="useSSL">Usato per utilizzare il TLS</param>
         private void Connect(bool useSSL)
         {
+            m_logged = false;
             // With useSSL true the TLS parameters are not passed, so the CommonName set from the
             // host name is not applied to this connection.
             if (useSSL)
@@ -284,16 +287,14 @@ namespace PelvaVia.Classi
         /// <param name="smtpauto">Rappresenta il tipo di autenticazione</param>
         public void SendMail(MailMessage msg, TipoMessaggio tpe, string smtpauto)
         {
-            // Login runs only when a user name is set; a null user name is not equal to "" and
-            // still leads to a login attempt.
-            if (m_username != "")
+            // Login runs only when a user name is set, once per connection; a null user name is
+            // not equal to "" and still leads to a login attempt.
+            if (m_username != "" && !m_logged)
             {
                 // Any unrecognised method name, including null, falls back to automatic
                 // negotiation.
                 switch (smtpauto)
                 {
-                    // Login is performed on every send, so calling a SendMail overload twice on
-                    // one connection logs in twice on the same session.
                     case "Auto":
                         smtpClient.Login(m_username, m_password, SmtpAuthentication.Auto);
                         break;
@@ -316,6 +317,7 @@ namespace PelvaVia.Classi
                         smtpClient.Login(m_username, m_password, SmtpAuthentication.Auto);
                         break;
                 }
+                m_logged = true;
             }
             Spedisci(msg, tpe);
         }
@@ -391,7 +393,7 @@ namespace PelvaVia.Classi
             // Login happens before the addresses are parsed, so a malformed from or to address
             // fails after the session has already authenticated.
             MailMessage msg = new MailMessage();
-            if (m_username != "")
+            if (m_username != "" && !m_logged)
             {
                 switch (Globale.SMTPAuthentication)
                 {
@@ -417,6 +419,7 @@ namespace PelvaVia.Classi
                         smtpClient.Login(m_username, m_password, SmtpAuthentication.Auto);
                         break;
                 }
+                m_logged = true;
             }
 
             msg.From.Add(new Rebex.Mime.Headers.MailAddress(from));
@@ -444,7 +447,7 @@ namespace PelvaVia.Classi
             msg.To.Clear();
             msg.To.Add(new Rebex.Mime.Headers.MailAddress(to));
 
-            if (m_username != "")
+            if (m_username != "" && !m_logged)
             {
                 switch (Globale.SMTPAuthentication)
                 {
@@ -470,6 +473,7 @@ namespace PelvaVia.Classi
                         smtpClient.Login(m_username, m_password, SmtpAuthentication.Auto);
                         break;
                 }
+                m_logged = true;
             }
             Spedisci(msg, tpe);
         }
@@ -480,7 +484,7 @@ namespace PelvaVia.Classi
             msg.To.Clear();
             msg.To.Add(new Rebex.Mime.Headers.MailAddress(to));
 
-            if (m_username != "")
+            if (m_username != "" && !m_logged)
             {
                 switch (Globale.SMTPAuthentication)
                 {
@@ -506,6 +510,7 @@ namespace PelvaVia.Classi
                         smtpClient.Login(m_username, m_password, SmtpAuthentication.Auto);
                         break;
                 }
+                m_logged = true;
             }
             Spedisci(msg, tpe);
         }

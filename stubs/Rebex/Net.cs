@@ -226,11 +226,10 @@ namespace Rebex.Net
             ApplyExtensions();
         }
 
-        /// <summary>Auto lets the client pick among the server's methods. A session already logged in
-        /// is left as it is.</summary>
+        /// <summary>Auto lets the client pick among the server's methods. A second login on a session
+        /// already logged in throws, as a server refuses a second AUTH (RFC 4954).</summary>
         public void Login(string userName, string password, SmtpAuthentication method)
         {
-            if (_c.IsAuthenticated) return;
             var cred = new NetworkCredential(userName, password);
             switch (method)
             {
