@@ -113,7 +113,15 @@ namespace PelvaVia.Classi
                 // is just disposed.
                 if (smtpClient.State == SmtpState.Connected)
                 {
-                    smtpClient.Disconnect();
+                    // A link the server has already closed fails the QUIT; an exception on the
+                    // finalizer thread would end the program.
+                    try
+                    {
+                        smtpClient.Disconnect();
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
                 smtpClient.Dispose();
             }
