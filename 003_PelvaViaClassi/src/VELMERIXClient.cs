@@ -94,45 +94,53 @@ namespace PelvaVia.Classi
 		/// </summary>
 		~VELMERIXClient()
 		{
-			switch (this.p3client.State) 
+			// Abort may leave the session closed, and Disconnect then throws; an exception on the
+			// finalizer thread would end the program.
+			try
 			{
-				case Rebex.Net.Pop3State.Busy:
-					p3client.Abort();
-					p3client.Disconnect();
-					p3client.Dispose();
-					break;
-				case Rebex.Net.Pop3State.Closed:
-					// Closed skips Disconnect, since there is no session left to end.
-					p3client.Abort();
-					p3client.Dispose();
-					break;
-				case Rebex.Net.Pop3State.Connected:
-					p3client.Abort();
-					p3client.Disconnect();
-					p3client.Dispose();
-					break;
-				case Rebex.Net.Pop3State.Disconnecting:
-					p3client.Abort();
-					p3client.Disconnect();
-					p3client.Dispose();
-					break;
-				case Rebex.Net.Pop3State.Reset:
-					p3client.Abort();
-					p3client.Disconnect();
-					p3client.Dispose();
-					break;
-				case Rebex.Net.Pop3State.ResetFailed:
-					p3client.Abort();
-					p3client.Disconnect();
-					p3client.Dispose();
-					break;
-				case Rebex.Net.Pop3State.Reseting:
-					break;
-				default:
-					p3client.Abort();
-					p3client.Disconnect();
-					p3client.Dispose();
-					break;
+				switch (this.p3client.State) 
+				{
+					case Rebex.Net.Pop3State.Busy:
+						p3client.Abort();
+						p3client.Disconnect();
+						p3client.Dispose();
+						break;
+					case Rebex.Net.Pop3State.Closed:
+						// Closed skips Disconnect, since there is no session left to end.
+						p3client.Abort();
+						p3client.Dispose();
+						break;
+					case Rebex.Net.Pop3State.Connected:
+						p3client.Abort();
+						p3client.Disconnect();
+						p3client.Dispose();
+						break;
+					case Rebex.Net.Pop3State.Disconnecting:
+						p3client.Abort();
+						p3client.Disconnect();
+						p3client.Dispose();
+						break;
+					case Rebex.Net.Pop3State.Reset:
+						p3client.Abort();
+						p3client.Disconnect();
+						p3client.Dispose();
+						break;
+					case Rebex.Net.Pop3State.ResetFailed:
+						p3client.Abort();
+						p3client.Disconnect();
+						p3client.Dispose();
+						break;
+					case Rebex.Net.Pop3State.Reseting:
+						break;
+					default:
+						p3client.Abort();
+						p3client.Disconnect();
+						p3client.Dispose();
+						break;
+				}
+			}
+			catch (Exception)
+			{
 			}
 		}
 		
@@ -237,11 +245,16 @@ namespace PelvaVia.Classi
 				p3client.Abort();
 				Thread.SpinWait(100);
 			}
+			// A closed session, as after a failed connect, has nothing to end.
+			if (p3client.State == Pop3State.Closed)
+				return "";
 			return p3client.Disconnect() ;
 		}
 
 		public string Disconnect(bool roolback) 
 		{
+			if (p3client.State == Pop3State.Closed)
+				return "";
 			return p3client.Disconnect(roolback) ;
 		}
 
