@@ -335,20 +335,26 @@ namespace PelvaVia.Classi
             string strSql = "SELECT TOP 1 rc.[Filename] FROM Rec_Certificate rc INNER JOIN Rec_CertifiedSenders rcs ON rc.Certificate_ID = rcs.Certificate_ID WHERE ([ExtendedAddress] = @ExtendedAddress or [ExtendedAddress] = @ExtendedAddressStar) AND [Active] = true";
             DbOpzioni.connessione.Open();
             System.Data.OleDb.OleDbCommand sqlComm = new System.Data.OleDb.OleDbCommand(strSql, DbOpzioni.connessione);
-            sqlComm.Parameters.Add(new System.Data.OleDb.OleDbParameter("@ExtendedAddress", destAddress));
-            sqlComm.Parameters.Add(new System.Data.OleDb.OleDbParameter("@ExtendedAddressStar", destAddressStar));
-
-            fileCertificato = sqlComm.ExecuteScalar();
-            destCertificato = "";
-
-            if (fileCertificato != null)
+            try
             {
-                destCertificato = (string)fileCertificato;
-            }
+                sqlComm.Parameters.Add(new System.Data.OleDb.OleDbParameter("@ExtendedAddress", destAddress));
+                sqlComm.Parameters.Add(new System.Data.OleDb.OleDbParameter("@ExtendedAddressStar", destAddressStar));
 
-            sqlComm.Dispose();
-            DbOpzioni.connessione.Close();
-            DbOpzioni.connessione.Dispose();
+                fileCertificato = sqlComm.ExecuteScalar();
+                destCertificato = "";
+
+                if (fileCertificato != null)
+                {
+                    destCertificato = (string)fileCertificato;
+                }
+            }
+            finally
+            {
+                // Closed also when the query or the cast throws.
+                sqlComm.Dispose();
+                DbOpzioni.connessione.Close();
+                DbOpzioni.connessione.Dispose();
+            }
 
             return destCertificato;
         }
@@ -530,6 +536,7 @@ namespace PelvaVia.Classi
             }
             catch (Exception ex)
             {
+                velmerixMail.Dispose();
                 string descerr = ex.Message + "\n" +
                     "SendMail4 from " + msg.From[0].Address + " to " + msg.To[0].Address;
                 VELMERIXErrori.AddErrore(descerr, 13);
@@ -553,6 +560,7 @@ namespace PelvaVia.Classi
             }
             catch (Exception ex)
             {
+                velmerixMail.Dispose();
                 string descerr = ex.Message + "\n" +
                     "SendMail4 from " + msg.From[0].Address + " to " + msg.To[0].Address;
                 VELMERIXErrori.AddErrore(descerr, 13);
@@ -579,6 +587,7 @@ namespace PelvaVia.Classi
             }
             catch (Exception ex)
             {
+                velmerixMail.Dispose();
                 string descerr = ex.Message + "\n" +
                     "SendMail3 from " + from + " to " + to;
                 VELMERIXErrori.AddErrore(descerr, 14);
@@ -1452,7 +1461,7 @@ namespace PelvaVia.Classi
                 int valO = testStr.IndexOf("/O=");
                 int valOu = testStr.IndexOf("/OU=");
                 string usr = testStr.Substring(valCn + 4);
-                string dom = testStr.Substring(valO + 3, valOu - 3);
+                string dom = testStr.Substring(valO + 3, valOu - valO - 3);
                 from = usr + "@" + dom + ".local";
                 intMails.Add(from);
             }
