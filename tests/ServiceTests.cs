@@ -52,8 +52,9 @@ public class ServiceTests
         Assert.True(line != null && line.StartsWith(code), "expected " + code + ", got " + line);
     }
 
-    // A mail client handing a message to the local service, one RCPT per recipient.
-    private static CSMSMTPServer SendLocally(string to, params string[] rcpts)
+    // A mail client handing a message to the local service, one RCPT per recipient; with quit
+    // false it closes the link without QUIT.
+    private static CSMSMTPServer SendLocally(bool quit, string to, params string[] rcpts)
     {
         Globale.SMTPSrv = FreePort();
         CSMSMTPServer server = new CSMSMTPServer();
@@ -76,11 +77,14 @@ public class ServiceTests
             }
             w.WriteLine("DATA");
             Expect(r, "354");
-            foreach (string line in new[] { "From: Mario <mario@example.com>", "To: " + to, "Subject: Offer", "", "Here is the offer.", "." })
+            foreach (string line in new[] { "From: Mario <mario@example.com>", "To: " + to, "Subject: Offer", "", "Here is the offer.", "..NET inside.", "." })
                 w.WriteLine(line);
             Expect(r, "250");
-            w.WriteLine("QUIT");
-            Expect(r, "221");
+            if (quit)
+            {
+                w.WriteLine("QUIT");
+                Expect(r, "221");
+            }
         }
         return server;
     }
@@ -112,7 +116,7 @@ public class ServiceTests
             new Bitmap(32, 32).Save(Path.Combine(dir, "Rec_Certificate", cert.filename), ImageFormat.Bmp);
 
             // The extra recipient's address ends with the To's: it is still one of its own.
-            CSMSMTPServer server = SendLocally("anna@cert.example", "anna@cert.example", "joanna@cert.example");
+            CSMSMTPServer server = SendLocally(true, "anna@cert.example", "anna@cert.example", "joanna@cert.example");
             try
             {
                 Until(() => provider.Mails.Count == 1 && Cls_OutgoingMail.nOutgoingMail == 0 &&
@@ -126,6 +130,7 @@ public class ServiceTests
             Assert.DoesNotContain("joanna", got.Data);
             MailMessage received = MailTests.Parse(got.Data);
             Assert.Equal(new[] { cert.filename }, received.Attachments.Select(a => a.FileName));
+            Assert.Contains("\n.NET inside.", received.BodyText);
             Assert.Contains("Certified by VELMERIX", received.BodyText);
             Assert.Contains("please go to the website http://www.productinfo.example", received.BodyText);
             Assert.Empty(Directory.GetFiles(Path.Combine(dir, "SMTPSRV")));
@@ -137,7 +142,7 @@ public class ServiceTests
     {
         string dir = TestEnv.NewFolder();
         Account("mario@example.com", 1); // nothing listens on port 1
-        CSMSMTPServer server = SendLocally("anna@example.org", "anna@example.org");
+        CSMSMTPServer server = SendLocally(true, "anna@example.org", "anna@example.org");
         try { Until(() => Cls_OutgoingMail.GetTableError().Rows.Count == 1); }
         finally { server.Stop(); }
 
@@ -155,6 +160,19 @@ public class ServiceTests
             myem.UpdateMyeMailData();
             Assert.True(server.Start());
             try { Until(() => provider.Mails.Count == 1 && Cls_UnsentEmail.Count() == 0 && Cls_OutgoingMail.nOutgoingMail == 0); }
+            finally { server.Stop(); }
+        }
+    }
+
+    [Fact]
+    public void LocalServiceSendsTheMailOfAClientThatLeavesWithoutQuit()
+    {
+        TestEnv.NewFolder();
+        using (SmtpPeer provider = new SmtpPeer())
+        {
+            Account("mario@example.com", provider.Port);
+            CSMSMTPServer server = SendLocally(false, "anna@example.org", "anna@example.org");
+            try { Until(() => provider.Mails.Count == 1); }
             finally { server.Stop(); }
         }
     }
@@ -218,6 +236,12 @@ public class ServiceTests
         Assert.Equal("", VELMERIXErrori.WriteErroreLog());
         string log = File.ReadAllText(Directory.GetFiles(Path.Combine(dir, "ERRORS"), "Errore_*.log").Single());
         Assert.Contains("(0x46 - Pop3) - provider refused.", log);
+        // A second write in the same minute goes to the same file and keeps the first one's errors.
+        VELMERIXErrori.AddErrore("provider gone", 71, "Pop3");
+        Assert.Equal("", VELMERIXErrori.WriteErroreLog());
+        log = string.Concat(Directory.GetFiles(Path.Combine(dir, "ERRORS"), "Errore_*.log").Select(File.ReadAllText));
+        Assert.Contains("provider refused.", log);
+        Assert.Contains("provider gone.", log);
 
         VELMERIXStatus.AddStatus("connected to provider", VELMERIXStatus.TypeTipoRiga.CONNESSO);
         Assert.Equal("", VELMERIXStatus.WriteStatusLog());
