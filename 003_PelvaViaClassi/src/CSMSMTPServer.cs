@@ -59,7 +59,9 @@ namespace PelvaVia.Classi
             _threadAscolto.IsBackground = true;
             _threadAscolto.Start();
 
-            _timerInvio = new Timer(InviaCoda, null, 0, Timeout.Infinite);
+            // Armed only once assigned: a first pass that ran before would find no timer to arm again.
+            _timerInvio = new Timer(InviaCoda, null, Timeout.Infinite, Timeout.Infinite);
+            _timerInvio.Change(0, Timeout.Infinite);
             return true;
         }
 
