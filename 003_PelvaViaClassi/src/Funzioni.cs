@@ -141,12 +141,15 @@ namespace PelvaVia.Classi
                 image.LoadImage(Properties.Resources.Bmp_LogoMini);
                 image.CryptCode(code);
                 image.SaveImage(fname);
-                image.Dispose();
             }
             catch (Exception ex)
             {
                 VELMERIXErrori.AddErrore("GenerateBMP: Cant generate BMP. " + ex.Message, 401);
                 res = false;
+            }
+            finally
+            {
+                image.Dispose();
             }
             return res;
         }

@@ -128,7 +128,8 @@ namespace SteganografiaBMP
         //Metodo para liberar la memoria de la clase Bitmap
         public void Dispose()
         {
-            this.bmpImg.Dispose();
+            // Nothing to free when no image was loaded, as when LoadImage failed.
+            if (this.bmpImg != null) this.bmpImg.Dispose();
         }//Libera la memoria del objeto
 
         //Metodos internos de la clase
