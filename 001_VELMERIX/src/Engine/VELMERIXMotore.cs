@@ -243,7 +243,7 @@ namespace VELMERIX.Engine
         /// <summary>
         /// Si connette al pop3 server specificato e avvia il processo
         /// per elaborare le mail.
-        /// Se noSpam == true il controllo del mittente e' sospeso.
+        /// Se noSpam == false il controllo del mittente e' sospeso.
         /// </summary>
         /// <returns></returns>
         public string Connect(bool noSpam) 
@@ -255,8 +255,7 @@ namespace VELMERIX.Engine
             }
 
             _noSpamActive = noSpam;
-            string connattrs;
-            connattrs = "";
+            string errConn = "";
 
             try {
                 if (_p3server == null) {
@@ -278,10 +277,10 @@ namespace VELMERIX.Engine
                     _p3server.Enabled = true;
                 }
             } catch (Exception e) {
-                connattrs = e.Message;
+                errConn = e.Message;
             }
 
-            return connattrs;
+            return errConn;
         }
 
         /// <summary>
@@ -291,7 +290,7 @@ namespace VELMERIX.Engine
         public string Disconnect() 
         {
             VELMERIXStatus.AddStatus("Stop VELMERIX Engine.", VELMERIXStatus.TypeTipoRiga.OK);
-            string dconnattrs = "";
+            string errDisconn = "";
 
             try {
                 if (_p3server != null && _p3server.Enabled == true) {
@@ -301,10 +300,10 @@ namespace VELMERIX.Engine
                     _p3server = null;
                 }
             } catch (Exception e) {
-                dconnattrs = e.Message;
+                errDisconn = e.Message;
             }
 
-            return dconnattrs;
+            return errDisconn;
         }
 
         /// <summary>
@@ -440,7 +439,7 @@ if (_mail.nobackup == false && _mail.isbackup)
 
                     foreach (DataRow DR in rMail.Rows) 
                     {
-                        Guid testId = Guid.NewGuid();
+                        Guid bkpId = Guid.NewGuid();
                         String tempMailPath;
                         MessaggioScaricato MessaggioBackup = new MessaggioScaricato();
 
@@ -448,12 +447,12 @@ if (_mail.nobackup == false && _mail.isbackup)
                         PelvaViaBackup.Classi.Cls_Retrieve Retrieve = new PelvaViaBackup.Classi.Cls_Retrieve(DR);
                         // One GUID names both the temp file and the POP3 id, so each restored mail
                         // stays unique.
-                        tempMailPath = PelvaVia.Globale.PercorsoVELMERIX + "\\TEMP\\bkp_" + testId.ToString() + ".eml";
+                        tempMailPath = PelvaVia.Globale.PercorsoVELMERIX + "\\TEMP\\bkp_" + bkpId.ToString() + ".eml";
                         Mail.MailMessage mailBackup = new Mail.MailMessage();
                         mailBackup = Retrieve.RetrieveMail();
                         mailBackup.Save(tempMailPath);
                         // popolo il record
-                        MessaggioBackup.id = "<bkp_" + testId.ToString() + ">";
+                        MessaggioBackup.id = "<bkp_" + bkpId.ToString() + ">";
                         MessaggioBackup.nomefile = tempMailPath;
                         MessaggioBackup.originalAMsgNo = -1;
                         MessaggioBackup.oSize = PelvaVia.Classi.Funzioni.FileLength(tempMailPath);
@@ -499,8 +498,8 @@ if (_mail.nobackup == false && _mail.isbackup)
             string Msg;
             // ISO-8859-1 maps each byte to one character and back, so 8-bit content reaches the
             // client unchanged.
-            System.Text.Encoding EncodeUTF8 = System.Text.Encoding.GetEncoding("iso-8859-1");
-            Msg = EncodeUTF8.GetString(RIsposta);
+            System.Text.Encoding EncodeLatin1 = System.Text.Encoding.GetEncoding("iso-8859-1");
+            Msg = EncodeLatin1.GetString(RIsposta);
             // A line holding only "." ends the message for a POP3 client, so each soft line break
             // "=" followed by such a line is joined with it. For example "ab=\r\n.\r\ncd" becomes
             // "ab=.\r\ncd". The loop repeats until no such sequence is left.
@@ -519,17 +518,17 @@ if (_mail.nobackup == false && _mail.isbackup)
 
         /// <summary>
         /// Recupera l'informazione sul file sull'utente idmail.
-        /// Se infomail == false la password e' incorretta.
+        /// Se autenticato == false la password e' incorretta.
         /// </summary>
         private bool Pop3_CheckUser(string nomeutente, string password) {
 
             int p3ServerPort;
             string p3ServerName;
             string Ritorno;
-            bool infomail;
+            bool autenticato;
             VELMERIXClient p3ServerConnection = new VELMERIXClient();
 
-            infomail = true;
+            autenticato = true;
 
             VELMERIXStatus.AddStatus("Connected.. " + nomeutente, VELMERIXStatus.TypeTipoRiga.CONNESSO);
             VELMERIXStatus.AddStatus("Verifing username / password... " + nomeutente, VELMERIXStatus.TypeTipoRiga.INFO);
@@ -598,19 +597,19 @@ if (_mail.nobackup == false && _mail.isbackup)
                 if (p3ServerConnection.State() == Rebex.Net.Pop3State.Sending) {
                     p3ServerConnection.Disconnect();
                 }
-                infomail = false;
+                autenticato = false;
             } catch (Exception e) {
                 VELMERIXErrori.AddErrore(e.Message + e.GetType().ToString(), 9);
                 Ritorno = "";
-                infomail = false;
+                autenticato = false;
             }
 
             // gestire l'eccezione dell'autentificazione
             if (Ritorno != "") {
-                infomail = false;
+                autenticato = false;
             }
 
-            return infomail;
+            return autenticato;
         }
 
         /// <summary>
