@@ -55,11 +55,11 @@ namespace VELMERIX
 
         static bool isAlreadyOpen()
         {
-            System.Diagnostics.Process[] prUnoDue = System.Diagnostics.Process.GetProcessesByName("VELMERIX");
+            System.Diagnostics.Process[] processi = System.Diagnostics.Process.GetProcessesByName("VELMERIX");
             // GetProcessesByName includes this process, so an upper bound above zero means at
             // least two processes named "VELMERIX", this one and another copy. A single match gives
             // upper bound zero.
-            if (prUnoDue.GetUpperBound(0) > 0)
+            if (processi.GetUpperBound(0) > 0)
             {
                 return true;
             }
