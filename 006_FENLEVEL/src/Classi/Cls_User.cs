@@ -133,14 +133,14 @@ namespace FENLEVEL.Classi
         {
             MSCODBC connDb = new MSCODBC();
             int ret = 1;
-            String sqlDel = "";
+            String sql = "";
 
             try
             {
-                sqlDel = "insert into Users (Username, Password, UserLevel, MyEmail) values (?, ?, ?, ?)";
+                sql = "insert into Users (Username, Password, UserLevel, MyEmail) values (?, ?, ?, ?)";
 
                 connDb.connessione.Open();
-                OdbcCommand cmd = new OdbcCommand(sqlDel, connDb.connessione);
+                OdbcCommand cmd = new OdbcCommand(sql, connDb.connessione);
                 cmd.Parameters.Add(new OdbcParameter("Username", usname));
                 cmd.Parameters.Add(new OdbcParameter("Password", password));
                 cmd.Parameters.Add(new OdbcParameter("UserLevel", level));
@@ -151,7 +151,7 @@ namespace FENLEVEL.Classi
             }
             catch (Exception ex)
             {
-                VELMERIXErrori.AddErrore(ex.Message + "\nInsert" + sqlDel, 699);
+                VELMERIXErrori.AddErrore(ex.Message + "\nInsert" + sql, 699);
                 ret = -1;
             }
             finally
@@ -168,13 +168,13 @@ namespace FENLEVEL.Classi
         {
             MSCODBC connDb = new MSCODBC();
             int ret = 1;
-            String sqlDel = "";
+            String sql = "";
 
             try
             {
-                sqlDel = "UPDATE Users SET Username = ?, Password = ?, UserLevel = ?, MyEmail = ? WHERE User_ID = ?";
+                sql = "UPDATE Users SET Username = ?, Password = ?, UserLevel = ?, MyEmail = ? WHERE User_ID = ?";
                 connDb.connessione.Open();
-                OdbcCommand cmd = new OdbcCommand(sqlDel, connDb.connessione);
+                OdbcCommand cmd = new OdbcCommand(sql, connDb.connessione);
 
                 cmd.Parameters.Add(new OdbcParameter("Username", usname));
                 cmd.Parameters.Add(new OdbcParameter("Password", password));
@@ -188,7 +188,7 @@ namespace FENLEVEL.Classi
             }
             catch (Exception ex)
             {
-                VELMERIXErrori.AddErrore(ex.Message + "\nUpdate" + sqlDel, 699);
+                VELMERIXErrori.AddErrore(ex.Message + "\nUpdate" + sql, 699);
                 ret = -1;
             }
             finally
