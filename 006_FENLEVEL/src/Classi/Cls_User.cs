@@ -51,17 +51,17 @@ namespace FENLEVEL.Classi
             {
                 DataTable dt;
                 OdbcCommand cmd = new OdbcCommand(sql, connDb.connessione);
-                OdbcParameter ParNome = cmd.CreateParameter();
-                ParNome.DbType = DbType.String;
-                ParNome.Value = usname;
-                ParNome.ParameterName = "username";
-                cmd.Parameters.Add(ParNome);
+                OdbcParameter ParUsername = cmd.CreateParameter();
+                ParUsername.DbType = DbType.String;
+                ParUsername.Value = usname;
+                ParUsername.ParameterName = "username";
+                cmd.Parameters.Add(ParUsername);
 
-                OdbcParameter ParCognome = cmd.CreateParameter();
-                ParCognome.DbType = DbType.String;
-                ParCognome.Value = pwd;
-                ParCognome.ParameterName = "password";
-                cmd.Parameters.Add(ParCognome);
+                OdbcParameter ParPassword = cmd.CreateParameter();
+                ParPassword.DbType = DbType.String;
+                ParPassword.Value = pwd;
+                ParPassword.ParameterName = "password";
+                cmd.Parameters.Add(ParPassword);
 
                 dt = connDb.GetDataTable(cmd);
                 user_id = -1;
