@@ -125,10 +125,10 @@ namespace PelvaVia.Classi.Oggetti
                 MySql = "update Certificate set InsertDate = @InsertDate, Description = @Description, [Filename] = @Filename, [FileDate] = @FileDate where Certificate_ID = @Certificate_ID";
                 VelmerixDb.connessione.Open();
                 OleDbCommand MyCmd = new OleDbCommand(MySql, VelmerixDb.connessione);
-                MyCmd.Parameters.Add(new OleDbParameter("@InsertDate", ((double)_insertdate)));
+                MyCmd.Parameters.Add(new OleDbParameter("@InsertDate", _insertdate));
                 MyCmd.Parameters.Add(new OleDbParameter("@Description", _description));
                 MyCmd.Parameters.Add(new OleDbParameter("@Filename", _filename));
-                MyCmd.Parameters.Add(new OleDbParameter("@FileDate", ((double)_filedata)));
+                MyCmd.Parameters.Add(new OleDbParameter("@FileDate", _filedata));
                 MyCmd.Parameters.Add(new OleDbParameter("@Certificate_ID", _certificate_id));
 
                 // Rows affected: 0 when no row has this Certificate_ID.
@@ -168,7 +168,7 @@ namespace PelvaVia.Classi.Oggetti
                 VelmerixDb.connessione.Open();
                 OleDbCommand MyCmd = new OleDbCommand(MySql, VelmerixDb.connessione);
 
-                MyCmd.Parameters.Add(new OleDbParameter("@InsertDate", ((double)_insertdate)));
+                MyCmd.Parameters.Add(new OleDbParameter("@InsertDate", _insertdate));
                 MyCmd.Parameters.Add(new OleDbParameter("@Certificate_ID", _certificate_id));
                 MyCmd.Parameters.Add(new OleDbParameter("@Description", _description));
                 MyCmd.Parameters.Add(new OleDbParameter("@Filename", _filename));
@@ -208,7 +208,7 @@ namespace PelvaVia.Classi.Oggetti
                 VelmerixDb.connessione.Open();
                 OleDbCommand MyCmd = new OleDbCommand(MySql, VelmerixDb.connessione);
 
-                MyCmd.Parameters.Add(new OleDbParameter("@InsertDate", ((double)_insertdate)));
+                MyCmd.Parameters.Add(new OleDbParameter("@InsertDate", _insertdate));
                 MyCmd.Parameters.Add(new OleDbParameter("@Certificate_ID", _certificate_id));
                 MyCmd.Parameters.Add(new OleDbParameter("@Description", _description));
                 MyCmd.Parameters.Add(new OleDbParameter("@Filename", _filename));
@@ -281,7 +281,7 @@ namespace PelvaVia.Classi.Oggetti
                 mybmp.SaveImage((filedest + "\\" + _filename + "." + Globale.CertificateExtension));
                 // Set only after the image is saved. This changes the object in memory only; the
                 // database is not updated here.
-                _filedata = ((double)pvDate.ToOADate());
+                _filedata = pvDate.ToOADate();
                 myresult = 1;
             }
             catch (System.Exception Err)

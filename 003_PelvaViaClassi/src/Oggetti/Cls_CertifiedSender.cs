@@ -145,12 +145,12 @@ namespace PelvaVia.Classi.Oggetti
                 cls_DB.connessione.Open();
                 OleDbCommand cmdUpdate = new OleDbCommand(sql, cls_DB.connessione);
 
-                cmdUpdate.Parameters.Add(new OleDbParameter("@InsertDate", (double)this._insertdate));
+                cmdUpdate.Parameters.Add(new OleDbParameter("@InsertDate", this._insertdate));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@Certificate_ID", this._certificate_id));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@Address", this._address));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@Domain", this._domain));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@ExtendedAddress", this._extendedaddress));
-                cmdUpdate.Parameters.Add(new OleDbParameter("@ExpireDate", (double)this._expiredate));
+                cmdUpdate.Parameters.Add(new OleDbParameter("@ExpireDate", this._expiredate));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@Active", this._active));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@CertifiedSender_ID", this._certifiedsender_id));
 
@@ -190,13 +190,13 @@ namespace PelvaVia.Classi.Oggetti
                 OleDbCommand cmdInsert = new OleDbCommand(sql, cls_DB.connessione);
 
                 // Same order as the column list above, because OLE DB binds by position.
-                cmdInsert.Parameters.Add(new OleDbParameter("@InsertDate", (double)this._insertdate));
+                cmdInsert.Parameters.Add(new OleDbParameter("@InsertDate", this._insertdate));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Certificate_ID", this._certificate_id));
                 cmdInsert.Parameters.Add(new OleDbParameter("@CertifiedSender_ID", this._certifiedsender_id));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Address", this._address));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Domain", this._domain));
                 cmdInsert.Parameters.Add(new OleDbParameter("@ExtendedAddress", this._extendedaddress));
-                cmdInsert.Parameters.Add(new OleDbParameter("@ExpireDate", (double)this._expiredate));
+                cmdInsert.Parameters.Add(new OleDbParameter("@ExpireDate", this._expiredate));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Active", this._active));
 
                 retVal = cmdInsert.ExecuteNonQuery();
@@ -247,13 +247,13 @@ namespace PelvaVia.Classi.Oggetti
                 sql = "insert into Rec_CertifiedSenders ([InsertDate], [Certificate_ID], [CertifiedSender_ID], [Address], [Domain], [ExtendedAddress], [ExpireDate], [Active]) values (@InsertDate, @Certificate_ID, @CertifiedSender_ID, @Address, @Domain, @ExtendedAddress, @ExpireDate, @Active)";
                 cmdInsert = new OleDbCommand(sql, cls_DB.connessione, cls_trn);
 
-                cmdInsert.Parameters.Add(new OleDbParameter("@InsertDate", (double)this._insertdate));
+                cmdInsert.Parameters.Add(new OleDbParameter("@InsertDate", this._insertdate));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Certificate_ID", this._certificate_id));
                 cmdInsert.Parameters.Add(new OleDbParameter("@CertifiedSender_ID", this._certifiedsender_id));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Address", this._address));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Domain", this._domain));
                 cmdInsert.Parameters.Add(new OleDbParameter("@ExtendedAddress", this._extendedaddress));
-                cmdInsert.Parameters.Add(new OleDbParameter("@ExpireDate", (double)this._expiredate));
+                cmdInsert.Parameters.Add(new OleDbParameter("@ExpireDate", this._expiredate));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Active", this._active));
 
                 // retVal now holds only the insert count; the deactivation count is overwritten.

@@ -200,12 +200,12 @@ namespace PelvaVia.Classi.Oggetti
 
                 // Positional binding: this order must match the column list of the insert
                 // statement.
-                cmdQuery.Parameters.Add(new OleDbParameter("@Date", (double)_datestat));
-                cmdQuery.Parameters.Add(new OleDbParameter("@AnalizedMail", (int)_analizedmail));
-                cmdQuery.Parameters.Add(new OleDbParameter("@BlockedMail", (int)_blockedmail));
-                cmdQuery.Parameters.Add(new OleDbParameter("@UnknownMail", (int)_unknownmail));
-                cmdQuery.Parameters.Add(new OleDbParameter("@AcceptedMail", (int)_acceptedmail));
-                cmdQuery.Parameters.Add(new OleDbParameter("@SentMail", (int)_sentmail));
+                cmdQuery.Parameters.Add(new OleDbParameter("@Date", _datestat));
+                cmdQuery.Parameters.Add(new OleDbParameter("@AnalizedMail", _analizedmail));
+                cmdQuery.Parameters.Add(new OleDbParameter("@BlockedMail", _blockedmail));
+                cmdQuery.Parameters.Add(new OleDbParameter("@UnknownMail", _unknownmail));
+                cmdQuery.Parameters.Add(new OleDbParameter("@AcceptedMail", _acceptedmail));
+                cmdQuery.Parameters.Add(new OleDbParameter("@SentMail", _sentmail));
 
                 g_intReturn = cmdQuery.ExecuteNonQuery();
                 cmdQuery.Parameters.Clear();
@@ -242,7 +242,7 @@ namespace PelvaVia.Classi.Oggetti
                 g_cDb.connessione.Open();
 
                 OleDbCommand cmdQuery = new OleDbCommand(g_strSQL, g_cDb.connessione);
-                cmdQuery.Parameters.Add(new OleDbParameter("@Date", (double)_datestat));
+                cmdQuery.Parameters.Add(new OleDbParameter("@Date", _datestat));
 
                 // Returns the number of rows removed. This can be 0 when no row has this date, or
                 // more than 1 when dates repeat.
@@ -282,15 +282,15 @@ namespace PelvaVia.Classi.Oggetti
 
                 OleDbCommand cmdQuery = new OleDbCommand(g_strSQL, g_cDb.connessione);
 
-                cmdQuery.Parameters.Add(new OleDbParameter("@analizedMail", (int)_analizedmail));
-                cmdQuery.Parameters.Add(new OleDbParameter("@blockedMail", (int)_blockedmail));
-                cmdQuery.Parameters.Add(new OleDbParameter("@unknownMail", (int)_unknownmail));
-                cmdQuery.Parameters.Add(new OleDbParameter("@acceptedMail", (int)_acceptedmail));
-                cmdQuery.Parameters.Add(new OleDbParameter("@sentmail", (int)_sentmail));
+                cmdQuery.Parameters.Add(new OleDbParameter("@analizedMail", _analizedmail));
+                cmdQuery.Parameters.Add(new OleDbParameter("@blockedMail", _blockedmail));
+                cmdQuery.Parameters.Add(new OleDbParameter("@unknownMail", _unknownmail));
+                cmdQuery.Parameters.Add(new OleDbParameter("@acceptedMail", _acceptedmail));
+                cmdQuery.Parameters.Add(new OleDbParameter("@sentmail", _sentmail));
                 // OLE DB binds parameters by position, not by name, so these Add calls must follow
                 // the placeholder order in the SQL, with @Date last. The differing letter case of
                 // the names has no effect.
-                cmdQuery.Parameters.Add(new OleDbParameter("@Date", (double)_datestat));
+                cmdQuery.Parameters.Add(new OleDbParameter("@Date", _datestat));
 
 
                 // As with delete, 0 means no row for this date exists. The update never creates

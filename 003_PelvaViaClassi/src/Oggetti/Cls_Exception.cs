@@ -127,11 +127,11 @@ namespace PelvaVia.Classi.Oggetti
                 cls_DB.connessione.Open();
                 OleDbCommand cmdUpdate = new OleDbCommand(sql, cls_DB.connessione);
 
-                cmdUpdate.Parameters.Add(new OleDbParameter("@InsertDate", (double)this._insertdate));
+                cmdUpdate.Parameters.Add(new OleDbParameter("@InsertDate", this._insertdate));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@Address", this._address));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@Domain", this._domain));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@ExtendedAddress", this._extendedaddress));
-                cmdUpdate.Parameters.Add(new OleDbParameter("@ExpireDate", (double)this._expiredate));
+                cmdUpdate.Parameters.Add(new OleDbParameter("@ExpireDate", this._expiredate));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@Active", this._active));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@Exception_ID", this._exception_id));
 
@@ -170,12 +170,12 @@ namespace PelvaVia.Classi.Oggetti
                 OleDbCommand cmdInsert = new OleDbCommand(sql, cls_DB.connessione);
 
                 // Same order as the column list above.
-                cmdInsert.Parameters.Add(new OleDbParameter("@InsertDate", (double)this._insertdate));
+                cmdInsert.Parameters.Add(new OleDbParameter("@InsertDate", this._insertdate));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Exception_ID", this._exception_id));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Address", this._address));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Domain", this._domain));
                 cmdInsert.Parameters.Add(new OleDbParameter("@ExtendedAddress", this._extendedaddress));
-                cmdInsert.Parameters.Add(new OleDbParameter("@ExpireDate", (double)this._expiredate));
+                cmdInsert.Parameters.Add(new OleDbParameter("@ExpireDate", this._expiredate));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Active", this._active));
 
                 retVal = cmdInsert.ExecuteNonQuery();

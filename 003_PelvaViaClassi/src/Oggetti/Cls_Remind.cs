@@ -162,7 +162,7 @@ namespace PelvaVia.Classi.Oggetti
                 cls_DB.connessione.Open();
                 OleDbCommand cmdInsert = new OleDbCommand(sql, cls_DB.connessione);
                 cmdInsert.Parameters.Add(new OleDbParameter("@EmailTo", this._emailTo));
-                cmdInsert.Parameters.Add(new OleDbParameter("@SentDate", (double)this._sentdate));
+                cmdInsert.Parameters.Add(new OleDbParameter("@SentDate", this._sentdate));
                 cmdInsert.Parameters.Add(new OleDbParameter("@isSent", this._isSent));
 
                 // Rows inserted, or -1 after a logged failure (code 91).
@@ -222,7 +222,7 @@ namespace PelvaVia.Classi.Oggetti
                 OleDbCommand cmdUpdate = new OleDbCommand(sql, cls_DB.connessione);
 
                 cmdUpdate.Parameters.Add(new OleDbParameter("@EmailTo", this._emailTo));
-                cmdUpdate.Parameters.Add(new OleDbParameter("@SentDate", (double)this._sentdate));
+                cmdUpdate.Parameters.Add(new OleDbParameter("@SentDate", this._sentdate));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@isSent", this._isSent));
 
                 retVal = cmdUpdate.ExecuteNonQuery();

@@ -241,7 +241,7 @@ namespace PelvaVia.Classi.Oggetti
                 cmd.Parameters.Add(new OleDbParameter("@EmailTo", _emailTo));
                 cmd.Parameters.Add(new OleDbParameter("@Title", _title));
                 cmd.Parameters.Add(new OleDbParameter("@Body", _body));
-                cmd.Parameters.Add(new OleDbParameter("@SentDate", (double)_sentdate));
+                cmd.Parameters.Add(new OleDbParameter("@SentDate", _sentdate));
                 cmd.Parameters.Add(new OleDbParameter("@isSent", _isSent));
 
                 // Holds the affected row count. Any exception replaces it with -1.
@@ -317,7 +317,7 @@ namespace PelvaVia.Classi.Oggetti
                 cmd.Parameters.Add(new OleDbParameter("@EmailTo", _emailTo));
                 cmd.Parameters.Add(new OleDbParameter("@Title", _title));
                 cmd.Parameters.Add(new OleDbParameter("@Body", _body));
-                cmd.Parameters.Add(new OleDbParameter("@SentDate", (double)_sentdate));
+                cmd.Parameters.Add(new OleDbParameter("@SentDate", _sentdate));
                 cmd.Parameters.Add(new OleDbParameter("@isSent", _isSent));
                 risultato = cmd.ExecuteNonQuery();
                 cmd.Parameters.Clear();

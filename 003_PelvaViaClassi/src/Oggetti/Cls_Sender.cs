@@ -149,7 +149,7 @@ namespace PelvaVia.Classi.Oggetti
                 cmdUpdate.Parameters.Add(new OleDbParameter("@Body", this._body));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@Status", this._status));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@Attempts", this._attempts));
-                cmdUpdate.Parameters.Add(new OleDbParameter("@LastAttempt", (double)this._lastattempt));
+                cmdUpdate.Parameters.Add(new OleDbParameter("@LastAttempt", this._lastattempt));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@Sender_ID", this._sender_id));
 
                 retVal = cmdUpdate.ExecuteNonQuery();
@@ -191,7 +191,7 @@ namespace PelvaVia.Classi.Oggetti
                 cmdInsert.Parameters.Add(new OleDbParameter("@Body", this._body));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Status", this._status));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Attempts", this._attempts));
-                cmdInsert.Parameters.Add(new OleDbParameter("@LastAttempt", (double)this._lastattempt));
+                cmdInsert.Parameters.Add(new OleDbParameter("@LastAttempt", this._lastattempt));
 
                 retVal = cmdInsert.ExecuteNonQuery();
 
