@@ -284,8 +284,7 @@ namespace PelvaVia.Classi.Data
         public Int32 ExecuteCommand_getID(DbCommand cmd)
         {
             cmd.ExecuteNonQuery();
-            Int32 lastid = GetLastID(cmd.Transaction);
-            return lastid;
+            return GetLastID(cmd.Transaction);
         }
         /// <summary>
         /// ritorna l'ultimo ID autonumber DOPO ADD NEW

@@ -66,17 +66,13 @@ namespace PelvaVia.Classi.Oggetti
         /// </summary>
         public int SelectCertificato(System.Data.DataRow dtRow)
         {
-            int myresult = -1;
-
             _certificate_id = (int)dtRow["Certificate_ID"];
             _insertdate = (double)dtRow["InsertDate"];
             _description = dtRow["Description"].ToString();
             _filename = dtRow["Filename"].ToString();
             _filedata = (double)dtRow["FileDate"];
 
-            myresult = _certificate_id;
-
-            return myresult;
+            return _certificate_id;
         }
 
         /// <summary>

@@ -79,8 +79,6 @@ namespace PelvaVia.Classi.Oggetti
         /// <returns>certifiedsender_id</returns>
         public int SelectMittenteAttendibile(System.Data.DataRow dtRow)
         {
-            int retVal = -1;
-
             // Direct casts throw InvalidCastException when a numeric, date or bool column holds
             // DBNull. Text columns go through ToString, so DBNull becomes an empty string. Dates
             // are kept as double and are read and written without conversion.
@@ -93,8 +91,7 @@ namespace PelvaVia.Classi.Oggetti
             _expiredate = (double)dtRow["ExpireDate"];
             _active = (bool)dtRow["Active"];
 
-            retVal = _certifiedsender_id;
-            return retVal;
+            return _certifiedsender_id;
         }
 
         /// <param name="certsend_id">int</param>

@@ -109,7 +109,6 @@ namespace PelvaVia.Classi.Oggetti
         /// <returns>Restituisce -1 in caso di errore</returns>
         public int SelectDownloadMail(DataRow dtRow)
         {
-            int risultato = -1;
             // The int casts need non-null Int32 columns. Text columns go through ToString, so
             // DBNull becomes "".
             this._download_mail_id = (int)dtRow["DownloadMail_ID"];
@@ -117,8 +116,7 @@ namespace PelvaVia.Classi.Oggetti
             this._popserver = dtRow["PopServer"].ToString();
             this._position = (int)dtRow["Position"];
             this._userid = dtRow["UserID"].ToString();
-            risultato = _download_mail_id;
-            return risultato;
+            return _download_mail_id;
         }
 
         /// <summary>

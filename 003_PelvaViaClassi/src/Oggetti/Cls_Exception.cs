@@ -79,8 +79,7 @@ namespace PelvaVia.Classi.Oggetti
             _expiredate = (double)dtRow["ExpireDate"];
             _active = (bool)dtRow["Active"];
 
-            int retVal = _exception_id;
-            return retVal;
+            return _exception_id;
         }
 
         public int SelectEccezione(int Ecc_ID)

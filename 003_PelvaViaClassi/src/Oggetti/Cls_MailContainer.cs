@@ -166,7 +166,6 @@ namespace PelvaVia.Classi.Oggetti
         /// <returns>Restituisce l'ID o -1 in caso di errore</returns>
         public int SelectMailContainer(DataRow dtRow)
         {
-            int risultato = -1;
             this._mailcontainer_id = (int)dtRow["MailContainer_ID"];
             // DBNull.ToString() gives an empty string, so null text columns become "" rather than
             // null.
@@ -194,8 +193,7 @@ namespace PelvaVia.Classi.Oggetti
 
             //Carica il conenteuto nel contenitore mail
             _emaildata.Load(ms);
-            risultato = this._mailcontainer_id;
-            return risultato;
+            return this._mailcontainer_id;
         }
 
         /// <summary>

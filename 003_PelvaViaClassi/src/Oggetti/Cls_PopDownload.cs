@@ -181,8 +181,6 @@ namespace PelvaVia.Classi.Oggetti
         /// <returns>Ritorna l'ID della email</returns>
         public int SelectPopDownload(DataRow dtRow)
         {
-            int retID = -1;
-            
             // Download_ID, MyEmail_ID and DateCreate are cast directly, so a DBNull in any of them
             // throws InvalidCastException. The string columns go through ToString, so DBNull
             // becomes an empty string.
@@ -195,8 +193,7 @@ namespace PelvaVia.Classi.Oggetti
             _datecreate = (DateTime)dtRow["DateCreate"];
             _recipient = dtRow["Recipient"].ToString();
 
-            retID = _download_id;
-            return retID;
+            return _download_id;
         }
 
         /// <summary>

@@ -72,8 +72,7 @@ namespace PelvaVia.Classi.Oggetti
             _sentdate = (double)dtRow["SentDate"];
             _isSent = (int)dtRow["isSent"];
 
-            int retVal = _remind_id;
-            return retVal;
+            return _remind_id;
         }
 
         /// <summary>
