@@ -80,16 +80,13 @@ namespace PelvaVia.Classi.Parametri
                 //faccio il riempimento dei dettagli dei singoli report
                 if (dsResult.Tables[0].Rows.Count > 0)
                 {
-                    DataRow drCliente;
-                    Cls_Report myCliente;
+                    Cls_Report report;
 
-                    foreach (DataRow olDr in dsResult.Tables[0].Rows)
+                    foreach (DataRow drReport in dsResult.Tables[0].Rows)
                     {
-                        drCliente = olDr;
+                        report = new Cls_Report(drReport);
 
-                        myCliente = new Cls_Report(drCliente);
-
-                        _Reports.Add(myCliente);
+                        _Reports.Add(report);
                     }
                 }
 
