@@ -294,11 +294,11 @@ namespace PelvaVia.Classi.Data
         {
             string query = "SELECT @@IDENTITY";
             Int32 lastId;
-            DbCommand to = _dbConn.CreateCommand();
-            to.CommandText = query;
-            to.CommandType = CommandType.Text;
-            to.Transaction = trans;
-            if (Int32.TryParse(to.ExecuteScalar().ToString(), out lastId))
+            DbCommand cmd = _dbConn.CreateCommand();
+            cmd.CommandText = query;
+            cmd.CommandType = CommandType.Text;
+            cmd.Transaction = trans;
+            if (Int32.TryParse(cmd.ExecuteScalar().ToString(), out lastId))
             {
                 return lastId;
             }

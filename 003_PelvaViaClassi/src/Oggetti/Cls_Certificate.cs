@@ -233,20 +233,20 @@ namespace PelvaVia.Classi.Oggetti
         /// </summary>
         void CreateFileName()
         {
-            string mm = System.DateTime.Now.ToString("yyyyMMddHHmmss");
+            string stamp = System.DateTime.Now.ToString("yyyyMMddHHmmss");
 
             // Sums year, month, day, hour, minute and second. For example, parts summing to 2093
             // give a key of 3.
-            int mm1 = System.Convert.ToInt32(mm.Substring(0, 4)) + System.Convert.ToInt32(mm.Substring(4, 2)) + System.Convert.ToInt32(mm.Substring(6, 2)) + System.Convert.ToInt32(mm.Substring(8, 2)) + System.Convert.ToInt32(mm.Substring(10, 2)) + System.Convert.ToInt32(mm.Substring(12, 2));
-            mm1 = mm1 % 10;
+            int key = System.Convert.ToInt32(stamp.Substring(0, 4)) + System.Convert.ToInt32(stamp.Substring(4, 2)) + System.Convert.ToInt32(stamp.Substring(6, 2)) + System.Convert.ToInt32(stamp.Substring(8, 2)) + System.Convert.ToInt32(stamp.Substring(10, 2)) + System.Convert.ToInt32(stamp.Substring(12, 2));
+            key = key % 10;
             // A sum ending in 0 would give key 0, so the key is kept in the range 1 to 10.
-            if (mm1 == 0)
+            if (key == 0)
             {
-                mm1 = 10;
+                key = 10;
             }
             // Crypt writes two digits per character of the stamp: the first 15 encode only the
             // date, the last 15 the time.
-            string cripta = Funzioni.Crypt(mm, mm1);
+            string cripta = Funzioni.Crypt(stamp, key);
             _filename = ((Globale.CodiceAzienda + "00000").Substring(0, 5) + cripta.Substring(cripta.Length - 15));
         }
 

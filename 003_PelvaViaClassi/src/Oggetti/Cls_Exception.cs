@@ -86,7 +86,7 @@ namespace PelvaVia.Classi.Oggetti
         {
             string sql;
             PelvaVia.Classi.Data.VELMERIXDb cls_DB = new PelvaVia.Classi.Data.VELMERIXDb();
-            System.Data.DataSet dsCert = new System.Data.DataSet();
+            System.Data.DataSet dsEcc = new System.Data.DataSet();
             // Returns the id, or -1 when no row matches or on a failure logged with code 27. With
             // no match the fields keep their current values.
             sql = "select * from [Exceptions] where [Exception_ID] = " + Ecc_ID.ToString();
@@ -94,10 +94,10 @@ namespace PelvaVia.Classi.Oggetti
 
             try
             {
-                dsCert = cls_DB.GetDataSet(sql);
-                if (dsCert.Tables[0].Rows.Count > 0)
+                dsEcc = cls_DB.GetDataSet(sql);
+                if (dsEcc.Tables[0].Rows.Count > 0)
                 {
-                    retVal = this.SelectEccezione(dsCert.Tables[0].Rows[0]);
+                    retVal = this.SelectEccezione(dsEcc.Tables[0].Rows[0]);
                 }
             }
             catch (Exception e)
@@ -106,7 +106,7 @@ namespace PelvaVia.Classi.Oggetti
                 retVal = -1;
             }
 
-            dsCert.Dispose();
+            dsEcc.Dispose();
             cls_DB.Dispose();
 
             return retVal;

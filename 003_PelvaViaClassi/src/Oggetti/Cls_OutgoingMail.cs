@@ -153,7 +153,7 @@ namespace PelvaVia.Classi.Oggetti
 		
 		public int UpdateMailUscita()
 		{
-			string		sqlInsert;
+			string		sqlUpdate;
 			VELMERIXDb		m_cDbSql = new VELMERIXDb();
 			int			ret = -1;
 
@@ -161,7 +161,7 @@ namespace PelvaVia.Classi.Oggetti
 			{
 				// OleDb binds parameters by position, not by name, so the Add calls below must
 				// follow the order of the placeholders in this text.
-				sqlInsert =	"update OutgoingEmail set" +
+				sqlUpdate =	"update OutgoingEmail set" +
 							" [Mail_ID] = @Mail_ID" +
 							", [Filename] = @Filename" +
 							", [From] = @From" +
@@ -174,7 +174,7 @@ namespace PelvaVia.Classi.Oggetti
 				m_cDbSql.connessione.Open() ;
 
 				OleDbCommand sqlCmd = 
-					new OleDbCommand(sqlInsert,m_cDbSql.connessione);
+					new OleDbCommand(sqlUpdate,m_cDbSql.connessione);
 
 				sqlCmd.Parameters.Add(new OleDbParameter("@Mail_ID", this._mail_id));
 				sqlCmd.Parameters.Add(new OleDbParameter("@Filename", this._filename));
@@ -316,7 +316,7 @@ namespace PelvaVia.Classi.Oggetti
 
 
 
-		public static int TrovaMailUscita2( string filename)
+		public static int TrovaMailUscitaFilename( string filename)
 		{
 			string cmd;
 			

@@ -83,16 +83,16 @@ namespace PelvaVia.Classi.Oggetti
         {
             string sql;
             PelvaVia.Classi.Data.VELMERIXDb cls_DB = new PelvaVia.Classi.Data.VELMERIXDb();
-            System.Data.DataSet dsCert = new System.Data.DataSet();
+            System.Data.DataSet dsRemind = new System.Data.DataSet();
             sql = "select * from [RemindMessage] where [Remind_ID] = " + id.ToString();
             int retVal = -1;
 
             try
             {
-                dsCert = cls_DB.GetDataSet(sql);
-                if (dsCert.Tables[0].Rows.Count > 0)
+                dsRemind = cls_DB.GetDataSet(sql);
+                if (dsRemind.Tables[0].Rows.Count > 0)
                 {
-                    retVal = this.SelectRemind(dsCert.Tables[0].Rows[0]);
+                    retVal = this.SelectRemind(dsRemind.Tables[0].Rows[0]);
                 }
             }
             catch (Exception e)
@@ -101,7 +101,7 @@ namespace PelvaVia.Classi.Oggetti
                 retVal = -1;
             }
 
-            dsCert.Dispose();
+            dsRemind.Dispose();
             cls_DB.Dispose();
 
             return retVal;
@@ -110,7 +110,7 @@ namespace PelvaVia.Classi.Oggetti
         {
             string sql;
             PelvaVia.Classi.Data.VELMERIXDb cls_DB = new PelvaVia.Classi.Data.VELMERIXDb();
-            System.Data.DataSet dsCert = new System.Data.DataSet();
+            System.Data.DataSet dsRemind = new System.Data.DataSet();
             // The newest reminder for the address wins. When SentDate is tied, which of the tied
             // rows comes back is undefined.
             sql = "select TOP 1 * from [RemindMessage] WHERE [EmailTo] = @EmailTo ORDER BY SentDate DESC";
@@ -125,12 +125,12 @@ namespace PelvaVia.Classi.Oggetti
                 // A null account is sent as an empty string.
                 cmdSelect.Parameters.Add(new OleDbParameter("@EmailTo", acct ?? ""));
                 OleDbDataAdapter daSelect = new OleDbDataAdapter(cmdSelect);
-                daSelect.Fill(dsCert);
+                daSelect.Fill(dsRemind);
                 daSelect.Dispose();
                 cmdSelect.Dispose();
-                if (dsCert.Tables[0].Rows.Count > 0)
+                if (dsRemind.Tables[0].Rows.Count > 0)
                 {
-                    retVal = this.SelectRemind(dsCert.Tables[0].Rows[0]);
+                    retVal = this.SelectRemind(dsRemind.Tables[0].Rows[0]);
                 }
             }
             catch (Exception e)
@@ -139,7 +139,7 @@ namespace PelvaVia.Classi.Oggetti
                 retVal = -1;
             }
 
-            dsCert.Dispose();
+            dsRemind.Dispose();
             cls_DB.Dispose();
 
             return retVal;
