@@ -278,7 +278,6 @@ namespace PelvaVia.Classi.Oggetti
 
                 DataLayer.CommandSql db = new DataLayer.CommandSql(sql, pvName, cString);
                 MemoryStream ms = new MemoryStream();
-                MemoryStream inputMs = new MemoryStream();
 
                 // The message is stored uncompressed, and EncryptionType is always "NONE" from
                 // this method.
@@ -287,7 +286,6 @@ namespace PelvaVia.Classi.Oggetti
                 byte[] mData;
                 string enc = "NONE";
 
-                mData = new byte[ms.Length];
                 mData = ms.ToArray();
 
                 DbParameter blobData = db.CreateParameter();
@@ -312,7 +310,6 @@ namespace PelvaVia.Classi.Oggetti
                 db.ExecuteNonQuery();
 
                 ms.Close();
-                inputMs.Close();
             }
             catch (Exception err)
             {
