@@ -66,17 +66,13 @@ namespace PelvaVia.Classi.Oggetti
         /// </summary>
         public int SelectCertificato(System.Data.DataRow dtRow)
         {
-            int myresult = -1;
-
             _certificate_id = (int)dtRow["Certificate_ID"];
             _insertdate = (double)dtRow["InsertDate"];
             _description = dtRow["Description"].ToString();
             _filename = dtRow["Filename"].ToString();
             _filedata = (double)dtRow["FileDate"];
 
-            myresult = _certificate_id;
-
-            return myresult;
+            return _certificate_id;
         }
 
         /// <summary>
@@ -125,10 +121,10 @@ namespace PelvaVia.Classi.Oggetti
                 MySql = "update Certificate set InsertDate = @InsertDate, Description = @Description, [Filename] = @Filename, [FileDate] = @FileDate where Certificate_ID = @Certificate_ID";
                 VelmerixDb.connessione.Open();
                 OleDbCommand MyCmd = new OleDbCommand(MySql, VelmerixDb.connessione);
-                MyCmd.Parameters.Add(new OleDbParameter("@InsertDate", ((double)_insertdate)));
+                MyCmd.Parameters.Add(new OleDbParameter("@InsertDate", _insertdate));
                 MyCmd.Parameters.Add(new OleDbParameter("@Description", _description));
                 MyCmd.Parameters.Add(new OleDbParameter("@Filename", _filename));
-                MyCmd.Parameters.Add(new OleDbParameter("@FileDate", ((double)_filedata)));
+                MyCmd.Parameters.Add(new OleDbParameter("@FileDate", _filedata));
                 MyCmd.Parameters.Add(new OleDbParameter("@Certificate_ID", _certificate_id));
 
                 // Rows affected: 0 when no row has this Certificate_ID.
@@ -168,7 +164,7 @@ namespace PelvaVia.Classi.Oggetti
                 VelmerixDb.connessione.Open();
                 OleDbCommand MyCmd = new OleDbCommand(MySql, VelmerixDb.connessione);
 
-                MyCmd.Parameters.Add(new OleDbParameter("@InsertDate", ((double)_insertdate)));
+                MyCmd.Parameters.Add(new OleDbParameter("@InsertDate", _insertdate));
                 MyCmd.Parameters.Add(new OleDbParameter("@Certificate_ID", _certificate_id));
                 MyCmd.Parameters.Add(new OleDbParameter("@Description", _description));
                 MyCmd.Parameters.Add(new OleDbParameter("@Filename", _filename));
@@ -208,7 +204,7 @@ namespace PelvaVia.Classi.Oggetti
                 VelmerixDb.connessione.Open();
                 OleDbCommand MyCmd = new OleDbCommand(MySql, VelmerixDb.connessione);
 
-                MyCmd.Parameters.Add(new OleDbParameter("@InsertDate", ((double)_insertdate)));
+                MyCmd.Parameters.Add(new OleDbParameter("@InsertDate", _insertdate));
                 MyCmd.Parameters.Add(new OleDbParameter("@Certificate_ID", _certificate_id));
                 MyCmd.Parameters.Add(new OleDbParameter("@Description", _description));
                 MyCmd.Parameters.Add(new OleDbParameter("@Filename", _filename));
@@ -237,20 +233,20 @@ namespace PelvaVia.Classi.Oggetti
         /// </summary>
         void CreateFileName()
         {
-            string mm = System.DateTime.Now.ToString("yyyyMMddHHmmss");
+            string stamp = System.DateTime.Now.ToString("yyyyMMddHHmmss");
 
             // Sums year, month, day, hour, minute and second. For example, parts summing to 2093
             // give a key of 3.
-            int mm1 = System.Convert.ToInt32(mm.Substring(0, 4)) + System.Convert.ToInt32(mm.Substring(4, 2)) + System.Convert.ToInt32(mm.Substring(6, 2)) + System.Convert.ToInt32(mm.Substring(8, 2)) + System.Convert.ToInt32(mm.Substring(10, 2)) + System.Convert.ToInt32(mm.Substring(12, 2));
-            mm1 = mm1 % 10;
+            int key = System.Convert.ToInt32(stamp.Substring(0, 4)) + System.Convert.ToInt32(stamp.Substring(4, 2)) + System.Convert.ToInt32(stamp.Substring(6, 2)) + System.Convert.ToInt32(stamp.Substring(8, 2)) + System.Convert.ToInt32(stamp.Substring(10, 2)) + System.Convert.ToInt32(stamp.Substring(12, 2));
+            key = key % 10;
             // A sum ending in 0 would give key 0, so the key is kept in the range 1 to 10.
-            if (mm1 == 0)
+            if (key == 0)
             {
-                mm1 = 10;
+                key = 10;
             }
             // Crypt writes two digits per character of the stamp: the first 15 encode only the
             // date, the last 15 the time.
-            string cripta = Funzioni.Crypt(mm, mm1);
+            string cripta = Funzioni.Crypt(stamp, key);
             _filename = ((Globale.CodiceAzienda + "00000").Substring(0, 5) + cripta.Substring(cripta.Length - 15));
         }
 
@@ -281,7 +277,7 @@ namespace PelvaVia.Classi.Oggetti
                 mybmp.SaveImage((filedest + "\\" + _filename + "." + Globale.CertificateExtension));
                 // Set only after the image is saved. This changes the object in memory only; the
                 // database is not updated here.
-                _filedata = ((double)pvDate.ToOADate());
+                _filedata = pvDate.ToOADate();
                 myresult = 1;
             }
             catch (System.Exception Err)

@@ -79,15 +79,14 @@ namespace PelvaVia.Classi.Oggetti
             _expiredate = (double)dtRow["ExpireDate"];
             _active = (bool)dtRow["Active"];
 
-            int retVal = _exception_id;
-            return retVal;
+            return _exception_id;
         }
 
         public int SelectEccezione(int Ecc_ID)
         {
             string sql;
             PelvaVia.Classi.Data.VELMERIXDb cls_DB = new PelvaVia.Classi.Data.VELMERIXDb();
-            System.Data.DataSet dsCert = new System.Data.DataSet();
+            System.Data.DataSet dsEcc = new System.Data.DataSet();
             // Returns the id, or -1 when no row matches or on a failure logged with code 27. With
             // no match the fields keep their current values.
             sql = "select * from [Exceptions] where [Exception_ID] = " + Ecc_ID.ToString();
@@ -95,10 +94,10 @@ namespace PelvaVia.Classi.Oggetti
 
             try
             {
-                dsCert = cls_DB.GetDataSet(sql);
-                if (dsCert.Tables[0].Rows.Count > 0)
+                dsEcc = cls_DB.GetDataSet(sql);
+                if (dsEcc.Tables[0].Rows.Count > 0)
                 {
-                    retVal = this.SelectEccezione(dsCert.Tables[0].Rows[0]);
+                    retVal = this.SelectEccezione(dsEcc.Tables[0].Rows[0]);
                 }
             }
             catch (Exception e)
@@ -107,7 +106,7 @@ namespace PelvaVia.Classi.Oggetti
                 retVal = -1;
             }
 
-            dsCert.Dispose();
+            dsEcc.Dispose();
             cls_DB.Dispose();
 
             return retVal;
@@ -127,11 +126,11 @@ namespace PelvaVia.Classi.Oggetti
                 cls_DB.connessione.Open();
                 OleDbCommand cmdUpdate = new OleDbCommand(sql, cls_DB.connessione);
 
-                cmdUpdate.Parameters.Add(new OleDbParameter("@InsertDate", (double)this._insertdate));
+                cmdUpdate.Parameters.Add(new OleDbParameter("@InsertDate", this._insertdate));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@Address", this._address));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@Domain", this._domain));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@ExtendedAddress", this._extendedaddress));
-                cmdUpdate.Parameters.Add(new OleDbParameter("@ExpireDate", (double)this._expiredate));
+                cmdUpdate.Parameters.Add(new OleDbParameter("@ExpireDate", this._expiredate));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@Active", this._active));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@Exception_ID", this._exception_id));
 
@@ -170,12 +169,12 @@ namespace PelvaVia.Classi.Oggetti
                 OleDbCommand cmdInsert = new OleDbCommand(sql, cls_DB.connessione);
 
                 // Same order as the column list above.
-                cmdInsert.Parameters.Add(new OleDbParameter("@InsertDate", (double)this._insertdate));
+                cmdInsert.Parameters.Add(new OleDbParameter("@InsertDate", this._insertdate));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Exception_ID", this._exception_id));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Address", this._address));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Domain", this._domain));
                 cmdInsert.Parameters.Add(new OleDbParameter("@ExtendedAddress", this._extendedaddress));
-                cmdInsert.Parameters.Add(new OleDbParameter("@ExpireDate", (double)this._expiredate));
+                cmdInsert.Parameters.Add(new OleDbParameter("@ExpireDate", this._expiredate));
                 cmdInsert.Parameters.Add(new OleDbParameter("@Active", this._active));
 
                 retVal = cmdInsert.ExecuteNonQuery();

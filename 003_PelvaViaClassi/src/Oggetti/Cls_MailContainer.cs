@@ -166,7 +166,6 @@ namespace PelvaVia.Classi.Oggetti
         /// <returns>Restituisce l'ID o -1 in caso di errore</returns>
         public int SelectMailContainer(DataRow dtRow)
         {
-            int risultato = -1;
             this._mailcontainer_id = (int)dtRow["MailContainer_ID"];
             // DBNull.ToString() gives an empty string, so null text columns become "" rather than
             // null.
@@ -194,8 +193,7 @@ namespace PelvaVia.Classi.Oggetti
 
             //Carica il conenteuto nel contenitore mail
             _emaildata.Load(ms);
-            risultato = this._mailcontainer_id;
-            return risultato;
+            return this._mailcontainer_id;
         }
 
         /// <summary>
@@ -280,7 +278,6 @@ namespace PelvaVia.Classi.Oggetti
 
                 DataLayer.CommandSql db = new DataLayer.CommandSql(sql, pvName, cString);
                 MemoryStream ms = new MemoryStream();
-                MemoryStream inputMs = new MemoryStream();
 
                 // The message is stored uncompressed, and EncryptionType is always "NONE" from
                 // this method.
@@ -289,7 +286,6 @@ namespace PelvaVia.Classi.Oggetti
                 byte[] mData;
                 string enc = "NONE";
 
-                mData = new byte[ms.Length];
                 mData = ms.ToArray();
 
                 DbParameter blobData = db.CreateParameter();
@@ -314,7 +310,6 @@ namespace PelvaVia.Classi.Oggetti
                 db.ExecuteNonQuery();
 
                 ms.Close();
-                inputMs.Close();
             }
             catch (Exception err)
             {

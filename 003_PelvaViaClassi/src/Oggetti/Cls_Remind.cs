@@ -72,8 +72,7 @@ namespace PelvaVia.Classi.Oggetti
             _sentdate = (double)dtRow["SentDate"];
             _isSent = (int)dtRow["isSent"];
 
-            int retVal = _remind_id;
-            return retVal;
+            return _remind_id;
         }
 
         /// <summary>
@@ -84,16 +83,16 @@ namespace PelvaVia.Classi.Oggetti
         {
             string sql;
             PelvaVia.Classi.Data.VELMERIXDb cls_DB = new PelvaVia.Classi.Data.VELMERIXDb();
-            System.Data.DataSet dsCert = new System.Data.DataSet();
+            System.Data.DataSet dsRemind = new System.Data.DataSet();
             sql = "select * from [RemindMessage] where [Remind_ID] = " + id.ToString();
             int retVal = -1;
 
             try
             {
-                dsCert = cls_DB.GetDataSet(sql);
-                if (dsCert.Tables[0].Rows.Count > 0)
+                dsRemind = cls_DB.GetDataSet(sql);
+                if (dsRemind.Tables[0].Rows.Count > 0)
                 {
-                    retVal = this.SelectRemind(dsCert.Tables[0].Rows[0]);
+                    retVal = this.SelectRemind(dsRemind.Tables[0].Rows[0]);
                 }
             }
             catch (Exception e)
@@ -102,7 +101,7 @@ namespace PelvaVia.Classi.Oggetti
                 retVal = -1;
             }
 
-            dsCert.Dispose();
+            dsRemind.Dispose();
             cls_DB.Dispose();
 
             return retVal;
@@ -111,7 +110,7 @@ namespace PelvaVia.Classi.Oggetti
         {
             string sql;
             PelvaVia.Classi.Data.VELMERIXDb cls_DB = new PelvaVia.Classi.Data.VELMERIXDb();
-            System.Data.DataSet dsCert = new System.Data.DataSet();
+            System.Data.DataSet dsRemind = new System.Data.DataSet();
             // The newest reminder for the address wins. When SentDate is tied, which of the tied
             // rows comes back is undefined.
             sql = "select TOP 1 * from [RemindMessage] WHERE [EmailTo] = @EmailTo ORDER BY SentDate DESC";
@@ -126,12 +125,12 @@ namespace PelvaVia.Classi.Oggetti
                 // A null account is sent as an empty string.
                 cmdSelect.Parameters.Add(new OleDbParameter("@EmailTo", acct ?? ""));
                 OleDbDataAdapter daSelect = new OleDbDataAdapter(cmdSelect);
-                daSelect.Fill(dsCert);
+                daSelect.Fill(dsRemind);
                 daSelect.Dispose();
                 cmdSelect.Dispose();
-                if (dsCert.Tables[0].Rows.Count > 0)
+                if (dsRemind.Tables[0].Rows.Count > 0)
                 {
-                    retVal = this.SelectRemind(dsCert.Tables[0].Rows[0]);
+                    retVal = this.SelectRemind(dsRemind.Tables[0].Rows[0]);
                 }
             }
             catch (Exception e)
@@ -140,7 +139,7 @@ namespace PelvaVia.Classi.Oggetti
                 retVal = -1;
             }
 
-            dsCert.Dispose();
+            dsRemind.Dispose();
             cls_DB.Dispose();
 
             return retVal;
@@ -162,7 +161,7 @@ namespace PelvaVia.Classi.Oggetti
                 cls_DB.connessione.Open();
                 OleDbCommand cmdInsert = new OleDbCommand(sql, cls_DB.connessione);
                 cmdInsert.Parameters.Add(new OleDbParameter("@EmailTo", this._emailTo));
-                cmdInsert.Parameters.Add(new OleDbParameter("@SentDate", (double)this._sentdate));
+                cmdInsert.Parameters.Add(new OleDbParameter("@SentDate", this._sentdate));
                 cmdInsert.Parameters.Add(new OleDbParameter("@isSent", this._isSent));
 
                 // Rows inserted, or -1 after a logged failure (code 91).
@@ -222,7 +221,7 @@ namespace PelvaVia.Classi.Oggetti
                 OleDbCommand cmdUpdate = new OleDbCommand(sql, cls_DB.connessione);
 
                 cmdUpdate.Parameters.Add(new OleDbParameter("@EmailTo", this._emailTo));
-                cmdUpdate.Parameters.Add(new OleDbParameter("@SentDate", (double)this._sentdate));
+                cmdUpdate.Parameters.Add(new OleDbParameter("@SentDate", this._sentdate));
                 cmdUpdate.Parameters.Add(new OleDbParameter("@isSent", this._isSent));
 
                 retVal = cmdUpdate.ExecuteNonQuery();
