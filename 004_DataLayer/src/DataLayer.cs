@@ -56,8 +56,7 @@ public static class GenericDataAccess
         public static DbDataAdapter CreateAdapter() {
             string _providerName = GlobalVariables.providerName;
             DbProviderFactory _factory = DbProviderFactories.GetFactory(_providerName);
-            DbDataAdapter da = _factory.CreateDataAdapter();
-            return da;
+            return _factory.CreateDataAdapter();
         }
         public static DbTransaction CreateTransaction(DbConnection conn) {
             return conn.BeginTransaction();
@@ -139,9 +138,7 @@ public static class GenericDataAccess
         }
         public static object ExecuteScalarTrans(DbCommand cmd)
             {
-            object valor=null;
-            valor= cmd.ExecuteScalar();
-            return valor;
+            return cmd.ExecuteScalar();
         }
         public static void ExecuteNonQueryTrans(DbCommand cmd)
             {
@@ -199,7 +196,7 @@ public static class GenericDataAccess
             _dbconn=dbconn;
             _dbtrans=dbtrans;
             _dbc=GenericDataAccess.CreateCommand(dbconn,dbtrans);
-            _dbc.CommandText=(ssql);
+            _dbc.CommandText=ssql;
             _dbc.CommandType=CommandType.Text;      
             }
         public void AddParameter(DbParameter param)
@@ -271,8 +268,7 @@ public static class GenericDataAccess
             }
         public DbParameter CreateParameter()
             {
-            DbParameter lix_dbparam=_dbc.CreateParameter();    
-            return lix_dbparam;
+            return _dbc.CreateParameter();
             }
         
        }
