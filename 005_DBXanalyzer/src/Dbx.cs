@@ -27,19 +27,19 @@ namespace DBXanalyzer
         private static extern int DBX_Size(String fname);
 
         [System.Runtime.InteropServices.DllImport("DBXazapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
-        private static extern int DBX_GetSubject(System.Text.StringBuilder sbErrMsg, int nMsgLen, int index, String filename);
+        private static extern int DBX_GetSubject(System.Text.StringBuilder sbOutput, int nMsgLen, int index, String filename);
 
         [System.Runtime.InteropServices.DllImport("DBXazapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
-        private static extern int DBX_GetTimeReceived(System.Text.StringBuilder sbErrMsg, int nMsgLen, int index, String filename);
+        private static extern int DBX_GetTimeReceived(System.Text.StringBuilder sbOutput, int nMsgLen, int index, String filename);
 
         [System.Runtime.InteropServices.DllImport("DBXazapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
-        private static extern int DBX_GetMessageId(System.Text.StringBuilder sbErrMsg, int nMsgLen, int index, String filename);
+        private static extern int DBX_GetMessageId(System.Text.StringBuilder sbOutput, int nMsgLen, int index, String filename);
 
         [System.Runtime.InteropServices.DllImport("DBXazapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
-        private static extern int DBX_GetMessage(System.Text.StringBuilder sbErrMsg, int nMsgLen, int index, String filename);
+        private static extern int DBX_GetMessage(System.Text.StringBuilder sbOutput, int nMsgLen, int index, String filename);
 
         [System.Runtime.InteropServices.DllImport("DBXazapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
-        private static extern int DBX_MaxTimeReceived(System.Text.StringBuilder sbErrMsg, int nMsgLen, String filename);
+        private static extern int DBX_MaxTimeReceived(System.Text.StringBuilder sbOutput, int nMsgLen, String filename);
 
         [System.Runtime.InteropServices.DllImport("DBXazapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
         private static extern int DBX_IndexMaxTimeReceived(String fname);
@@ -54,8 +54,7 @@ namespace DBXanalyzer
         public static int Version()
         {
             // The version comes back packed into one int, as described in the summary.
-            int retVal = DBX_Version();
-            return retVal;
+            return DBX_Version();
         }
 
         /// <summary>
