@@ -97,11 +97,11 @@ namespace SteganografiaBMP
                     int ascCode = 0;
                     for (int j = 0; j < 8; j++)
                     {
-                        Color val = this.bmpImg.GetPixel(x, y);
+                        Color pixel = this.bmpImg.GetPixel(x, y);
 
                         // Rebuilds the byte in the same order it was written, bit j from the j-th
                         // pixel of the group. Example: low bits 0,0,0,1,0,0,1,0 give 8+64=72.
-                        ascCode += Convert.ToInt32(Math.Pow(2, j)) * (val.ToArgb() & 1);
+                        ascCode += Convert.ToInt32(Math.Pow(2, j)) * (pixel.ToArgb() & 1);
 
                         x++;
                         if (x == this.bmpImg.Width)
