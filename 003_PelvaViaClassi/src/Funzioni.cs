@@ -463,21 +463,21 @@ namespace PelvaVia.Classi
 
         public static bool isCertificato(string nomefile, string nomefileSenzaDir)
         {
-            Cls_Certificate FileDir = new Cls_Certificate();
-            BMPCrypt me1torna = new BMPCrypt();
+            Cls_Certificate cert = new Cls_Certificate();
+            BMPCrypt image = new BMPCrypt();
 
             DateTime dateFromCert;
             string filekey, cript;
 
-            me1torna.LoadImage(nomefile);
-            FileDir.GetCertificato(nomefileSenzaDir.Substring(0, nomefileSenzaDir.Length - 4));
+            image.LoadImage(nomefile);
+            cert.GetCertificato(nomefileSenzaDir.Substring(0, nomefileSenzaDir.Length - 4));
 
-            dateFromCert = DateTime.FromOADate(FileDir.filedata);
+            dateFromCert = DateTime.FromOADate(cert.filedata);
 
             filekey = CryptKey(dateFromCert);
             cript = CryptFile(nomefileSenzaDir.Substring(0, nomefileSenzaDir.Length - 4), filekey);
 
-            string lstring = me1torna.DeCryptCode(Globale.TotaleCaratteriCert);
+            string lstring = image.DeCryptCode(Globale.TotaleCaratteriCert);
 
             if (lstring == cript)
             {
