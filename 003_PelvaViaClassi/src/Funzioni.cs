@@ -649,7 +649,7 @@ namespace PelvaVia.Classi
             {
                 string descerr = "StackTrace: " + ex.StackTrace + "\n" + ex.Message + "\n" +
                     "SendMail4 from " + msg.From[0].Address + " to " + msg.To[0].Address;
-                VELMERIXErrori.AddErrore(descerr, daysafterexpire);
+                VELMERIXErrori.AddErrore(descerr, 15);
                 throw ex;
             }
         }
