@@ -13,14 +13,12 @@ namespace PelvaVia.Classi
 
         public static System.Drawing.Drawing2D.GraphicsPath CreateControlRegion(System.Windows.Forms.Control control, System.Drawing.Bitmap bitmap)
         {
-            GraphicsPath gpath = CreateControlRegion(control, bitmap, false, null);
-            return gpath;
+            return CreateControlRegion(control, bitmap, false, null);
         }
 
         public static System.Drawing.Drawing2D.GraphicsPath CreateControlRegion(System.Windows.Forms.Control control, System.Drawing.Bitmap bitmap, Boolean trasparent)
         {
-            GraphicsPath gpath = CreateControlRegion(control, bitmap, trasparent, null);
-            return gpath;
+            return CreateControlRegion(control, bitmap, trasparent, null);
         }
 
         public static System.Drawing.Drawing2D.GraphicsPath CreateControlRegion(System.Windows.Forms.Control control, System.Drawing.Bitmap bitmap, Boolean trasparent, GraphicsPath gpath)
