@@ -25,7 +25,7 @@ namespace PelvaVia.Classi
 
         public static DateTime FixDataTicks(DateTime DateToFix)
         {
-            DateTime actualDatTmp = DateToFix.AddMilliseconds((double)-DateToFix.Millisecond);
+            DateTime actualDatTmp = DateToFix.AddMilliseconds(-DateToFix.Millisecond);
 
             double minus, minus2;
 
