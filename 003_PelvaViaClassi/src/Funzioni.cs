@@ -25,7 +25,7 @@ namespace PelvaVia.Classi
 
         public static DateTime FixDataTicks(DateTime DateToFix)
         {
-            DateTime actualDatTmp = DateToFix.AddMilliseconds((double)-DateToFix.Millisecond);
+            DateTime actualDatTmp = DateToFix.AddMilliseconds(-DateToFix.Millisecond);
 
             double minus, minus2;
 
@@ -463,21 +463,21 @@ namespace PelvaVia.Classi
 
         public static bool isCertificato(string nomefile, string nomefileSenzaDir)
         {
-            Cls_Certificate FileDir = new Cls_Certificate();
-            BMPCrypt me1torna = new BMPCrypt();
+            Cls_Certificate cert = new Cls_Certificate();
+            BMPCrypt image = new BMPCrypt();
 
             DateTime dateFromCert;
             string filekey, cript;
 
-            me1torna.LoadImage(nomefile);
-            FileDir.GetCertificato(nomefileSenzaDir.Substring(0, nomefileSenzaDir.Length - 4));
+            image.LoadImage(nomefile);
+            cert.GetCertificato(nomefileSenzaDir.Substring(0, nomefileSenzaDir.Length - 4));
 
-            dateFromCert = DateTime.FromOADate(FileDir.filedata);
+            dateFromCert = DateTime.FromOADate(cert.filedata);
 
             filekey = CryptKey(dateFromCert);
             cript = CryptFile(nomefileSenzaDir.Substring(0, nomefileSenzaDir.Length - 4), filekey);
 
-            string lstring = me1torna.DeCryptCode(Globale.TotaleCaratteriCert);
+            string lstring = image.DeCryptCode(Globale.TotaleCaratteriCert);
 
             if (lstring == cript)
             {
@@ -649,7 +649,7 @@ namespace PelvaVia.Classi
             {
                 string descerr = "StackTrace: " + ex.StackTrace + "\n" + ex.Message + "\n" +
                     "SendMail4 from " + msg.From[0].Address + " to " + msg.To[0].Address;
-                VELMERIXErrori.AddErrore(descerr, daysafterexpire);
+                VELMERIXErrori.AddErrore(descerr, 15);
                 throw ex;
             }
         }
