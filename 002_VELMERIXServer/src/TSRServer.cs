@@ -31,8 +31,8 @@ namespace VELMERIX_Server
         #region Constant Declaration
 
         private const int MINUTESAFTERLOCK = 15; //tolleranza di blocco applicazione
-        private const int SECONDSOFCHECK = 15000; //ogni quanto viene fatto il check dei messaggi
-        private const int SECONDSOFSTART = 5000; // dopo quanto viene eseguito il primo controllo della posta
+        private const int MILLISECONDSOFCHECK = 15000; //ogni quanto viene fatto il check dei messaggi
+        private const int MILLISECONDSOFSTART = 5000; // dopo quanto viene eseguito il primo controllo della posta
 
         #endregion
 
@@ -51,7 +51,7 @@ namespace VELMERIX_Server
         public TSRServer()
         {
             _tmDelegateCheck = new TimerCallback(CheckStatus);
-            _tmCheck = new Timer(_tmDelegateCheck, true, SECONDSOFSTART, SECONDSOFCHECK);
+            _tmCheck = new Timer(_tmDelegateCheck, true, MILLISECONDSOFSTART, MILLISECONDSOFCHECK);
         }
 
         public void CheckStatus(object stateInfo)
