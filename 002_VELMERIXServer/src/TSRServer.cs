@@ -565,19 +565,19 @@ namespace VELMERIX_Server
 
         private void InsertMailContainer(Cls_PopDownload popdl, MessaggioScaricato rptMess)
         {
-            Cls_MailContainer maIl = new Cls_MailContainer();
+            Cls_MailContainer container = new Cls_MailContainer();
 
             Rebex.Mail.MailMessage uMail = new MailMessage();
 
             uMail.Load(rptMess.nomefile);
 
-            maIl.emaildata = uMail;
-            maIl.isbackup = true;
-            maIl.isread = false;
-            maIl.popmessageid = rptMess.id;
-            maIl.popserver = popdl.popserver;
-            maIl.userid = popdl.recipient;
-            maIl.InsertMailContainer();
+            container.emaildata = uMail;
+            container.isbackup = true;
+            container.isread = false;
+            container.popmessageid = rptMess.id;
+            container.popserver = popdl.popserver;
+            container.userid = popdl.recipient;
+            container.InsertMailContainer();
 
             File.Delete(rptMess.nomefile);
         }
