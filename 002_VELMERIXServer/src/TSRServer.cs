@@ -718,7 +718,6 @@ namespace VELMERIX_Server
             int nSender;
 
             bool Blocked;
-            bool isOk;
 
             string aFile;
 
@@ -1066,9 +1065,7 @@ namespace VELMERIX_Server
                 }
             }
 
-            isOk = IncrementaStats(tipoTec);
-
-            return isOk;
+            return IncrementaStats(tipoTec);
         }
 
         private void Pop3_DeleteMessage(Cls_PopDownload popdl, int AMsgNo)
