@@ -92,7 +92,6 @@ namespace VELMERIX_Server
         private bool CheckEnable()
         {
             DataTable dt;
-            dt = new DataTable();
 
             try
             {
@@ -155,7 +154,7 @@ namespace VELMERIX_Server
 
         private bool noSpamActive()
         {
-            DataTable mydt = new DataTable();
+            DataTable mydt;
             try
             {
                 CommandSql cmd = new CommandSql("SELECT * FROM [CurrentState]");
@@ -189,7 +188,6 @@ namespace VELMERIX_Server
         {
             DataTable mydt;
 
-            mydt = new DataTable();
             mydt = Cls_PopDownload.SelectAll();
 
             VELMERIXStats = new Cls_EmailStats(DateTime.Today.ToOADate());
@@ -622,7 +620,6 @@ namespace VELMERIX_Server
 
             #endregion
 
-            msg = new MailMessage();
             msg = popdl.p3client.GetMailMessage(AMsgNo);
 
             //inserisci destinatario freetrial per report
@@ -1048,7 +1045,6 @@ namespace VELMERIX_Server
                         tipoTec = TipoMessaggioTecnico.isInWaiting;
                         Cls_WaitingMail wmail;
 
-                        wmail = new Cls_WaitingMail();
                         if (msg.MessageId == null)
                         {
                             wmail = new Cls_WaitingMail(Funzioni.Contatore("WaitingEmail"), "<NO ID>", nomefile, msg.From[0].Address, mailbox, Cls_WaitingMail.ActionType.WAIT, msg.Subject);
@@ -1159,7 +1155,6 @@ namespace VELMERIX_Server
                             Cls_OutgoingMail OutM;
 
                             em = new List<int>();
-                            dtTmp = new DataTable();
                             dtTmp = Cls_OutgoingMail.GetTableError();
 
                             if (dtTmp != null)
