@@ -602,7 +602,7 @@ namespace VELMERIX_Server
 
             for (int AMsgNo = 1; AMsgNo <= popdl.p3client.GetMessageCount(); AMsgNo++)
             {
-                msgList[AMsgNo - 1] = AMsgNo.ToString() + " " + popdl.p3client.GetMessageInfo(AMsgNo, Pop3ListFields.Size).Length.ToString(); ;
+                msgList[AMsgNo - 1] = AMsgNo.ToString() + " " + popdl.p3client.GetMessageInfo(AMsgNo, Pop3ListFields.Size).Length.ToString();
             }
         }
 
