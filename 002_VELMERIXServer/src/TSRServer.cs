@@ -1383,9 +1383,7 @@ namespace VELMERIX_Server
 
                         PelvaVia.Classi.Parametri.VELMERIXAnswers.typeAnswer aRisp;
 
-                        DateTime a;
-                        a = DateTime.Now;
-                        bSent = a.ToString("yyyyMMddHHmmss");
+                        bSent = DateTime.Now.ToString("yyyyMMddHHmmss");
                         numn = Convert.ToInt32(bSent.Substring(0, 4)) + Convert.ToInt32(bSent.Substring(4, 2)) + Convert.ToInt32(bSent.Substring(6, 2)) +
                                 Convert.ToInt32(bSent.Substring(8, 2)) + Convert.ToInt32(bSent.Substring(10, 2)) + Convert.ToInt32(bSent.Substring(12, 2));
 
