@@ -31,8 +31,8 @@ namespace VELMERIX_Server
         #region Constant Declaration
 
         private const int MINUTESAFTERLOCK = 15; //tolleranza di blocco applicazione
-        private const int SECONDSOFCHECK = 15000; //ogni quanto viene fatto il check dei messaggi
-        private const int SECONDSOFSTART = 5000; // dopo quanto viene eseguito il primo controllo della posta
+        private const int MILLISECONDSOFCHECK = 15000; //ogni quanto viene fatto il check dei messaggi
+        private const int MILLISECONDSOFSTART = 5000; // dopo quanto viene eseguito il primo controllo della posta
 
         #endregion
 
@@ -51,7 +51,7 @@ namespace VELMERIX_Server
         public TSRServer()
         {
             _tmDelegateCheck = new TimerCallback(CheckStatus);
-            _tmCheck = new Timer(_tmDelegateCheck, true, SECONDSOFSTART, SECONDSOFCHECK);
+            _tmCheck = new Timer(_tmDelegateCheck, true, MILLISECONDSOFSTART, MILLISECONDSOFCHECK);
         }
 
         public void CheckStatus(object stateInfo)
@@ -92,7 +92,6 @@ namespace VELMERIX_Server
         private bool CheckEnable()
         {
             DataTable dt;
-            dt = new DataTable();
 
             try
             {
@@ -155,7 +154,7 @@ namespace VELMERIX_Server
 
         private bool noSpamActive()
         {
-            DataTable mydt = new DataTable();
+            DataTable mydt;
             try
             {
                 CommandSql cmd = new CommandSql("SELECT * FROM [CurrentState]");
@@ -189,7 +188,6 @@ namespace VELMERIX_Server
         {
             DataTable mydt;
 
-            mydt = new DataTable();
             mydt = Cls_PopDownload.SelectAll();
 
             VELMERIXStats = new Cls_EmailStats(DateTime.Today.ToOADate());
@@ -565,19 +563,19 @@ namespace VELMERIX_Server
 
         private void InsertMailContainer(Cls_PopDownload popdl, MessaggioScaricato rptMess)
         {
-            Cls_MailContainer maIl = new Cls_MailContainer();
+            Cls_MailContainer container = new Cls_MailContainer();
 
             Rebex.Mail.MailMessage uMail = new MailMessage();
 
             uMail.Load(rptMess.nomefile);
 
-            maIl.emaildata = uMail;
-            maIl.isbackup = true;
-            maIl.isread = false;
-            maIl.popmessageid = rptMess.id;
-            maIl.popserver = popdl.popserver;
-            maIl.userid = popdl.recipient;
-            maIl.InsertMailContainer();
+            container.emaildata = uMail;
+            container.isbackup = true;
+            container.isread = false;
+            container.popmessageid = rptMess.id;
+            container.popserver = popdl.popserver;
+            container.userid = popdl.recipient;
+            container.InsertMailContainer();
 
             File.Delete(rptMess.nomefile);
         }
@@ -604,7 +602,7 @@ namespace VELMERIX_Server
 
             for (int AMsgNo = 1; AMsgNo <= popdl.p3client.GetMessageCount(); AMsgNo++)
             {
-                msgList[AMsgNo - 1] = AMsgNo.ToString() + " " + popdl.p3client.GetMessageInfo(AMsgNo, Pop3ListFields.Size).Length.ToString(); ;
+                msgList[AMsgNo - 1] = AMsgNo.ToString() + " " + popdl.p3client.GetMessageInfo(AMsgNo, Pop3ListFields.Size).Length.ToString();
             }
         }
 
@@ -622,7 +620,6 @@ namespace VELMERIX_Server
 
             #endregion
 
-            msg = new MailMessage();
             msg = popdl.p3client.GetMailMessage(AMsgNo);
 
             //inserisci destinatario freetrial per report
@@ -718,7 +715,6 @@ namespace VELMERIX_Server
             int nSender;
 
             bool Blocked;
-            bool isOk;
 
             string aFile;
 
@@ -1049,7 +1045,6 @@ namespace VELMERIX_Server
                         tipoTec = TipoMessaggioTecnico.isInWaiting;
                         Cls_WaitingMail wmail;
 
-                        wmail = new Cls_WaitingMail();
                         if (msg.MessageId == null)
                         {
                             wmail = new Cls_WaitingMail(Funzioni.Contatore("WaitingEmail"), "<NO ID>", nomefile, msg.From[0].Address, mailbox, Cls_WaitingMail.ActionType.WAIT, msg.Subject);
@@ -1066,9 +1061,7 @@ namespace VELMERIX_Server
                 }
             }
 
-            isOk = IncrementaStats(tipoTec);
-
-            return isOk;
+            return IncrementaStats(tipoTec);
         }
 
         private void Pop3_DeleteMessage(Cls_PopDownload popdl, int AMsgNo)
@@ -1162,7 +1155,6 @@ namespace VELMERIX_Server
                             Cls_OutgoingMail OutM;
 
                             em = new List<int>();
-                            dtTmp = new DataTable();
                             dtTmp = Cls_OutgoingMail.GetTableError();
 
                             if (dtTmp != null)
@@ -1391,9 +1383,7 @@ namespace VELMERIX_Server
 
                         PelvaVia.Classi.Parametri.VELMERIXAnswers.typeAnswer aRisp;
 
-                        DateTime a;
-                        a = DateTime.Now;
-                        bSent = a.ToString("yyyyMMddHHmmss");
+                        bSent = DateTime.Now.ToString("yyyyMMddHHmmss");
                         numn = Convert.ToInt32(bSent.Substring(0, 4)) + Convert.ToInt32(bSent.Substring(4, 2)) + Convert.ToInt32(bSent.Substring(6, 2)) +
                                 Convert.ToInt32(bSent.Substring(8, 2)) + Convert.ToInt32(bSent.Substring(10, 2)) + Convert.ToInt32(bSent.Substring(12, 2));
 
